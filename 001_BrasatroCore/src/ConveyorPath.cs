@@ -24,23 +24,23 @@ namespace Brasatro.Core
         public ConveyorPath(ConveyorShape shape, float straightLength = 2f, float radius = CurveRadius)
         { Shape = shape; StraightLength = straightLength; Radius = radius; }
 
-        public float Length => Shape == ConveyorShape.MiddleLine ? StraightLength : Radius * Mathf.PI / 2f;
+        public float Length => Shape == ConveyorShape.Straight ? StraightLength : Radius * Mathf.PI / 2f;
 
         /// <summary>+1 for a right curve, -1 for a left one.</summary>
         float Side => Shape == ConveyorShape.CurveLeft ? -1f : 1f;
 
         /// <summary>Where the path starts, on its middle line.</summary>
-        public Vector3 Entry => Shape == ConveyorShape.MiddleLine
+        public Vector3 Entry => Shape == ConveyorShape.Straight
             ? new Vector3(0f, Surface, -StraightLength / 2f)
             : new Vector3(0f, Surface, 0f);
 
         /// <summary>Where the far end opens, at the middle of its edge.</summary>
-        public Vector3 Exit => Shape == ConveyorShape.MiddleLine
+        public Vector3 Exit => Shape == ConveyorShape.Straight
             ? new Vector3(0f, Surface, StraightLength / 2f)
             : new Vector3(Side * Radius, Surface, Radius);
 
         /// <summary>The direction of travel at the exit.</summary>
-        public Vector3 ExitDirection => Shape == ConveyorShape.MiddleLine ? Vector3.forward : new Vector3(Side, 0f, 0f);
+        public Vector3 ExitDirection => Shape == ConveyorShape.Straight ? Vector3.forward : new Vector3(Side, 0f, 0f);
 
         /// <summary>Radians past the entry, and the distance from the bend's centre, of a point on a curve.</summary>
         void Polar(Vector3 p, out float theta, out float r)
@@ -56,7 +56,7 @@ namespace Brasatro.Core
         /// <summary>Metres along: 0 at the entry, growing to the exit.</summary>
         public float Along(Vector3 p)
         {
-            if (Shape == ConveyorShape.MiddleLine) return p.z + StraightLength / 2f;
+            if (Shape == ConveyorShape.Straight) return p.z + StraightLength / 2f;
             Polar(p, out float theta, out _);
             // Arc length on the middle line's radius, not the point's own radius, so along runs
             // 0..Length across the belt's width.
@@ -66,7 +66,7 @@ namespace Brasatro.Core
         /// <summary>Metres off the middle line, positive toward the outer edge: the centre line for a straight, the arc of the path's own radius for a curve.</summary>
         public float Lateral(Vector3 p)
         {
-            if (Shape == ConveyorShape.MiddleLine) return p.x;
+            if (Shape == ConveyorShape.Straight) return p.x;
             Polar(p, out float theta, out float r);
             return r - Radius;
         }
@@ -78,7 +78,7 @@ namespace Brasatro.Core
             if (Mathf.Abs(Lateral(p)) > HalfWidth) return false;
             float along = Along(p);
             // Excludes points behind the entry that Atan2 would put at negative angles.
-            if (Shape != ConveyorShape.MiddleLine && p.z < -0.01f) return false;
+            if (Shape != ConveyorShape.Straight && p.z < -0.01f) return false;
             // The small tolerance keeps a lump set exactly at the entry from falling out to float
             // error.
             return along >= -0.01f && along < Length;
@@ -87,7 +87,7 @@ namespace Brasatro.Core
         /// <summary>The unit direction of travel at a point: the curve's tangent, or always straight ahead for a straight.</summary>
         public Vector3 Direction(Vector3 p)
         {
-            if (Shape == ConveyorShape.MiddleLine) return Vector3.forward;
+            if (Shape == ConveyorShape.Straight) return Vector3.forward;
             Polar(p, out float theta, out _);
             return new Vector3(Side * Mathf.Sin(theta), 0f, Mathf.Cos(theta));
         }
@@ -97,7 +97,7 @@ namespace Brasatro.Core
         {
             yawDegrees = 0f;
             overshoot = 0f;
-            if (Shape == ConveyorShape.MiddleLine)
+            if (Shape == ConveyorShape.Straight)
             {
                 float z = p.z + d;
                 float far = StraightLength / 2f;

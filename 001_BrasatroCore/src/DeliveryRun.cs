@@ -20,7 +20,7 @@ public sealed class DeliveryRun
 
     public bool Unloaded { get; private set; }
 
-    public bool Busy => Phase != VanPhase.None;
+    public bool Busy => Phase != VanPhase.Away;
 
     /// <summary>
     /// While on the way, the remaining wait plus the full drive time.
@@ -51,7 +51,7 @@ public sealed class DeliveryRun
     /// <summary>Vráti true v okamihu, keď sa vrecia vyložia.</summary>
     public bool Tick(float dt)
     {
-        if (Phase == VanPhase.None) return false;
+        if (Phase == VanPhase.Away) return false;
         Timer += dt;
         switch (Phase)
         {
@@ -73,7 +73,7 @@ public sealed class DeliveryRun
                     Go(VanPhase.Leaving);
                 break;
             case VanPhase.Leaving:
-                // Away still counts as Busy, so Start refuses a new order after this.
+                // Away is the idle phase again, so Start takes a new order after this.
                 if (Timer >= DriveSeconds) Go(VanPhase.Away);
                 break;
         }

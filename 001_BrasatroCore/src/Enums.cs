@@ -145,12 +145,6 @@ public enum PackResult
     Rejected,
 }
 
-public enum ProductFilter
-{
-    Any,
-    GoodBaked,
-}
-
 /// <summary>
 /// Stored as a byte, so this enum can hold at most 256 values.
 /// </summary>
