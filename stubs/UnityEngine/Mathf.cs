@@ -9,6 +9,7 @@ namespace UnityEngine
         public const float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => System.Math.Abs(f);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static int Abs(int i) => System.Math.Abs(i);
         public static bool Approximately(float a, float b) =>
             Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);

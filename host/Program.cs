@@ -1,0 +1,70 @@
+// The start: plays the engine's part for the game's scripts. It runs the game's start-up methods,
+// registers the scenes (built in code, see Scenes.cs), loads the menu and runs the frame loop at a
+// fixed simulated step, taking the player's input as typed commands from standard input.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Brasatro.Host
+{
+    public static class Program
+    {
+        public const float Step = 1f / 60f;
+
+        public static int Main(string[] args)
+        {
+            Start();
+            Run(Console.In);
+            return Engine.ExitCode;
+        }
+
+        /// <summary>Start-up as the engine does it: BeforeSceneLoad methods, the first scene, AfterSceneLoad.</summary>
+        public static void Start(string firstScene = Scenes.Menu)
+        {
+            RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+            Scenes.Register();
+            SceneManager.LoadNow(firstScene);
+            RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+        }
+
+        static void RunInitializers(RuntimeInitializeLoadType when)
+        {
+            var game = typeof(Brasatro.Game.Stations.IFlourSource).Assembly;
+            foreach (var m in game.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+                if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is { } a && a.loadType == when)
+                    m.Invoke(null, null);
+        }
+
+        /// <summary>Reads commands until quit, Application.Quit or the end of input.</summary>
+        public static void Run(TextReader input)
+        {
+            string line;
+            while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+                Execute(line);
+        }
+
+        /// <summary>Runs frames for the given simulated seconds, or until the game quits.</summary>
+        public static void Wait(float seconds)
+        {
+            for (float t = 0f; t < seconds && !Engine.QuitRequested; t += Step) Engine.Frame(Step);
+        }
+
+        public static void Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return;
+            switch (parts[0])
+            {
+                case "wait" when parts.Length > 1: Wait(Number(parts[1])); break;
+                case "quit": Application.Quit(); break;
+                default: Console.WriteLine("? unknown command: " + line.Trim()); break;
+            }
+        }
+
+        static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    }
+}
