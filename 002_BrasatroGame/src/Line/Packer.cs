@@ -64,13 +64,13 @@ namespace Brasatro.Game.Line
             // next loaf on.
             _rules.Size = PackerRules.SizeFor(LineState.UpgradeMask);
             PackResult res = _rules.Add(item.Dough.Value, item.Reject.Value);
-            // A rejected item stays with the caller; bad items are still accepted and packed, but
-            // counted as a shift reject.
-            if (res == PackResult.Rejected) return false;
+            // A refused item stays with the caller; a rejected one is swallowed without being
+            // packed, and counted as a shift reject.
+            if (res == PackResult.Refused) return false;
             // The dough object is despawned only once the rules have counted it, so it cannot be
             // lost without being tallied.
             item.NetworkObject.Despawn();
-            if (res == PackResult.Bad) ShiftManager.Instance?.ServerAddReject();
+            if (res == PackResult.Rejected) ShiftManager.Instance?.ServerAddReject();
             InBox.Value = _rules.InBox;
             return true;
         }
