@@ -127,6 +127,7 @@ public enum OrderResult
     Busy,
     NotEnoughMoney,
     WrongLevel,
+    NoVan,
 }
 
 public enum OsStyle

@@ -49,6 +49,7 @@ public static class FlourOrders
         OrderResult.Ok => Loc.T("The order is on its way!"),
         OrderResult.Busy => Loc.T("A delivery is already on the way"),
         OrderResult.NotEnoughMoney => Loc.T("Not enough money in the bank"),
+        OrderResult.NoVan => Loc.T("There is no delivery van"),
         _ => Loc.T("Not possible yet at this level"),
     };
 }

@@ -302,6 +302,7 @@ namespace Brasatro.Core
             {"A delivery is already on the way", "O livrare e deja pe drum"},
             {"Not enough money in the bank", "Nu sunt destui bani în cont"},
             {"Not possible yet at this level", "Nu se poate încă la nivelul ăsta"},
+            {"There is no delivery van", "Nu există nicio dubă de livrare"},
             {"The sack is empty! Order flour at the terminal", "Sacul e gol! Comandă făină la terminal"},
             {"Empty the sack in here (E)", "Golește sacul aici (E)"},
             {"The sack is full", "Sacul e plin"},

@@ -98,19 +98,19 @@ namespace Brasatro.Game.Audio
             if (!Application.isPlaying) return;
             AudioSource.PlayClipAtPoint(
                 Get(name, make), at,
-                volume * global::Brasatro.Game.UI.SettingsStore.Current.VolumeFor(SoundBus.Master));
+                volume * global::Brasatro.Game.UI.SettingsStore.Current.VolumeFor(SoundBus.Effects));
         }
     }
 
     /// <summary>
-    /// UI click sound: plays the shared <see cref="SfxId.UiClick"/> once per click.
+    /// UI click sound: plays the shared <see cref="SfxId.Click"/> once per click.
     /// </summary>
     public sealed class UiClickSound : UnityEngine.MonoBehaviour,
         UnityEngine.EventSystems.IPointerClickHandler
     {
         public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
         {
-            Sfx.Play2D(SfxId.UiClick, 0.5f);
+            Sfx.Play2D(SfxId.Click, 0.5f);
         }
     }
 }

@@ -102,7 +102,7 @@ namespace Brasatro.Game.Customers
                 ragdoll.SetFollow(transform);
                 // Zero velocity: a late joiner only needs the pose, and the server's transform
                 // drives it from here.
-                if (_phase.Value == (byte)RagdollPhase.Falling) ragdoll.Begin(Vector3.zero);
+                if (_phase.Value == (byte)RagdollPhase.Down) ragdoll.Begin(Vector3.zero);
             }
         }
 
@@ -160,7 +160,7 @@ namespace Brasatro.Game.Customers
             RagdollPhase now = _flow.Tick(dt);
             if (was != now)
             {
-                // The recovery runs before the new phase is written, so the clients see Standing
+                // The recovery runs before the new phase is written, so the clients see Animated
                 // only once the server body is back up.
                 if (now == RagdollPhase.GettingUp) GetUp();
                 _phase.Value = (byte)now;  // every client sees the same states
@@ -173,8 +173,8 @@ namespace Brasatro.Game.Customers
                 return;
             }
             // Getting up is neither down nor standing: it neither walks nor buys until the flow
-            // returns Standing.
-            if (now != RagdollPhase.Standing)
+            // returns Animated.
+            if (now != RagdollPhase.Animated)
             {
                 return;
             }
@@ -284,7 +284,7 @@ namespace Brasatro.Game.Customers
             // The last ground height before the fall, the starting guess for finding the ground
             // under the hips.
             _groundY = transform.position.y;
-            _phase.Value = (byte)RagdollPhase.Falling;
+            _phase.Value = (byte)RagdollPhase.Down;
             FallRpc(horizontal);
         }
 
@@ -325,7 +325,7 @@ namespace Brasatro.Game.Customers
             // The capsule is off so the limbs do not push against it.
             if (_body != null) _body.enabled = false;
             ragdoll.Begin(velocity);
-            Sfx.Play(SfxId.Fall, transform.position + Vector3.up, 0.8f, 0.15f);
+            Sfx.Play(SfxId.Thud, transform.position + Vector3.up, 0.8f, 0.15f);
         }
 
         /// <summary>A push on a customer already down.</summary>
@@ -369,8 +369,8 @@ namespace Brasatro.Game.Customers
         {
             if (IsServer) return;
             // A client that missed the getting up still ends up standing when the phase says so.
-            if (now == (byte)RagdollPhase.Standing && ragdoll.IsDown) ragdoll.CancelNow();
-            if (_body != null) _body.enabled = now != (byte)RagdollPhase.Falling;
+            if (now == (byte)RagdollPhase.Animated && ragdoll.IsDown) ragdoll.CancelNow();
+            if (_body != null) _body.enabled = now != (byte)RagdollPhase.Down;
         }
 
         /// <summary>A hard enough hit from a moving rigidbody knocks it over.</summary>

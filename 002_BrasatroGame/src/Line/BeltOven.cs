@@ -107,7 +107,7 @@ namespace Brasatro.Game.Line
             // Runs on every peer, so each one plays the switch sound locally.
             Power.OnValueChanged += (_, on) =>
             {
-                Sfx.Play(SfxId.SwitchToggle, transform.position + Vector3.up, 0.8f);
+                Sfx.Play(SfxId.Click, transform.position + Vector3.up, 0.8f);
             };
         }
 
@@ -257,8 +257,8 @@ namespace Brasatro.Game.Line
 
                 var speed = lineSpeed ? Loc.T("Line") : BeltBake.SpeedName(Speed.Value);
                 var line = Actual.Value + "°C  →" + SetTemp.Value + "\n" + speed;
-                // The verdict text only appears once the Thermometer upgrade is owned.
-                if (Upgrades.Has(LineState.UpgradeMask, UpgradeId.Thermometer))
+                // The verdict text only appears once the Thermostat upgrade is owned.
+                if (Upgrades.Has(LineState.UpgradeMask, UpgradeId.Thermostat))
                 {
                     line += "  " + BeltBake.VerdictText(Verdict);
                 }
@@ -299,7 +299,7 @@ namespace Brasatro.Game.Line
             {
                 // Derived from synced variables so that every peer shows the same thing; the gauge
                 // maps 20 to 260 °C onto 0 to 1, so 140 °C shows as 0.5.
-                _status.State = !Power.Value ? MachineState.Standby : Verdict;
+                _status.State = !Power.Value ? MachineState.Idle : Verdict;
                 _status.Detail = SetTemp.Value + " °C · " + BeltBake.SpeedName(Speed.Value);
                 _status.Progress = Mathf.InverseLerp(20f, 260f, Actual.Value);
             }

@@ -101,7 +101,7 @@ namespace Brasatro.Game.Line
                 return new Vector3(0f, 1.1f, 0f);
             }
 
-            float side = path.Shape == ConveyorShape.QuarterSpiralLeft ? -1f : 1f;
+            float side = path.Shape == ConveyorShape.CurveLeft ? -1f : 1f;
             // Centred over the curved quarter, shifted left or right by half the radius.
             return new Vector3(side * (path.Radius / 2f), 1.1f, (path.Radius + 0.4f) / 2f);
         }

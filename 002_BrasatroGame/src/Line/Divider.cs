@@ -76,7 +76,7 @@ namespace Brasatro.Game.Line
             // rather than stacking pieces there.
             if (_rules.Tick(dt, LineOutput.SpotFree(at)))
             {
-                LineOutput.ServerSpawnAt(DoughState.RoundedDough, at, transform.rotation);
+                LineOutput.ServerSpawnAt(DoughState.Kneaded, at, transform.rotation);
             }
 
             if (Left.Value != _rules.Left)
@@ -87,8 +87,8 @@ namespace Brasatro.Game.Line
 
         protected override MachineState BoardState()
         {
-            // Standby only when the rules are idle and nothing is left to divide.
-            return _rules.State != MachineState.Working && Left.Value <= 0 ? MachineState.Standby : MachineState.Working;
+            // Idle only when the rules are idle and nothing is left to divide.
+            return _rules.State != MachineState.Working && Left.Value <= 0 ? MachineState.Idle : MachineState.Working;
         }
 
         protected override string BoardDetail()

@@ -68,7 +68,7 @@ namespace Brasatro.Game.Line
             Running.OnValueChanged += (_, on) =>
             {
                 if (on) _pressStart = 0.25f; else _pressStop = 0.25f;
-                Sfx.Play(SfxId.ButtonPress, transform.position + Vector3.up, 0.8f);
+                Sfx.Play(SfxId.Click, transform.position + Vector3.up, 0.8f);
             };
         }
 
@@ -130,8 +130,8 @@ namespace Brasatro.Game.Line
 
             if (_status != null)
             {
-                _status.State = !Running.Value ? MachineState.Off
-                              : broken > 0 ? MachineState.Broken : MachineState.On;
+                _status.State = !Running.Value ? MachineState.Idle
+                              : broken > 0 ? MachineState.Broken : MachineState.Working;
                 _status.Detail = Running.Value
                     ? broken > 0 ? Loc.F("{0} broken", broken) : Loc.T("Running")
                     : LineTexts.Off;

@@ -35,7 +35,7 @@ namespace Brasatro.Game.Line
         public static bool RandomFaults = true;
 
         public readonly NetworkVariable<MachineState> Fault = new NetworkVariable<MachineState>(
-            MachineState.On, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
+            MachineState.Working, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
         public readonly NetworkVariable<float> Repair01 = new NetworkVariable<float>(0f,
             NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);   // progresul reparatiei, 0..1
         [SerializeField] GameObject smoke;     // fum cand e stricat
@@ -47,7 +47,7 @@ namespace Brasatro.Game.Line
         float _holdUntil;
         Vector3 _shake0;
 
-        public bool IsFaulty => Fault.Value == MachineState.Broken || Fault.Value == MachineState.Jammed;
+        public bool IsFaulty => Fault.Value == MachineState.Broken || Fault.Value == MachineState.Clogged;
         public bool Works => IsSpawned && LineController.IsRunning && !IsFaulty;
 
         // Cand e defect, reparatia se tine apasat.
@@ -73,10 +73,10 @@ namespace Brasatro.Game.Line
             Fault.OnValueChanged += (_, now) =>
             {
                 RefreshFault();
-                if (now == MachineState.Broken || now == MachineState.Jammed)
-                    Sfx.Play(SfxId.MachineFault, transform.position + Vector3.up, 0.9f);
+                if (now == MachineState.Broken || now == MachineState.Clogged)
+                    Sfx.Play(SfxId.ErrorBeep, transform.position + Vector3.up, 0.9f);
                 else
-                    Sfx.Play(SfxId.MachineRepaired, transform.position + Vector3.up, 0.7f);
+                    Sfx.Play(SfxId.Ding, transform.position + Vector3.up, 0.7f);
             };
             RefreshFault();
         }
@@ -98,7 +98,7 @@ namespace Brasatro.Game.Line
 
         void RefreshFault()
         {
-            // Smoke shows only for Broken; Jammed is shown by shaking instead.
+            // Smoke shows only for Broken; Clogged is shown by shaking instead.
             if (smoke != null) smoke.SetActive(Fault.Value == MachineState.Broken);
         }
 
@@ -144,10 +144,10 @@ namespace Brasatro.Game.Line
         /// <summary>Avanseaza reparatia cu cateva secunde.</summary>
         public void ServerRepair(float seconds)
         {
-            // When the clock reports the repair as finished, the machine returns to On; progress
-            // is republished in any case.
+            // When the clock reports the repair as finished, the machine returns to Working;
+            // progress is republished in any case.
             if (_clock.Repair(seconds, FaultClock.RepairTime(LineState.UpgradeMask)))
-                Fault.Value = MachineState.On;
+                Fault.Value = MachineState.Working;
             Repair01.Value = _clock.Repair01(FaultClock.RepairTime(LineState.UpgradeMask));
         }
 
@@ -178,7 +178,7 @@ namespace Brasatro.Game.Line
             {
                 // Board priority: the fault first, then a stopped line, then the machine's own
                 // state.
-                _status.State = IsFaulty ? Fault.Value : !LineController.IsRunning ? MachineState.Off : BoardState();
+                _status.State = IsFaulty ? Fault.Value : !LineController.IsRunning ? MachineState.Idle : BoardState();
                 _status.Detail = IsFaulty ? LineTexts.FaultName(Fault.Value) : !LineController.IsRunning ? LineTexts.Off : BoardDetail();
                 _status.Progress = IsFaulty ? Repair01.Value : BoardProgress();
             }
@@ -187,7 +187,7 @@ namespace Brasatro.Game.Line
                 faultLamp.Set(IsFaulty && Mathf.Repeat(Time.time, 0.7f) < 0.45f);
 
             if (shakeRoot != null)
-                shakeRoot.localPosition = _shake0 + (Fault.Value == MachineState.Jammed
+                shakeRoot.localPosition = _shake0 + (Fault.Value == MachineState.Clogged
                     ? new Vector3(Mathf.Sin(Time.time * 53f), 0f, Mathf.Sin(Time.time * 41f)) * 0.008f
                     : Vector3.zero);
         }

@@ -56,7 +56,7 @@ namespace Brasatro.Game.Line
         protected override string MachineHint(PlayerHands hands, DoughState? held)
         {
             // Six units is the capacity the hint and the progress bar assume.
-            if (held == DoughState.Filling || held == DoughState.Baggie)
+            if (held == DoughState.Flour || held == DoughState.SiftedFlour)
                 return Flour.Value < 6 ? LineTexts.AddFlour : LineTexts.MixerFull;
             return null;
         }
@@ -67,7 +67,7 @@ namespace Brasatro.Game.Line
             if (h == null || !h.IsDough) return;
 
             var state = h.Dough.Value;
-            if (state == DoughState.Filling || state == DoughState.Baggie)
+            if (state == DoughState.Flour || state == DoughState.SiftedFlour)
                 if (_rules.AddFlour(1) == 1) hands.ServerDestroyActive();
             Sync();
         }
@@ -106,8 +106,8 @@ namespace Brasatro.Game.Line
         protected override MachineState BoardState()
         {
             // Gol si in asteptare e o asteptare.
-            if (_rules.State != MachineState.Waiting || Flour.Value != 0 || Mixing.Value) return Mixing.Value ? MachineState.On : MachineState.Off;
-            return MachineState.Waiting;
+            if (_rules.State != MachineState.NoFlour || Flour.Value != 0 || Mixing.Value) return Mixing.Value ? MachineState.Working : MachineState.Idle;
+            return MachineState.NoFlour;
         }
 
         protected override string BoardDetail() => Loc.F("Flour: {0}", Flour.Value);

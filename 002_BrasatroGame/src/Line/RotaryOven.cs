@@ -21,7 +21,7 @@ namespace Brasatro.Game.Line
         /// <summary>Cate tavi sunt in rack</summary>
         public readonly NetworkVariable<int> Count = new(0);
         /// <summary>Cea mai avansata stare din rack, pentru sunete si panou</summary>
-        public readonly NetworkVariable<DoughState> Worst = new(DoughState.Raw);
+        public readonly NetworkVariable<DoughState> Worst = new(DoughState.Kneaded);
 
         [SerializeField] private Transform rack, door;
         [SerializeField] private float doorOpenDegrees = -100f;
@@ -89,10 +89,10 @@ namespace Brasatro.Game.Line
             if (item == null)
             {
                 DoughState o = default;
-                // If the hands refuse the taken tray, a Raw tray is put back instead of the
+                // If the hands refuse the taken tray, a Kneaded tray is put back instead of the
                 // original state.
                 if (_rack.TryTake(ref o) && !hands.ServerGive(o))
-                    _rack.Insert(DoughState.Raw);
+                    _rack.Insert(DoughState.Kneaded);
             }
             else if (item.IsDough && _rack.Insert(item.Dough.Value))
                 hands.ServerDestroyActive();
@@ -165,7 +165,7 @@ namespace Brasatro.Game.Line
                 // Burnt wins over done, so a single burnt tray marks the whole oven Broken.
                 _status.State = Count.Value == 0 ? MachineState.Idle
                     : BeltBake.IsBurnt(Worst.Value) ? MachineState.Broken
-                    : BeltBake.IsDone(Worst.Value) ? MachineState.Full
+                    : BeltBake.IsDone(Worst.Value) ? MachineState.Done
                     : MachineState.Working;
                 _status.Detail = $"{Actual.Value} °C · {Count.Value}/{8}";
                 _status.Progress = Count.Value / 8f;

@@ -665,12 +665,12 @@ namespace Brasatro.Game.Net
 
             yield return GoTo(motor, sifter);
             hands.RequestUse(sifter);
-            yield return Wait(() => sifter.Current == SifterState.Flour, 10f,
+            yield return Wait(() => sifter.Current == SifterState.Loaded, 10f,
                 "client flour in sifter");
             if (_failed) yield break;
 
             yield return Hold(hands, sifter);
-            yield return Wait(() => sifter.Current == SifterState.SiftedFlour, 10f,
+            yield return Wait(() => sifter.Current == SifterState.Done, 10f,
                 "client sifted");
             if (_failed) yield break;
 
@@ -699,7 +699,7 @@ namespace Brasatro.Game.Net
 
             yield return GoTo(motor, mixer);
             hands.RequestUse(mixer);
-            yield return Wait(() => mixer.Bowl == BowlState.FlourWater && !jug.Water.Value, 10f,
+            yield return Wait(() => mixer.Bowl == BowlState.Mix && !jug.Water.Value, 10f,
                 "client water in bowl");
             if (_failed) yield break;
 
@@ -883,7 +883,7 @@ namespace Brasatro.Game.Net
                 rise = Mathf.Max(rise, rd.Ragdoll.Hips.position.y);
                 yield return null;
             }
-            yield return Wait(() => !rd.IsDown && rd.Phase == RagdollPhase.None, 10f,
+            yield return Wait(() => !rd.IsDown && rd.Phase == RagdollPhase.Animated, 10f,
                 "client got back up");
             if (_failed) yield break;
             Log($"client flew {flown:F2} m, hips up to {rise:F2} m");

@@ -34,7 +34,7 @@ namespace Brasatro.Game.Player
         public RagdollPhase Phase => _flow.Phase;
 
         private readonly NetworkVariable<byte> _phase = new(
-            (byte)RagdollPhase.Standing,
+            (byte)RagdollPhase.Animated,
             NetworkVariableReadPermission.Everyone,
             NetworkVariableWritePermission.Owner);
 
@@ -117,13 +117,13 @@ namespace Brasatro.Game.Player
         {
             // Does nothing if the body is already standing, so repeated cancels have no side
             // effects.
-            if (!ragdoll.IsDown && _flow.Phase == RagdollPhase.Standing) return;
+            if (!ragdoll.IsDown && _flow.Phase == RagdollPhase.Animated) return;
 
             ragdoll.CancelNow();
             _flow.Reset();
             SetControlsEnabled(true);
             // Non-owners reset only their local copy and leave the shared phase to the owner.
-            if (IsOwner && IsSpawned) _phase.Value = (byte)RagdollPhase.Standing;
+            if (IsOwner && IsSpawned) _phase.Value = (byte)RagdollPhase.Animated;
         }
 
         private void Update()
@@ -146,7 +146,7 @@ namespace Brasatro.Game.Player
             if (before == after) return;
 
             if (after == RagdollPhase.GettingUp) StartGettingUp();
-            else if (after == RagdollPhase.Standing) _phase.Value = (byte)RagdollPhase.Standing;
+            else if (after == RagdollPhase.Animated) _phase.Value = (byte)RagdollPhase.Animated;
         }
 
         /// <summary>

@@ -162,7 +162,7 @@ namespace Brasatro.Game.Player
                     PlaceRpc(carried.NetworkObject, _target, _targetYaw);
                     _waitRelease = true;
                 }
-                else Sfx.Play(SfxId.UiError, transform.position + Vector3.up, 0.6f);
+                else Sfx.Play(SfxId.ErrorBeep, transform.position + Vector3.up, 0.6f);
             }
             if (!input.MoveStationHeld) _waitRelease = false;
         }

@@ -66,7 +66,7 @@ namespace Brasatro.Game.Stations
             if (Level < 2) return Loc.T("Flour orders start at the Big Bakery");
             if (Level < 3)
                 return Loc.T("Order flour (E)") + " · " +
-                       FlourOrders.Label(FlourOrderKind.Normal, Mask);
+                       FlourOrders.Label(FlourOrderKind.Sacks, Mask);
             return Loc.T("Order sacks (E) · tanker (hold E)");
         }
 
@@ -77,7 +77,7 @@ namespace Brasatro.Game.Stations
             if (!held)
             {
                 // From level 3 a press only starts timing the hold.
-                if (Level < 3) ServerOrder(FlourOrderKind.Normal);
+                if (Level < 3) ServerOrder(FlourOrderKind.Sacks);
                 else { _pressAt[who] = now; _lastHeard[who] = now; }
             }
             else if (_pressAt.TryGetValue(who, out float t0))
@@ -105,9 +105,9 @@ namespace Brasatro.Game.Stations
                 : FlourOrders.Check(kind, level, sm != null ? sm.Money.Value : 0, mask, van.Busy);
             // Money is only spent after every check passes, and the van is only ordered if the
             // spend succeeded. If sm is null the checks run against zero money.
-            if (result == OrderResult.OK && !sm.ServerTrySpend(FlourOrders.Price(kind, mask)))
-                result = OrderResult.CantAfford;
-            if (result == OrderResult.OK)
+            if (result == OrderResult.Ok && !sm.ServerTrySpend(FlourOrders.Price(kind, mask)))
+                result = OrderResult.NotEnoughMoney;
+            if (result == OrderResult.Ok)
                 van.ServerOrder(kind, FlourOrders.Sacks(mask), FlourOrders.Delay(mask));
             // Every result is broadcast, so a failed order still gives feedback on all clients.
             ResultRpc((int)result);
@@ -120,9 +120,9 @@ namespace Brasatro.Game.Stations
             var r = (OrderResult)result;
             Vector3 top = transform.position + Vector3.up * 1.6f;
             FloatingText.Show(top, FlourOrders.ResultText(r));
-            Audio.Sfx.Play(r == OrderResult.OK ? SfxId.Restock : SfxId.Confirm, top, 0.6f, 0.05f);
+            Audio.Sfx.Play(r == OrderResult.Ok ? SfxId.Ding : SfxId.ErrorBeep, top, 0.6f, 0.05f);
             _btnT = 0.25f;
-            if (r == OrderResult.OK) _paperT = 1.2f;
+            if (r == OrderResult.Ok) _paperT = 1.2f;
         }
 
         private void Update()
@@ -139,7 +139,7 @@ namespace Brasatro.Game.Stations
                 {
                     _pressAt.Remove(id);
                     // Letting go before HoldForTanker seconds orders plain flour.
-                    ServerOrder(FlourOrderKind.Normal); // let go early → plain flour
+                    ServerOrder(FlourOrderKind.Sacks); // let go early → plain flour
                 }
             }
             _btnT = Mathf.Max(0f, _btnT - Time.deltaTime);
@@ -166,7 +166,7 @@ namespace Brasatro.Game.Stations
         {
             if (level < 2) return Loc.T("> FLOUR\nfrom the Big Bakery on");
             string s = Loc.F("> FLOUR  ·  {0} $", money) + "\n[E] " +
-                       FlourOrders.Label(FlourOrderKind.Normal, mask);
+                       FlourOrders.Label(FlourOrderKind.Sacks, mask);
             if (level >= 3)
                 s += "\n" + Loc.T("[hold E]") + " " + FlourOrders.Label(FlourOrderKind.Tanker, mask);
             // The delivery status line is only added while the van is busy and the delivery card

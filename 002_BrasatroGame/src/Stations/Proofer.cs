@@ -12,7 +12,7 @@ using UnityEngine;
 namespace Brasatro.Game.Stations
 {
     // Proofing cabinet: "Put in to proof". It holds up to 4 doughs, or 8
-    // with the Third Proofer upgrade. The gauge shows how far the doughs
+    // with the Bigger proofer upgrade. The gauge shows how far the doughs
     // have proofed and turns red once one is over-proofed.
     public sealed class Proofer : Station
     {
@@ -137,7 +137,7 @@ namespace Brasatro.Game.Stations
             s = default;
             // Only the head of the queue is checked, so an over-proofed dough behind a fresh one
             // stays in.
-            if (_chamber.Count == 0 || _chamber.Slots[0].State != DoughState.OverProof) return false;
+            if (_chamber.Count == 0 || _chamber.Slots[0].State != DoughState.OverProofed) return false;
             bool ok = _chamber.TryTakeFirst(out s);
             if (ok) Sync(true);
             return ok;
@@ -146,7 +146,7 @@ namespace Brasatro.Game.Stations
         private void UpdateCapacity()
         {
             var sm = ShiftManager.Instance;
-            bool more = sm != null && Upgrades.Has(sm.OwnedUpgrades.Value, UpgradeId.ThirdProofer);
+            bool more = sm != null && Upgrades.Has(sm.OwnedUpgrades.Value, UpgradeId.SecondProofer);
             // If capacity drops to 4 while more doughs are inside, the chamber keeps them.
             _chamber.Capacity = more ? 8 : 4;
         }
@@ -189,7 +189,7 @@ namespace Brasatro.Game.Stations
         private void UsedRpc()
         {
             _openLeft = 0.6f;
-            Sfx.Play(SfxId.Open, transform.position + Vector3.up, 0.3f, 0.1f);
+            Sfx.Play(SfxId.Thud, transform.position + Vector3.up, 0.3f, 0.1f);
             Used?.Invoke();
         }
 
@@ -206,11 +206,11 @@ namespace Brasatro.Game.Stations
             Visuals();
             if (_status != null)
             {
-                // Precedence is Fault, then Done, then Busy, then Idle. Any over-proofed dough
-                // outranks ready ones.
-                _status.State = Over.Value ? MachineState.Fault
+                // Precedence is Broken, then Done, then Working, then Idle. Any over-proofed
+                // dough outranks ready ones.
+                _status.State = Over.Value ? MachineState.Broken
                     : ReadyCount.Value > 0 ? MachineState.Done
-                    : Count.Value > 0 ? MachineState.Busy : MachineState.Idle;
+                    : Count.Value > 0 ? MachineState.Working : MachineState.Idle;
                 _status.Progress = Mathf.Clamp01(Gauge.Value);
                 _status.Detail = Loc.F("{0}/{1} · ready {2}", Count.Value, Capacity, ReadyCount.Value);
             }

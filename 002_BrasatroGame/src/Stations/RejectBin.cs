@@ -48,7 +48,7 @@ namespace Brasatro.Game.Stations
         [Rpc(SendTo.Everyone)]
         private void BinnedRpc()
         {
-            Sfx.Play(SfxId.BinClose, transform.position + Vector3.up * 0.6f, 0.6f, 0.10f);
+            Sfx.Play(SfxId.Thud, transform.position + Vector3.up * 0.6f, 0.6f, 0.10f);
             // Resolved lazily on the first bin, and also works on clients where the RPC arrives.
             _anim ??= GetComponentInChildren<WasteBinAnim>();
             _anim?.Gulp();

@@ -115,7 +115,7 @@ namespace Brasatro.Game.Stations
         {
             // 1.7 m above the shelf, shared by the sound and the floating amount.
             Vector3 score = transform.position + Vector3.up * 1.7f;
-            Sfx.Play(SfxId.Sale, score);
+            Sfx.Play(SfxId.Ding, score);
             Game.UI.FloatingText.Show(score, ShopShelfRules.SaleLabel(money));
         }
     }

@@ -10,7 +10,7 @@ namespace Brasatro.Game.Stations
     public sealed class Sifter : Station
     {
         /// <summary>Client-side wave animation reads these (SifterAnim).</summary>
-        public readonly NetworkVariable<int> State = new NetworkVariable<int>((int)SifterState.Idle);
+        public readonly NetworkVariable<int> State = new NetworkVariable<int>((int)SifterState.Empty);
         public readonly NetworkVariable<float> Progress = new NetworkVariable<float>(0f);
 
         private readonly SifterRules _rules = new SifterRules();
@@ -34,8 +34,8 @@ namespace Brasatro.Game.Stations
         {
             switch (state)
             {
-                case SifterState.Sifting: return Crank;
-                case SifterState.Idle: return held == DoughState.RawFlour ? Load : null;
+                case SifterState.Loaded: return Crank;
+                case SifterState.Empty: return held == DoughState.Flour ? Load : null;
                 default: return held == null ? TakeSifted : StationHints.FreeHand;
             }
         }
@@ -56,7 +56,7 @@ namespace Brasatro.Game.Stations
             // kneading.
             _rules.Sift(dt * KneadProgress.Speed(_crankers.Count));
             // When sifting finishes, crankers are cleared so the next batch starts at 1x.
-            if (_rules.State != SifterState.Sifting) _crankers.Clear();
+            if (_rules.State != SifterState.Loaded) _crankers.Clear();
             Sync();
         }
 
@@ -66,7 +66,7 @@ namespace Brasatro.Game.Stations
             {
                 // Holding counts only while sifting, so holding on an idle or finished sifter
                 // registers nobody.
-                if (_rules.State == SifterState.Sifting) _crankers[hands.OwnerClientId] = Time.time;
+                if (_rules.State == SifterState.Loaded) _crankers[hands.OwnerClientId] = Time.time;
                 return;
             }
             if (_rules.State == SifterState.Done)
@@ -76,11 +76,11 @@ namespace Brasatro.Game.Stations
                 if (hands.ServerActiveItem == null && hands.ServerGive(DoughState.SiftedFlour, false))
                     _rules.TryTake();
             }
-            else if (_rules.State == SifterState.Idle)
+            else if (_rules.State == SifterState.Empty)
             {
                 var item = hands.ServerActiveItem;
-                if (item != null && item.IsDough && item.Dough.Value == DoughState.RawFlour
-                    && _rules.TryLoad(DoughState.RawFlour))
+                if (item != null && item.IsDough && item.Dough.Value == DoughState.Flour
+                    && _rules.TryLoad(DoughState.Flour))
                     hands.ServerDestroyActive();
             }
             Sync();

@@ -228,8 +228,8 @@ namespace Brasatro.Game.Stations
             {
                 // Empty takes precedence over filling; the filling state lasts 0.5 s after the
                 // last fill RPC.
-                _status.State = Portions <= 0 ? MachineState.Empty
-                    : (_filling > 0f ? MachineState.Cooking : MachineState.Idle);
+                _status.State = Portions <= 0 ? MachineState.NoFlour
+                    : (_filling > 0f ? MachineState.Working : MachineState.Idle);
                 _status.Progress = f;
                 _status.Detail = SiloTank.Detail(f);
             }

@@ -108,10 +108,10 @@ namespace Brasatro.Game.Stations
         public BuyResult ServerBuy(UpgradeId id)
         {
             var manager = ShiftManager.Instance;
-            if (manager == null) return BuyResult.NotReady;
+            if (manager == null) return BuyResult.WrongLevel;
             var result = manager.ServerTryBuy(id);
             // Rewards spawn only after ShiftManager accepts the buy.
-            if (result == BuyResult.OK) ServerApplyOwned();
+            if (result == BuyResult.Ok) ServerApplyOwned();
             return result;
         }
 
@@ -126,7 +126,7 @@ namespace Brasatro.Game.Stations
             // the field null, so a later call tries again.
             if (Upgrades.Has(owned, UpgradeId.SecondOven) && _secondOven == null)
                 _secondOven = SpawnAt(ovenPrefab, ovenPosition, ovenEuler);
-            if (Upgrades.Has(owned, UpgradeId.MotorRack) && _rack == null)
+            if (Upgrades.Has(owned, UpgradeId.RotaryOven) && _rack == null)
                 _rack = SpawnAt(rackPrefab, rackPosition, rackEuler);
         }
 

@@ -31,7 +31,7 @@ namespace Brasatro.Game.UI
         /// The language is part of the cache key so a language change redraws the app even when the
         /// numbers stay the same; -1 never matches a real value, which forces the first refresh.
         /// </summary>
-        private (int lvl, int money, int shifts, int mask, Language lang) _shown = (-1, -1, -1, -1, Language.Ro);
+        private (int lvl, int money, int shifts, int mask, Language lang) _shown = (-1, -1, -1, -1, Language.Romanian);
 
         /// <summary>Aplicatia, pentru statusul primit pe retea (legate / deconectat).</summary>
         public UtilajeApp App => _app;

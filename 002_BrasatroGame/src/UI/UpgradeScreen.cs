@@ -188,7 +188,7 @@ namespace Brasatro.Game.UI
             // visible.
             _error.transform.SetAsLastSibling();
             _pointer.SetAsLastSibling();
-            if (Application.isPlaying) Audio.Sfx.Play2D(SfxId.UiError, 0.8f);
+            if (Application.isPlaying) Audio.Sfx.Play2D(SfxId.ErrorBeep, 0.8f);
             if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(_errorOk.gameObject);
             _app.SetStatus(DoorsOs.NoMoney);
         }
@@ -204,10 +204,10 @@ namespace Brasatro.Game.UI
             // While the error or the busy cursor is up, clicks are ignored. This keeps repeated
             // clicks from sending duplicate buy requests during the 0.9 s busy window.
             if (ErrorShowing || Busy) return;
-            // With no state shown yet, the purchase is treated as Unowned and is dropped below.
+            // With no state shown yet, the purchase is treated as WrongLevel and is dropped below.
             // Only an Ok verdict reaches the terminal.
-            var verdict = _app.Shown != null ? _app.Shown.CanBuy(id) : BuyResult.Unowned;
-            if (verdict == BuyResult.NoMoney) { ShowError(); return; }   // fereastra de eroare, ca in site
+            var verdict = _app.Shown != null ? _app.Shown.CanBuy(id) : BuyResult.WrongLevel;
+            if (verdict == BuyResult.NotEnoughMoney) { ShowError(); return; }   // fereastra de eroare, ca in site
             if (verdict != BuyResult.Ok) return;
             if (_terminal != null) _terminal.RequestBuy(id);
             // The busy time runs on unscaled time, so the cursor still clears if the game's
@@ -241,10 +241,10 @@ namespace Brasatro.Game.UI
                 _pointer.anchoredPosition = p + new Vector2(_display.sizeDelta.x / 2f, -_display.sizeDelta.y / 2f);
             }
             bool busy = Busy;
-            // Styles ordered at or below Citrus98 swap the arrow for an hourglass. Newer styles
+            // Styles ordered at or below DoorsXP swap the arrow for an hourglass. Newer styles
             // keep the arrow and show a spinning ring instead. This relies on the OsStyle enum
             // being ordered.
-            bool flat = _theme.Style <= OsStyle.Citrus98;
+            bool flat = _theme.Style <= OsStyle.DoorsXP;
             _pointerImg.texture = busy && flat ? DoorsArt.Hourglass() : DoorsArt.Arrow();
             _busyRing.gameObject.SetActive(busy && !flat);
             // One full turn per second, clockwise.
@@ -294,16 +294,16 @@ namespace Brasatro.Game.UI
             Refresh();
         }
         /// <summary>
-        /// Each style has its own boot sound. Any style not listed uses OsBoot.
+        /// Each style has its own boot sound. Any style not listed uses Boot11.
         /// </summary>
         public static SfxId BootSound(OsStyle s)
         {
             switch (s)
             {
-                case OsStyle.Wianat95: return SfxId.AnyKey;
-                case OsStyle.Citrus98: return SfxId.Hardware;
-                case OsStyle.Bake: return SfxId.LiftMenu;
-                default: return SfxId.OsBoot;
+                case OsStyle.Doors98: return SfxId.Boot98;
+                case OsStyle.DoorsXP: return SfxId.BootXP;
+                case OsStyle.Doors7: return SfxId.Boot7;
+                default: return SfxId.Boot11;
             }
         }
         public void Close()
@@ -349,7 +349,7 @@ namespace Brasatro.Game.UI
             if (error) { _error.SetActive(true); _error.transform.SetAsLastSibling(); _pointer.SetAsLastSibling(); _app.SetStatus(DoorsOs.NoMoney); }
             if (busy)
             {
-                bool flat = _theme.Style <= OsStyle.Citrus98;
+                bool flat = _theme.Style <= OsStyle.DoorsXP;
                 _pointerImg.texture = flat ? DoorsArt.Hourglass() : DoorsArt.Arrow();
                 _busyRing.gameObject.SetActive(!flat);
                 _app.SetStatus(Loc.T("Installing equipment..."));

@@ -49,7 +49,7 @@ namespace Brasatro.Game.UI
             }
 
             // The second argument is true only while the shift has no result yet.
-            bool urgent = ShiftClock.Urgent(t, mgr.Result.Value == ShiftResult.None);
+            bool urgent = ShiftClock.Urgent(t, mgr.Result.Value == ShiftResult.InProgress);
             label.color = urgent
                 ? Color.Lerp(Normal, Urgent, 0.6f + 0.4f * Mathf.Sin(Time.time * 8f))
                 : Normal;

@@ -35,7 +35,7 @@ namespace Brasatro.Game.Voice
             {
                 if (_speaker) _speaker.SetUnderwater(v);
                 // A head going under is a splash at the head.
-                if (v) Brasatro.Game.Audio.Sfx.Play(Brasatro.Core.SfxId.HeadUnder,
+                if (v) Brasatro.Game.Audio.Sfx.Play(Brasatro.Core.SfxId.Splash,
                                                     motor.Avatar.HeadAnchor.position, 1f, 0f);
             };
 

@@ -28,15 +28,15 @@ namespace Brasatro.Game.World
             if (_mine.Count > 0) return;
 
             // Enough to look like a bakery running, not so many that the panel stops being legible.
-            Add("Conveyor oven", 1, MachineState.Running,            0.62f, "220 °C");
-            Add("Conveyor oven", 2, MachineState.Cooling,            0.90f, "265 °C");
-            Add("Line mixer",    1, MachineState.Running,            0.35f, "");
+            Add("Conveyor oven", 1, MachineState.Working,            0.62f, "220 °C");
+            Add("Conveyor oven", 2, MachineState.TooHot,             0.90f, "265 °C");
+            Add("Line mixer",    1, MachineState.Working,            0.35f, "");
             Add("Line mixer",    2, MachineState.Idle,               0f,    "");
-            Add("Divider",       0, MachineState.Fault,              0f,    LineTexts.FaultName(MachineState.Fault));
-            Add("Large silo",    1, MachineState.Running,            0.64f, SiloTank.Detail(0.64f));
-            Add("Large silo",    2, MachineState.LowResources,       0.03f, SiloTank.Detail(0.03f));
-            Add("Proofer",       0, MachineState.CoolingDown,        1f,    "");
-            Add("Packer",        0, MachineState.ConnectionMissing,  0.20f, "12 °C");
+            Add("Divider",       0, MachineState.Broken,             0f,    LineTexts.FaultName(MachineState.Broken));
+            Add("Large silo",    1, MachineState.Working,            0.64f, SiloTank.Detail(0.64f));
+            Add("Large silo",    2, MachineState.NoFlour,            0.03f, SiloTank.Detail(0.03f));
+            Add("Proofer",       0, MachineState.Done,               1f,    "");
+            Add("Packer",        0, MachineState.TooCold,            0.20f, "12 °C");
         }
 
         /// <summary>
@@ -52,10 +52,10 @@ namespace Brasatro.Game.World
 
         private void Update()
         {
-            // Running entries advance 0.05 per second and wrap at 1, so a bar loops every 20 s.
+            // Working entries advance 0.05 per second and wrap at 1, so a bar loops every 20 s.
             // Other states keep the progress they were given.
             foreach (var m in _mine)
-                if (m.State == MachineState.Running) m.Progress = Mathf.Repeat(m.Progress + Time.deltaTime * 0.05f, 1f);
+                if (m.State == MachineState.Working) m.Progress = Mathf.Repeat(m.Progress + Time.deltaTime * 0.05f, 1f);
         }
     }
 }
