@@ -448,15 +448,15 @@ namespace Brasatro.Game.Line
 
             var taken = new List<DoughState>();
             // Everything is taken out before anything is put back, so converted pieces are never
-            // matched again in the same pass; rare pieces are left where they are.
-            while (slots.ServerTakeWhere((s, rare) => from(s) && !rare, out var piece, out _))
+            // matched again in the same pass; reject pieces are left where they are.
+            while (slots.ServerTakeWhere((s, reject) => from(s) && !reject, out var piece, out _))
             {
                 taken.Add(piece);
             }
 
             foreach (DoughState s in taken)
             {
-                // Every piece goes back in as not rare.
+                // Every piece goes back in as not a reject.
                 slots.ServerPut(to(s), false);
             }
         }

@@ -91,7 +91,7 @@ namespace Brasatro.Game.Line
                 DoughState o = default;
                 // If the hands refuse the taken tray, a Kneaded tray is put back instead of the
                 // original state.
-                if (_rack.TryTake(ref o) && !hands.ServerGive(o))
+                if (_rack.TryTake(out o) && !hands.ServerGive(o))
                     _rack.Insert(DoughState.Kneaded);
             }
             else if (item.IsDough && _rack.Insert(item.Dough.Value))

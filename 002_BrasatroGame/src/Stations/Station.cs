@@ -33,7 +33,7 @@ namespace Brasatro.Game.Stations
         /// <summary>Hint for the activate prompt; held is the held dough state (null if empty).</summary>
         public abstract string Hint(PlayerHands hands, DoughState? held);
 
-        /// <summary>Server-side. Interpret hands.Held / taking items via the PlayerHands API.</summary>
+        /// <summary>Server-side. Interpret hands.ActiveItem / taking items via the PlayerHands API.</summary>
         public abstract void ServerUse(PlayerHands hands, bool held, float dt);
     }
 }
