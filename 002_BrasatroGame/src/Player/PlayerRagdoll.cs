@@ -34,7 +34,7 @@ namespace Brasatro.Game.Player
         public RagdollPhase Phase => _flow.Phase;
 
         private readonly NetworkVariable<byte> _phase = new(
-            (byte)RagdollPhase.Standing,
+            (byte)RagdollPhase.Animated,
             NetworkVariableReadPermission.Everyone,
             NetworkVariableWritePermission.Owner);
 
@@ -117,13 +117,13 @@ namespace Brasatro.Game.Player
         {
             // Does nothing if the body is already standing, so repeated cancels have no side
             // effects.
-            if (!ragdoll.IsDown && _flow.Phase == RagdollPhase.Standing) return;
+            if (!ragdoll.IsDown && _flow.Phase == RagdollPhase.Animated) return;
 
             ragdoll.CancelNow();
             _flow.Reset();
             SetControlsEnabled(true);
             // Non-owners reset only their local copy and leave the shared phase to the owner.
-            if (IsOwner && IsSpawned) _phase.Value = (byte)RagdollPhase.Standing;
+            if (IsOwner && IsSpawned) _phase.Value = (byte)RagdollPhase.Animated;
         }
 
         private void Update()
@@ -146,7 +146,7 @@ namespace Brasatro.Game.Player
             if (before == after) return;
 
             if (after == RagdollPhase.GettingUp) StartGettingUp();
-            else if (after == RagdollPhase.Standing) _phase.Value = (byte)RagdollPhase.Standing;
+            else if (after == RagdollPhase.Animated) _phase.Value = (byte)RagdollPhase.Animated;
         }
 
         /// <summary>
@@ -247,31 +247,6 @@ namespace Brasatro.Game.Player
             if (now == (byte)RagdollPhase.Down) ragdoll.Begin(Vector3.zero);
             else if (now == (byte)RagdollPhase.GettingUp) ragdoll.Recover();
             else ragdoll.CancelNow();
-        }
-    }
-
-    /// <summary>
-    /// Spawn-pad transforms the match places players on: the children of this
-    /// object.
-    /// </summary>
-    public sealed class SpawnPoints : MonoBehaviour
-    {
-        private static SpawnPoints _instance;
-
-        private void Awake() { _instance = this; }
-
-        /// <summary>A pad for this seat index, wrapping if there are more players
-        /// than pads. Null when no spawn points are configured.</summary>
-        public static Transform Get(int index)
-        {
-            // Looked up on demand in case Get runs before this object's Awake or after the cached
-            // instance was destroyed.
-            if (_instance == null) _instance = FindFirstObjectByType<SpawnPoints>();
-            if (_instance == null || _instance.transform.childCount == 0) return null;
-
-            // Seat numbers wrap over the pads, and a negative seat is folded positive first. With
-            // 5 pads, seat 7 gets pad 2 and seat -3 gets pad 3.
-            return _instance.transform.GetChild(Mathf.Abs(index) % _instance.transform.childCount);
         }
     }
 }
