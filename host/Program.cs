@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
 namespace Brasatro.Host
@@ -61,8 +62,30 @@ namespace Brasatro.Host
             {
                 case "wait" when parts.Length > 1: Wait(Number(parts[1])); break;
                 case "quit": Application.Quit(); break;
+                case "press" when parts.Length > 1: Hold(parts[1], 0f); break;
+                case "hold" when parts.Length > 2: Hold(parts[1], Number(parts[2])); break;
+                case "look" when parts.Length > 2: Look(Number(parts[1]), Number(parts[2])); break;
                 default: Console.WriteLine("? unknown command: " + line.Trim()); break;
             }
+        }
+
+        /// <summary>A key or mouse button down for the given seconds (at least one frame), then up for a frame.</summary>
+        static void Hold(string key, float seconds)
+        {
+            var b = Keyboard.current.TryGetChildControl(key) as ButtonControl ?? Mouse.current.TryGetChildControl(key) as ButtonControl;
+            if (b == null) { Console.WriteLine("? unknown key: " + key); return; }
+            b.Set(true);
+            Engine.Frame(Step);
+            Wait(seconds - Step);
+            b.Set(false);
+            Engine.Frame(Step);
+        }
+
+        /// <summary>The mouse moved by (dx, dy) over one frame.</summary>
+        static void Look(float dx, float dy)
+        {
+            Mouse.current.delta.Set(new Vector2(dx, dy));
+            Engine.Frame(Step);
         }
 
         static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
