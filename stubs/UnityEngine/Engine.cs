@@ -22,8 +22,6 @@ namespace UnityEngine
 
         /// <summary>Raised at the start of every frame, before any script runs (input devices update here).</summary>
         public static event Action FrameStarted;
-        /// <summary>Raised on every fixed step after FixedUpdate (the physics step).</summary>
-        public static event Action<float> FixedStep;
 
         public static bool QuitRequested { get; internal set; }
         public static int ExitCode { get; internal set; }
@@ -187,7 +185,7 @@ namespace UnityEngine
                 float keep = Time.deltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 foreach (var b in Running()) if (_enabled.Contains(b)) Send(b, "FixedUpdate");
-                FixedStep?.Invoke(Time.fixedDeltaTime);
+                Physics.Step(Time.fixedDeltaTime);
                 Time.deltaTime = keep;
             }
 

@@ -105,7 +105,8 @@ namespace UnityEngine
             foreach (var c in src._components)
             {
                 if (c is Transform || !c.IsAlive) continue;
-                var d = go.AddComponent(c.GetType());
+                // A component that RequireComponent already added is the copy's, not a second one.
+                var d = go._components.FirstOrDefault(x => x.GetType() == c.GetType() && !map.ContainsValue(x)) ?? go.AddComponent(c.GetType());
                 map[c] = d; pending.Add((c, d));
             }
             foreach (Transform child in src.transform) CloneTree(child.gameObject, t, map, pending);

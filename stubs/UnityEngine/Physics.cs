@@ -169,8 +169,6 @@ namespace UnityEngine
         static readonly HashSet<(Collider, Collider)> _ignored = new();
         static HashSet<(Collider, Collider)> _triggers = new(), _touching = new();
 
-        static Physics() { Engine.FixedStep += Step; }
-
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
         {
             if (ignore) { _ignored.Add((a, b)); _ignored.Add((b, a)); }
@@ -305,7 +303,7 @@ namespace UnityEngine
         }
 
         /// <summary>One fixed step: gravity and motion of non-kinematic bodies, then contacts and triggers.</summary>
-        static void Step(float dt)
+        internal static void Step(float dt)
         {
             var bodies = Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None);
             var colliders = All(AllLayers, QueryTriggerInteraction.Collide).ToArray();
