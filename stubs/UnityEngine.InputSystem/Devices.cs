@@ -11,8 +11,6 @@ namespace UnityEngine.InputSystem
     {
         public string name { get; internal set; }
         public InputDevice device { get; internal set; }
-        /// <summary>The binding path that names this control, eg "&lt;Keyboard&gt;/e".</summary>
-        public string path => "<" + device.name + ">/" + name;
         internal abstract void Update();
         internal abstract object Boxed { get; }
         internal abstract bool Actuated { get; }
@@ -74,6 +72,7 @@ namespace UnityEngine.InputSystem
         protected InputDevice(string name) { this.name = name; _devices.Add(this); }
 
         public string name { get; }
+        public string layout => name;
         public IEnumerable<InputControl> allControls => _controls.Values;
 
         protected T Add<T>(string control, T c) where T : InputControl

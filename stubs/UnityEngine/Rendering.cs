@@ -199,9 +199,25 @@ namespace UnityEngine
         public static SphericalHarmonicsL2 ambientProbe { get; set; }
     }
 
+    public enum ShadowQuality { Disable, HardOnly, All }
+
     public static class QualitySettings
     {
+        static int _level;
         public static int vSyncCount { get; set; }
+        public static int antiAliasing { get; set; }
+        public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
+        public static float shadowDistance { get; set; } = 150f;
+        public static int GetQualityLevel() => _level;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => _level = index;
+    }
+
+    /// <summary>Dynamic resolution: the render buffers' share of the screen size.</summary>
+    public static class ScalableBufferManager
+    {
+        public static float widthScaleFactor { get; private set; } = 1f;
+        public static float heightScaleFactor { get; private set; } = 1f;
+        public static void ResizeBuffers(float widthScale, float heightScale) { widthScaleFactor = widthScale; heightScaleFactor = heightScale; }
     }
 }
 

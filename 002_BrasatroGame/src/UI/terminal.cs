@@ -160,11 +160,11 @@ namespace Brasatro.Game.UI
                     filterMode = FilterMode.Point,
                     wrapMode = TextureWrapMode.Repeat
                 };
-                // Point filtering and repeat wrap keep the lines sharp when tiled; one pixel per
-                // unit gives a line every 4 units.
+                // Point filtering and repeat wrap keep the lines sharp when tiled; 100 pixels per
+                // unit, the canvas's own, give a line every 4 units.
                 t.SetPixels(new[] { Color.clear, Color.clear, new Color(0f, 0f, 0f, 0.14f), Color.clear });
                 t.Apply();
-                _lines = Sprite.Create(t, new Rect(0, 0, 1, 4), new Vector2(0.5f, 0.5f), 1f);
+                _lines = Sprite.Create(t, new Rect(0, 0, 1, 4), new Vector2(0.5f, 0.5f), 100f);
             }
 
             var overlay = new GameObject("Linii scanare", typeof(RectTransform), typeof(Image));

@@ -108,7 +108,6 @@ namespace Brasatro.Game.UI
             // Unity's own tint transition is off so it cannot fight the colors TerminalButtonFx
             // sets.
             b.transition = Selectable.Transition.None; // the effect is TerminalButtonFx: full green on hover/press
-            img.gameObject.AddComponent<TerminalButtonFx>();
             img.gameObject.AddComponent<UiClickSound>();
             // Signature terminal border, phosphor glow
             var outline = img.gameObject.AddComponent<Outline>();
@@ -121,6 +120,8 @@ namespace Brasatro.Game.UI
                 Text(img.transform, "Text", label, 34, Green, new Vector2(0.5f, 0.5f), Vector2.zero, size);
             else
                 LocText(img.transform, "Text", label, 34, Green, new Vector2(0.5f, 0.5f), Vector2.zero, size);
+            // Added after the label, so its Awake finds the label to darken.
+            img.gameObject.AddComponent<TerminalButtonFx>();
             return b;
         }
 
@@ -189,8 +190,8 @@ namespace Brasatro.Game.UI
             // The placeholder argument is a localization key, not shown text.
             Localize((TextMeshProUGUI)f.placeholder, placeholder);
             f.placeholder.color = new Color(0.36f, 0.94f, 0.35f, 0.4f);
-            // At most 12 characters can be typed.
-            f.characterLimit = 12;
+            // At most a player name's length can be typed.
+            f.characterLimit = PlayerNames.MaxLength;
             f.fontAsset = TMP_Settings.defaultFontAsset;
             return f;
         }
