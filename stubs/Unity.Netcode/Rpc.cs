@@ -1,0 +1,43 @@
+// Stand-in for the package (Netcode for GameObjects): RPC markers and parameters. An [Rpc] method is
+// an ordinary method here: calling it runs it at once in this process, and the sender is the local client.
+using System;
+
+namespace Unity.Netcode
+{
+    public enum SendTo { Server, NotServer, Owner, NotOwner, Everyone, SpecifiedInParams }
+    public enum RpcInvokePermission { Server, Owner, Everyone }
+    public enum RpcTargetUse { Temp, Persistent }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RpcAttribute : Attribute
+    {
+        public RpcAttribute(SendTo defaultTarget) { DefaultTarget = defaultTarget; }
+        public SendTo DefaultTarget { get; }
+        public RpcInvokePermission InvokePermission { get; set; } = RpcInvokePermission.Everyone;
+    }
+
+    /// <summary>Where an RPC goes; here it only names the clients.</summary>
+    public class BaseRpcTarget
+    {
+        internal BaseRpcTarget(ulong[] clientIds) { ClientIds = clientIds; }
+        internal ulong[] ClientIds { get; }
+    }
+
+    public sealed class RpcTarget
+    {
+        public BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new BaseRpcTarget(new[] { clientId });
+    }
+
+    public struct RpcReceiveParams
+    {
+        /// <summary>The call ran in this process, so the sender is the local client.</summary>
+        public ulong SenderClientId => NetworkManager.Singleton != null ? NetworkManager.Singleton.LocalClientId : 0;
+    }
+
+    public struct RpcParams
+    {
+        public RpcReceiveParams Receive;
+        internal BaseRpcTarget Target;
+        public static implicit operator RpcParams(BaseRpcTarget target) => new RpcParams { Target = target };
+    }
+}
