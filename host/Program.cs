@@ -61,6 +61,7 @@ namespace Brasatro.Host
             {
                 case "wait" when parts.Length > 1: Wait(Number(parts[1])); break;
                 case "quit": Application.Quit(); break;
+                case "session" when parts.Length > 1: NetScenes.Session(parts[1], parts.Length > 2 ? parts[2] : null); break;
                 default: Console.WriteLine("? unknown command: " + line.Trim()); break;
             }
         }

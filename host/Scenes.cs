@@ -12,11 +12,13 @@ namespace Brasatro.Host
         public static void Register()
         {
             SceneManager.Register(Menu, BuildMenu);
+            SceneManager.Register(NetScenes.Bakery, NetScenes.BuildBakery);
         }
 
         static void BuildMenu()
         {
             new GameObject("Main Camera");
+            NetScenes.AddToMenu();
         }
     }
 }

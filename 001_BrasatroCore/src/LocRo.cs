@@ -72,6 +72,8 @@ namespace Brasatro.Core
             {"Game over: the host left or the connection dropped", "Jocul s-a oprit: gazda a ieșit sau s-a pierdut legătura"},
             {"Couldn't reach the host. Check the IP.", "Nu s-a putut conecta la gazdă. Verifică IP-ul."},
             {"Port {0} is already in use", "Portul {0} e deja folosit"},
+            {"The game didn't start", "Jocul nu a pornit"},
+            {"Couldn't start the connection", "Nu s-a putut porni conexiunea"},
             {"Code: {0}", "Cod: {0}"},
             {"PAUSED", "PAUZĂ"},
             {"Resume", "Continuă"},

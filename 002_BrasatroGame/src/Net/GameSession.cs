@@ -92,7 +92,7 @@ namespace Brasatro.Game.Net
             nm.GetComponent<UnityTransport>()
               .SetConnectionData(true, SoloAddress, 0, SoloAddress);
             // Port 0 lets the system pick a free port, since no one else needs to know it.
-            if (!nm.StartHost()) throw new Exception("Jocul nu a pornit");
+            if (!nm.StartHost()) throw new Exception(Loc.T("The game didn't start"));
             LocalHostLabel = null;
             Begin();
             // Set after Begin, because Begin resets IsSolo to false.
@@ -132,7 +132,7 @@ namespace Brasatro.Game.Net
             // With 1000 ms per attempt and 10 attempts, an unreachable host is reported after
             // roughly 10 s.
             transport.MaxConnectAttempts = 10;
-            if (!nm.StartClient()) throw new Exception("Nu s-a putut porni conexiunea");
+            if (!nm.StartClient()) throw new Exception(Loc.T("Couldn't start the connection"));
             LocalHostLabel = null;
             Begin();
         }
