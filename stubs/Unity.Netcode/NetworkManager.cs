@@ -88,7 +88,7 @@ namespace Unity.Netcode
             _clients.Clear();
             LocalClient = null;
             LocalClientId = 0;
-            Transport.Shutdown();
+            Transport?.Shutdown();
         }
 
         public void DisconnectClient(ulong clientId)
@@ -144,7 +144,8 @@ namespace Unity.Netcode
         // A client loads the scene its server is in.
         static void Follow(string scene)
         {
-            if (UnityEngine.SceneManagement.SceneManager.IsRegistered(scene)) UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+            if (scene != SceneNow() && UnityEngine.SceneManagement.SceneManager.IsRegistered(scene))
+                UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
         }
 
         static string SceneNow() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
