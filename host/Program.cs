@@ -65,6 +65,7 @@ namespace Brasatro.Host
                 case "press" when parts.Length > 1: Hold(parts[1], 0f); break;
                 case "hold" when parts.Length > 2: Hold(parts[1], Number(parts[2])); break;
                 case "look" when parts.Length > 2: Look(Number(parts[1]), Number(parts[2])); break;
+                case "session" when parts.Length > 1: NetScenes.Session(parts[1], parts.Length > 2 ? parts[2] : null); break;
                 default: Console.WriteLine("? unknown command: " + line.Trim()); break;
             }
         }
