@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
 namespace Brasatro.Host
@@ -30,6 +29,8 @@ namespace Brasatro.Host
             Scenes.Register();
             SceneManager.LoadNow(firstScene);
             RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+            // The first frame (Start) comes before any input.
+            Engine.Frame(Step);
         }
 
         static void RunInitializers(RuntimeInitializeLoadType when)
@@ -62,33 +63,17 @@ namespace Brasatro.Host
             {
                 case "wait" when parts.Length > 1: Wait(Number(parts[1])); break;
                 case "quit": Application.Quit(); break;
-                case "press" when parts.Length > 1: Hold(parts[1], 0f); break;
-                case "hold" when parts.Length > 2: Hold(parts[1], Number(parts[2])); break;
-                case "look" when parts.Length > 2: Look(Number(parts[1]), Number(parts[2])); break;
+                case "press" when parts.Length > 1: HostInput.Hold(parts[1], 0f); break;
+                case "hold" when parts.Length > 2: HostInput.Hold(parts[1], Number(parts[2])); break;
+                case "look" when parts.Length > 2: HostInput.Look(Number(parts[1]), Number(parts[2])); break;
+                case "click" when parts.Length > 1: HostInput.Click(parts[1]); break;
+                case "type" when parts.Length > 2: HostInput.Type(parts[1], parts[2]); break;
+                case "screen": HostInput.PrintScreen(); break;
                 case "session" when parts.Length > 1: NetScenes.Session(parts[1], parts.Length > 2 ? parts[2] : null); break;
                 default: Console.WriteLine("? unknown command: " + line.Trim()); break;
             }
         }
 
-        /// <summary>A key or mouse button down for the given seconds (at least one frame), then up for a frame.</summary>
-        static void Hold(string key, float seconds)
-        {
-            var b = Keyboard.current.TryGetChildControl(key) as ButtonControl ?? Mouse.current.TryGetChildControl(key) as ButtonControl;
-            if (b == null) { Console.WriteLine("? unknown key: " + key); return; }
-            b.Set(true);
-            Engine.Frame(Step);
-            Wait(seconds - Step);
-            b.Set(false);
-            Engine.Frame(Step);
-        }
-
-        /// <summary>The mouse moved by (dx, dy) over one frame.</summary>
-        static void Look(float dx, float dy)
-        {
-            Mouse.current.delta.Set(new Vector2(dx, dy));
-            Engine.Frame(Step);
-        }
-
-        static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+        internal static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
     }
 }

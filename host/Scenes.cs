@@ -19,6 +19,7 @@ namespace Brasatro.Host
         {
             new GameObject("Main Camera");
             NetScenes.AddToMenu();
+            MenuScene.Build();
         }
     }
 }
