@@ -2,8 +2,8 @@
 // Bakery scene. Prefabs sit under an inactive "Prefabs" object, so only their copies come alive.
 using System;
 using System.Reflection;
-using Brasatro.Core;
 using Brasatro.Game.Net;
+using Brasatro.Game.UI;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;
@@ -27,29 +27,9 @@ namespace Brasatro.Host
             var player = Prefab("Player", typeof(NetworkObject));
             Set(new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>(), "playerPrefab", player.GetComponent<NetworkObject>());
             new GameObject("NetworkSceneSpawner").AddComponent<NetworkSceneSpawner>();
-        }
-
-        /// <summary>
-        /// Starts or leaves a session as the menu's buttons do: solo, lan [port], online,
-        /// join &lt;ip[:port]&gt;, code &lt;code&gt;, leave. Prints what came of it.
-        /// </summary>
-        public static async void Session(string what, string arg)
-        {
-            try
-            {
-                switch (what)
-                {
-                    case "solo": GameSession.HostSolo(); break;
-                    case "lan": GameSession.HostLocal(arg == null ? (ushort)7777 : ushort.Parse(arg)); break;
-                    case "online": Console.WriteLine("session code " + await GameSession.HostAsync()); return;
-                    case "join" when LocalAddress.TryParse(arg, out var host, out var port): GameSession.JoinLocal(host, port); break;
-                    case "code": await GameSession.JoinAsync(arg ?? ""); break;
-                    case "leave": GameSession.Leave(); break;
-                    default: Console.WriteLine("session: bad arguments"); return;
-                }
-                Console.WriteLine("session " + what + " ok, port " + NetworkManager.Singleton.GetComponent<UnityTransport>().BoundPort);
-            }
-            catch (Exception e) { Console.WriteLine("session failed: " + e.Message); }
+            var hud = UiFactory.Canvas("HUD").transform;
+            var code = UiFactory.Text(hud, "SessionCode", "", 26, UiFactory.Green, new Vector2(1f, 1f), new Vector2(-200, -40), new Vector2(360, 40));
+            Set(code.gameObject.AddComponent<SessionCodeLabel>(), "label", code);
         }
 
         static GameObject _prefabs;

@@ -69,7 +69,6 @@ namespace Brasatro.Host
                 case "click" when parts.Length > 1: HostInput.Click(parts[1]); break;
                 case "type" when parts.Length > 2: HostInput.Type(parts[1], parts[2]); break;
                 case "screen": HostInput.PrintScreen(); break;
-                case "session" when parts.Length > 1: NetScenes.Session(parts[1], parts.Length > 2 ? parts[2] : null); break;
                 default: Console.WriteLine("? unknown command: " + line.Trim()); break;
             }
         }

@@ -6,11 +6,11 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using Brasatro.Core;
 using Brasatro.Game.Net;
 using Brasatro.Game.Shift;
 using Brasatro.Host;
+using TMPro;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using UnityEngine;
@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Brasatro.Tests.Net
 {
-    /// <summary>The menu's ways into a game, through GameSession; the other side is the host program in a child process.</summary>
+    /// <summary>The menu's ways into a game; the other side is the host program in a child process.</summary>
     [Collection("Engine")]
     public sealed class SessionTests : IDisposable
     {
@@ -50,28 +50,32 @@ namespace Brasatro.Tests.Net
             var seen = new List<string>();
             Nm.OnClientConnectedCallback += id => seen.Add("+" + id);
             Nm.OnClientDisconnectCallback += id => seen.Add("-" + id);
-            GameSession.HostSolo();
+            Program.Execute("click soloButton");
             Program.Wait(0.1f);
             Assert.Equal("Bakery", Scene);
             Assert.True(Nm.LocalClient.PlayerObject != null);
 
-            Child("session join 127.0.0.1:" + Nm.GetComponent<UnityTransport>().BoundPort);
+            Child("click lanButton", "type ipInput 127.0.0.1:" + Nm.GetComponent<UnityTransport>().BoundPort, "click joinLocalButton");
             Until(() => seen.Contains("-1"));
             Assert.Equal(new[] { "+0", "+1", "-1" }, seen);
             Assert.Single(Nm.ConnectedClients);
         }
 
         [Fact]
-        public void LanHostShowsItsAddressAndASecondHostOnThePortFails()
+        public void LanHostShowsItsAddressOnTheHudAndABusyPortFails()
         {
+            var busy = new TcpListener(IPAddress.Any, 0);
+            busy.Start();
+            var taken = (ushort)((IPEndPoint)busy.LocalEndpoint).Port;
+            try { Assert.Equal("Port " + taken + " is already in use", Assert.ThrowsAny<Exception>(() => GameSession.HostLocal(taken)).Message); }
+            finally { busy.Stop(); }
+            Assert.False(Nm.IsListening);
+
             var port = FreePort();
             GameSession.HostLocal(port);
             Program.Wait(0.1f);
             Assert.Equal("Bakery", Scene);
-            Assert.Matches(@"^IP: \d+\.\d+\.\d+\.\d+:" + port + "$", GameSession.LocalHostLabel);
-
-            Child("session lan " + port);
-            Assert.Equal("session failed: Port " + port + " is already in use", ChildLine("session"));
+            Assert.Matches(@"^IP: \d+\.\d+\.\d+\.\d+:" + port + "$", Text("SessionCode"));
         }
 
         [Fact]
@@ -80,71 +84,84 @@ namespace Brasatro.Tests.Net
             var port = FreePort();
             GameSession.HostLocal(port);
             Program.Wait(0.1f);
-            Child("session join 127.0.0.1:" + port);
+            Child("click lanButton", "type ipInput 127.0.0.1:" + port, "click joinLocalButton");
             Until(() => Nm.ConnectedClients.Count == 2);
             Program.Wait(0.1f);
             Assert.True(Nm.ConnectedClients.Values.All(c => c.PlayerObject != null));
         }
 
         [Fact]
-        public void JoiningAnAddressNobodyListensOnReturnsToTheMenuAfterTenSeconds()
+        public void ABadIpConnectsNowhereAndAnAbsentHostSendsTheMenuBackAfterTenSeconds()
         {
-            GameSession.JoinLocal("127.0.0.1", FreePort());
-            Program.Wait(9f);
-            Assert.Null(GameSession.LastEndMessage);
-            Program.Wait(1.5f);
-            Assert.Equal(GameSession.ConnectFailedMessage, GameSession.LastEndMessage);
+            Program.Execute("click lanButton");
+            Program.Execute("type ipInput 192.168.1");
+            Program.Execute("click joinLocalButton");
+            Assert.Equal("Bad IP. Example: 192.168.1.5", Text("status"));
             Assert.False(Nm.IsListening);
-            Assert.Equal("Menu", Scene);
+
+            Program.Execute("type ipInput 127.0.0.1:" + FreePort());
+            Program.Execute("click joinLocalButton");
+            Program.Wait(9f);
+            Assert.Equal("Connecting to 127.0.0.1...", Text("status"));
+            Program.Wait(1.5f);
+            Assert.Equal(GameSession.ConnectFailedMessage, Text("status"));
+            Assert.False(Nm.IsListening);
         }
 
         [Fact]
-        public async Task OnlineHostShowsACodeThatAnotherProcessJoinsAndAnUnknownCodeFails()
+        public void OnlineHostShowsACodeThatAnotherProcessJoinsAndAnUnknownCodeFails()
         {
-            var unknown = await Assert.ThrowsAnyAsync<Exception>(() => GameSession.JoinAsync("NOSUCH"));
-            Assert.Equal("Couldn't join: Session not found", Loc.F("Couldn't join: {0}", unknown.Message));
+            Program.Execute("click internetButton");
+            Program.Execute("type codeInput NOSUCH");
+            Program.Execute("click joinButton");
+            Assert.Equal("Couldn't join: Session not found", Text("status"));
             Assert.False(Nm.IsListening);
 
-            var code = await GameSession.HostAsync();
+            Program.Execute("click hostButton");
             Program.Wait(0.1f);
             Assert.Equal("Bakery", Scene);
-            Assert.Matches("^[A-Z0-9]{6}$", code);
-            Child("session code " + code.ToLowerInvariant());
+            var code = Text("SessionCode");
+            Assert.Matches("^Code: [A-Z0-9]{6}$", code);
+            Child("click internetButton", "type codeInput " + code.Substring(6).ToLowerInvariant(), "click joinButton");
             Until(() => Nm.ConnectedClients.Count == 2);
         }
 
         [Fact]
         public void TheClientGoesBackToTheMenuWhenTheHostQuitsAndLeavingShowsNoMessage()
         {
-            var port = FreePort();
-            Child("session lan " + port);
-            ChildLine("session");
-            GameSession.JoinLocal("127.0.0.1", port);
+            Child("click internetButton", "click hostButton", "wait 0.1", "screen");
+            var code = ChildLine("Code: ").Substring(6);
+            Program.Execute("click internetButton");
+            Program.Execute("type codeInput " + code);
+            Program.Execute("click joinButton");
             Until(() => Nm.IsConnectedClient && Scene == "Bakery");
 
             _child.StandardInput.WriteLine("quit");
-            Until(() => GameSession.LastEndMessage != null);
+            Until(() => Scene == "Menu");
             Program.Wait(0.1f);
-            Assert.Equal(GameSession.HostLeftMessage, GameSession.LastEndMessage);
-            Assert.Equal("Menu", Scene);
+            Assert.Equal(GameSession.HostLeftMessage, Text("status"));
 
-            GameSession.HostSolo();
+            Program.Execute("click soloButton");
             Program.Wait(0.1f);
             GameSession.Leave();
             Program.Wait(0.1f);
-            Assert.Null(GameSession.LastEndMessage);
             Assert.Equal("Menu", Scene);
+            Assert.Equal("", Text("status"));
             Assert.False(Nm.IsListening);
         }
 
         [Fact]
-        public void NewGameWipesTheSaveAndTheNextGameStartsAtLevelOne()
+        public void NewGameWipesTheSaveOrSaysThereWasNone()
         {
-            Assert.False(ProgressStore.DeleteSave());
+            Program.Execute("click newGameButton");
+            Program.Execute("click newGameConfirmButton");
+            Assert.Equal("There was no saved progress.", Text("status"));
+
             ProgressStore.Save(new BakeryProgress { level = 2 });
-            Assert.Equal(2, ProgressStore.Load().Level);
             Assert.Equal("Bakery", GameSession.StartScene());   // BakeryBig isn't in the build
-            Assert.True(ProgressStore.DeleteSave());
+            Program.Execute("click newGameButton");
+            Program.Execute("click newGameConfirmButton");
+            Assert.Equal("Progress wiped. The next game starts from shift 1.", Text("status"));
             Assert.Equal(1, ProgressStore.Load().Level);
         }
 
@@ -166,8 +183,10 @@ namespace Brasatro.Tests.Net
             return port;
         }
 
-        /// <summary>Starts the host program in another process with a first command.</summary>
-        void Child(string command)
+        static string Text(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
+
+        /// <summary>Starts the host program in another process with its first commands.</summary>
+        void Child(params string[] commands)
         {
             var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Brasatro.Host.dll"))
             { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
@@ -175,7 +194,7 @@ namespace Brasatro.Tests.Net
             _child = Process.Start(info);
             _child.OutputDataReceived += (_, e) => { if (e.Data != null) lock (_childOut) _childOut.Add(e.Data); };
             _child.BeginOutputReadLine();
-            _child.StandardInput.WriteLine(command);
+            foreach (var c in commands) _child.StandardInput.WriteLine(c);
         }
 
         string ChildLine(string prefix)
