@@ -119,7 +119,7 @@ namespace Unity.Netcode
                         _clients[e.ClientId] = new NetworkClient { ClientId = e.ClientId };
                         OnClientConnectedCallback?.Invoke(e.ClientId);
                         if (_clients.ContainsKey(e.ClientId))
-                            SceneManager.Raise(SceneEventType.SynchronizeComplete, e.ClientId, SceneNow());
+                            SceneManager.Raise(SceneEventType.SynchronizeComplete, e.ClientId);
                         break;
                     case UnityTransport.EventKind.Left:
                         Drop(e.ClientId);

@@ -13,7 +13,6 @@ namespace Unity.Netcode
     {
         public SceneEventType SceneEventType;
         public ulong ClientId;
-        public string SceneName;
     }
 
     public sealed class NetworkSceneManager
@@ -43,10 +42,10 @@ namespace Unity.Netcode
             if (scene.name != _loading) return;
             _loading = null;
             foreach (var o in _nm.Spawned.Where(o => !o.DestroyWithScene)) o.gameObject.SetScene(scene);
-            foreach (var id in _nm.ConnectedClientsIds.ToArray()) Raise(SceneEventType.LoadComplete, id, scene.name);
+            foreach (var id in _nm.ConnectedClientsIds.ToArray()) Raise(SceneEventType.LoadComplete, id);
         }
 
-        internal void Raise(SceneEventType type, ulong clientId, string sceneName) =>
-            OnSceneEvent?.Invoke(new SceneEvent { SceneEventType = type, ClientId = clientId, SceneName = sceneName });
+        internal void Raise(SceneEventType type, ulong clientId) =>
+            OnSceneEvent?.Invoke(new SceneEvent { SceneEventType = type, ClientId = clientId });
     }
 }

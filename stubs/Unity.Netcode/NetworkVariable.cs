@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Unity.Netcode
 {
-    public enum NetworkVariableReadPermission { Everyone, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
     public enum NetworkVariableWritePermission { Server, Owner }
 
     public class NetworkVariable<T>
@@ -17,13 +17,8 @@ namespace Unity.Netcode
             NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone,
             NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
         {
-            _value = value;
-            ReadPerm = readPerm;
-            WritePerm = writePerm;
+            _value = value;   // one process: nobody else reads or writes, so the permissions change nothing
         }
-
-        public NetworkVariableReadPermission ReadPerm { get; }
-        public NetworkVariableWritePermission WritePerm { get; }
 
         /// <summary>Called with (previous, current) when the value changes.</summary>
         public OnValueChangedDelegate OnValueChanged;

@@ -4,28 +4,24 @@ using System;
 
 namespace Unity.Netcode
 {
-    public enum SendTo { Server, NotServer, Owner, NotOwner, Everyone, SpecifiedInParams }
-    public enum RpcInvokePermission { Server, Owner, Everyone }
-    public enum RpcTargetUse { Temp, Persistent }
+    public enum SendTo { Server, NotServer, NotOwner, Everyone, SpecifiedInParams }
+    public enum RpcInvokePermission { Everyone, Owner }
+    public enum RpcTargetUse { Temp }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RpcAttribute : Attribute
     {
         public RpcAttribute(SendTo defaultTarget) { DefaultTarget = defaultTarget; }
         public SendTo DefaultTarget { get; }
-        public RpcInvokePermission InvokePermission { get; set; } = RpcInvokePermission.Everyone;
+        public RpcInvokePermission InvokePermission { get; set; }
     }
 
-    /// <summary>Where an RPC goes; here it only names the clients.</summary>
-    public class BaseRpcTarget
-    {
-        internal BaseRpcTarget(ulong[] clientIds) { ClientIds = clientIds; }
-        internal ulong[] ClientIds { get; }
-    }
+    /// <summary>Where an RPC goes; here every RPC runs in this process, so it holds nothing.</summary>
+    public class BaseRpcTarget { }
 
     public sealed class RpcTarget
     {
-        public BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new BaseRpcTarget(new[] { clientId });
+        public BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new BaseRpcTarget();
     }
 
     public struct RpcReceiveParams
@@ -37,7 +33,6 @@ namespace Unity.Netcode
     public struct RpcParams
     {
         public RpcReceiveParams Receive;
-        internal BaseRpcTarget Target;
-        public static implicit operator RpcParams(BaseRpcTarget target) => new RpcParams { Target = target };
+        public static implicit operator RpcParams(BaseRpcTarget target) => new RpcParams();
     }
 }
