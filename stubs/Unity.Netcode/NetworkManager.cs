@@ -66,6 +66,7 @@ namespace Unity.Netcode
             IsServer = IsHost = IsClient = IsListening = IsConnectedClient = true;
             LocalClientId = ServerClientId;
             _clients[ServerClientId] = LocalClient = new NetworkClient { ClientId = ServerClientId };
+            SpawnSceneObjects();
             OnClientConnectedCallback?.Invoke(ServerClientId);
             return true;
         }
@@ -128,6 +129,7 @@ namespace Unity.Netcode
                         LocalClientId = LocalClient.ClientId = e.ClientId;
                         _clients[e.ClientId] = LocalClient;
                         IsConnectedClient = true;
+                        SpawnSceneObjects();
                         Follow(e.Text);
                         OnClientConnectedCallback?.Invoke(e.ClientId);
                         break;
@@ -150,8 +152,17 @@ namespace Unity.Netcode
 
         static string SceneNow() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
+        // The objects placed in the scene spawn with it.
+        void SpawnSceneObjects()
+        {
+            foreach (var o in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None))
+                if (!o.IsSpawned && o.gameObject.scene == UnityEngine.SceneManagement.SceneManager.GetActiveScene())
+                    o.SpawnHere(this, ServerClientId, false, true);
+        }
+
         void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
+            if (IsConnectedClient) SpawnSceneObjects();
             if (!IsServer) return;
             Transport.HostScene = scene.name;
             SceneManager.SceneLoaded(scene);

@@ -25,6 +25,12 @@ namespace Unity.Netcode
             var nm = NetworkManager.Singleton;
             if (nm == null || !nm.IsServer) throw new InvalidOperationException("Only the server can spawn network objects");
             if (IsSpawned) throw new InvalidOperationException("Object is already spawned");
+            SpawnHere(nm, owner, player, destroyWithScene);
+        }
+
+        /// <summary>Spawns in this process; objects placed in a scene spawn so on every side.</summary>
+        internal void SpawnHere(NetworkManager nm, ulong owner, bool player, bool destroyWithScene)
+        {
             OwnerClientId = owner;
             IsPlayerObject = player;
             DestroyWithScene = destroyWithScene;
