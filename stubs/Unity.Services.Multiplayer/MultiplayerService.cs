@@ -70,6 +70,8 @@ namespace Unity.Services.Multiplayer
                 }
                 Directory.CreateDirectory(Root);
                 File.WriteAllText(session.File, port + " " + session.Id);
+                // The session ends when its host's program does.
+                Application.quitting += () => File.Delete(session.File);
                 return session;
             });
 

@@ -39,6 +39,8 @@ namespace Brasatro.Tests.Net
             GameSession.Leave();
             Engine.Reset();
             if (_child != null && !_child.HasExited) _child.Kill();
+            _child?.WaitForExit();
+            Directory.Delete(_data, true);
         }
 
         static NetworkManager Nm => NetworkManager.Singleton;
