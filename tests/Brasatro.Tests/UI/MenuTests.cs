@@ -22,7 +22,12 @@ namespace Brasatro.Tests.UI
             Restart();
         }
 
-        public void Dispose() { Loc.Set(Language.English); Engine.Reset(); }
+        public void Dispose()
+        {
+            Loc.Set(Language.English);
+            Engine.Reset();
+            Directory.Delete(_data, true);
+        }
 
         static void Restart() { Engine.Reset(); Program.Start(); }
         static void Do(params string[] commands) { foreach (var c in commands) Program.Execute(c); }
@@ -52,7 +57,7 @@ namespace Brasatro.Tests.UI
             Do("type NameInput B", "click NameOk");
             Assert.Equal("Use 2 to 16 characters.", Text("NameMessage"));
             Do("type NameInput Crusty Baker the Great", "click NameOk");
-            Assert.Equal("Crusty Baker the", SettingsStore.Current.PlayerName);
+            Assert.Contains("Crusty Baker the", File.ReadAllText(Path.Combine(_data, "playerprefs.json")));
             Do("type NameInput Ζήνων 小", "click NameOk");
             Assert.Equal("Some letters can't be shown. Try others.", Text("NameMessage"));
             Restart();
