@@ -147,6 +147,16 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
+        internal ContactPoint contact;
+        public int contactCount => 1;
+        /// <summary>The one contact of a box meeting a box: where they touch, normal out of the other.</summary>
+        public ContactPoint GetContact(int index) => contact;
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
     }
 
     public struct RaycastHit
@@ -333,8 +343,10 @@ namespace UnityEngine
                         if (!_touching.Contains((c, hit)))
                         {
                             var other = hit.attachedRigidbody;
-                            Engine.SendAll(c, "OnCollisionEnter", new Collision { collider = hit, rigidbody = other, relativeVelocity = before - (other != null ? other.linearVelocity : Vector3.zero) });
-                            Engine.SendAll(hit, "OnCollisionEnter", new Collision { collider = c, rigidbody = rb, relativeVelocity = (other != null ? other.linearVelocity : Vector3.zero) - before });
+                            var normal = Vector3.zero; normal[axis] = -Mathf.Sign(step[axis]);
+                            var point = hit.bounds.ClosestPoint(c.bounds.center);
+                            Engine.SendAll(c, "OnCollisionEnter", new Collision { collider = hit, rigidbody = other, relativeVelocity = before - (other != null ? other.linearVelocity : Vector3.zero), contact = new ContactPoint { point = point, normal = normal } });
+                            Engine.SendAll(hit, "OnCollisionEnter", new Collision { collider = c, rigidbody = rb, relativeVelocity = (other != null ? other.linearVelocity : Vector3.zero) - before, contact = new ContactPoint { point = point, normal = -normal } });
                         }
                         break;
                     }

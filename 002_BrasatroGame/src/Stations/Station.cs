@@ -11,14 +11,16 @@ namespace Brasatro.Game.Stations
     /// What the key does (start kneading, grab a tray, act on the held item) is up
     /// to the station. State lives in NetworkVariables on the subclass.
     ///
-    /// Contract: <see cref="Hint"/> runs on every client for its nearest station;
-    /// <see cref="ServerUse"/> runs only on the server once per key-down.
+    /// Contract: <see cref="Hint"/> runs on every client for the station it looks at;
+    /// <see cref="ServerUse"/> runs only on the server: once with held=false when the use key
+    /// goes down, and, on a <see cref="WantsHold"/> station, with held=true every frame while
+    /// the key stays down. Nothing is sent on release.
     /// </summary>
     public abstract class Station : NetworkBehaviour
     {
-        /// <summary>true: hold the use key while <see cref="ServerUse"/> keeps being
-        /// called with held=true (dt per frame). false: one call per tap with held=false.
-        /// Either way a final ServerUse(held=false) fires when the key is released.</summary>
+        /// <summary>true: after the press, holding the use key keeps calling <see cref="ServerUse"/>
+        /// with held=true (dt per frame); the station times out a hold that stops being reported.
+        /// false: one call per tap with held=false.</summary>
         public virtual bool WantsHold => false;
 
         /// <summary>True if this station accepts a water jug placed on its counter.</summary>
