@@ -185,7 +185,7 @@ namespace Brasatro.Game.Player
             {
                 var b = c.bounds;
                 var center = b.center - item.transform.position + rest + Vector3.up * 0.01f;
-                foreach (var other in Physics.OverlapBox(center, b.extents * PlaceRules.FreeShrink, rot, ~0, QueryTriggerInteraction.Ignore))
+                foreach (var other in Physics.OverlapBox(center, b.extents * PlaceRules.FreeShrink, Quaternion.identity, ~0, QueryTriggerInteraction.Ignore))
                     if (!other.transform.IsChildOf(item.transform) && !other.transform.IsChildOf(transform)) return false;
             }
             return true;

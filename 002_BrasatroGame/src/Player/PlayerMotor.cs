@@ -102,7 +102,7 @@ namespace Brasatro.Game.Player
 
             var move = input.Move;
             var wish = transform.right * move.x + transform.forward * move.y;
-            if (wish.sqrMagnitude > 1f) wish.Normalize();
+            if (wish.sqrMagnitude > 1f) wish = wish.normalized;
             bool sprint = input.SprintHeld && !Crouching && (SpeedScale >= 1f || SprintWhenSlowed);
             float speed = (Crouching ? CrouchSpeed : sprint ? SprintSpeed : WalkSpeed) * SpeedScale;
             var planar = wish * speed;
