@@ -27,6 +27,7 @@ namespace Brasatro.Host
             var player = Prefab("Player", typeof(NetworkObject));
             Set(new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>(), "playerPrefab", player.GetComponent<NetworkObject>());
             new GameObject("NetworkSceneSpawner").AddComponent<NetworkSceneSpawner>();
+            PlayerScene.Build();
         }
 
         /// <summary>

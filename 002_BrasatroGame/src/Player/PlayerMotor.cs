@@ -112,9 +112,9 @@ namespace Brasatro.Game.Player
             Swimming = !Climbing && WaterVolume.IsUnderwater(feet + Vector3.up * 0.9f);
             if (Climbing)
             {
-                // Forward climbs, back goes down; the ladder holds the baker up.
+                // Forward climbs instead of walking on; back goes down; the ladder holds the baker up.
                 _vy = move.y * SwimRules.ClimbSpeed;
-                planar *= 0.5f;
+                if (move.y > 0f) planar = transform.right * (move.x * speed);
             }
             else if (Swimming)
             {

@@ -1,0 +1,119 @@
+// The baker's part of the Bakery scene, standing in for the player prefab, the item prefabs and the
+// level's floor, work table and spawn pads (no art: boxes, and named objects where a script looks one up).
+using Brasatro.Game.Items;
+using Brasatro.Game.Net;
+using Brasatro.Game.Player;
+using Brasatro.Game.Stations;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace Brasatro.Host
+{
+    public static class PlayerScene
+    {
+        /// <summary>The work table AutoPlay looks up by name; its top is at <see cref="TableTop"/>.</summary>
+        public const string Table = "Masa de lucru (decor)";
+        public const float TableTop = 0.9f;
+        public static readonly Vector3 TablePosition = new Vector3(4f, 0f, 3f);
+        public static readonly Vector3 SinkPosition = new Vector3(-4f, 0f, 3f);
+
+        /// <summary>Gives the scene's PlayerSpawner the player prefab, adds the item prefabs (a jug and a
+        /// tray spawned on the table), a sink, the floor, the table and the spawn pads.</summary>
+        public static void Build()
+        {
+            Set(Object.FindFirstObjectByType<PlayerSpawner>(), "playerPrefab", Player());
+
+            var registry = new GameObject("Obiecte").AddComponent<ItemRegistry>();
+            Set(registry, "doughPrefab", Item("Aluat", NetworkItem.Kind.Dough, new Vector3(0.4f, 0.1f, 0.15f)));
+            var jug = Item("Cana", NetworkItem.Kind.Jug, new Vector3(0.15f, 0.25f, 0.15f));
+            var tray = Item("Tava", NetworkItem.Kind.Tray, new Vector3(0.6f, 0.04f, 0.4f));
+            tray.gameObject.AddComponent<ProductSlots>();
+            var sceneSpawner = Object.FindFirstObjectByType<NetworkSceneSpawner>();
+            foreach (var (item, x) in new[] { (jug, -0.5f), (tray, 0.3f) })
+                sceneSpawner.Entries.Add(new NetworkSceneSpawner.Entry
+                { prefab = item.GetComponent<NetworkObject>(), position = TablePosition + new Vector3(x, TableTop, 0f) });
+
+            var sink = NetScenes.Prefab("Chiuveta");
+            sink.AddComponent<NetworkObject>();
+            sink.AddComponent<BoxCollider>().center = Vector3.up * 0.5f;
+            sink.AddComponent<Sink>();
+            sceneSpawner.Entries.Add(new NetworkSceneSpawner.Entry { prefab = sink.GetComponent<NetworkObject>(), position = SinkPosition });
+
+            Box("Podea", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
+            Box(Table, TablePosition + Vector3.up * (TableTop / 2f), new Vector3(1.6f, TableTop, 0.8f));
+
+            var pads = new GameObject("SpawnPoints").AddComponent<SpawnPoints>();
+            for (int i = 0; i < 4; i++)
+                new GameObject("Start " + (i + 1)).transform.SetParent(pads.transform, false);
+            for (int i = 0; i < 4; i++)
+                pads.transform.GetChild(i).position = new Vector3(i * 1.5f - 2.25f, 0f, 0f);
+        }
+
+        /// <summary>The player: controller, movement, hands, input and name on the root, the camera
+        /// at the eyes and the body with its anchors.</summary>
+        static NetworkObject Player()
+        {
+            var root = NetScenes.Prefab("Brutar");
+            var net = root.AddComponent<NetworkObject>();
+            var cc = root.AddComponent<CharacterController>();
+            cc.center = new Vector3(0f, 0.9f, 0f);
+            cc.height = 1.8f;
+            cc.radius = 0.3f;
+            var input = root.AddComponent<PlayerInputReader>();
+            var motor = root.AddComponent<PlayerMotor>();
+            var hands = root.AddComponent<PlayerHands>();
+            //TMP root.AddComponent<PlayerName>();
+
+            var cam = Child(root.transform, "Camera", new Vector3(0f, 1.65f, 0f)).AddComponent<Camera>();
+            var body = Child(root.transform, "Corp", Vector3.zero).AddComponent<BakerAvatar>();
+            Set(body, "headAnchor", Child(body.transform, "Cap", new Vector3(0f, 1.6f, 0f)).transform);
+            Set(body, "handAnchor", Child(body.transform, "Mana", new Vector3(0.3f, 1.1f, 0.3f)).transform);
+            Set(body, "mouth", Child(body.transform, "Gura", new Vector3(0f, 1.5f, 0.12f)).transform);
+            Set(body, "bodyRenderers", new Renderer[0]);
+
+            Set(motor, "input", input);
+            Set(motor, "playerCamera", cam);
+            Set(motor, "avatar", body);
+            Set(hands, "input", input);
+            Set(hands, "motor", motor);
+            Set(hands, "ghostMaterial", new Material(Shader.Find("Ghost")) { name = "Fantoma" });
+            return net;
+        }
+
+        /// <summary>An item: a box collider resting on the pivot and one mesh to draw.</summary>
+        static NetworkItem Item(string name, NetworkItem.Kind kind, Vector3 size)
+        {
+            var go = NetScenes.Prefab(name);
+            go.AddComponent<NetworkObject>();
+            go.AddComponent<Rigidbody>();
+            var box = go.AddComponent<BoxCollider>();
+            box.center = Vector3.up * (size.y / 2f);
+            box.size = size;
+            var item = go.AddComponent<NetworkItem>();
+            Set(item, "kind", kind);
+            var model = Child(go.transform, "Model", box.center);
+            model.transform.localScale = size;
+            model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
+            model.AddComponent<MeshRenderer>();
+            return item;
+        }
+
+        static GameObject Box(string name, Vector3 center, Vector3 size)
+        {
+            var go = new GameObject(name);
+            go.transform.position = center;
+            go.AddComponent<BoxCollider>().size = size;
+            return go;
+        }
+
+        static GameObject Child(Transform parent, string name, Vector3 localPosition)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = localPosition;
+            return go;
+        }
+
+        static void Set(object target, string field, object value) => NetScenes.Set(target, field, value);
+    }
+}

@@ -1,0 +1,30 @@
+using Brasatro.Game.Net;
+using Brasatro.Game.Player;
+using Brasatro.Host;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace Brasatro.Tests.Player
+{
+    /// <summary>"Play solo" from the menu, as the player starts it, and the baker it gives.</summary>
+    static class Solo
+    {
+        public static NetworkObject Start()
+        {
+            Engine.Reset();
+            System.Environment.SetEnvironmentVariable("BRASATRO_DATA", System.IO.Directory.CreateTempSubdirectory("brasatro-player").FullName);
+            Program.Start();
+            GameSession.HostSolo();
+            Program.Wait(0.2f);
+            return NetworkManager.Singleton.LocalClient.PlayerObject;
+        }
+
+        /// <summary>Stands the baker here facing +z, looking <paramref name="down"/> degrees below level.</summary>
+        public static void Stand(NetworkObject me, Vector3 at, float down)
+        {
+            me.GetComponent<PlayerMotor>().TeleportTo(at, Quaternion.identity);
+            Program.Execute("look 0 " + (-down * 10f).ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Program.Wait(0.05f);
+        }
+    }
+}
