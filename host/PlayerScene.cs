@@ -62,7 +62,7 @@ namespace Brasatro.Host
             var input = root.AddComponent<PlayerInputReader>();
             var motor = root.AddComponent<PlayerMotor>();
             var hands = root.AddComponent<PlayerHands>();
-            //TMP root.AddComponent<PlayerName>();
+            root.AddComponent<PlayerName>();
 
             var cam = Child(root.transform, "Camera", new Vector3(0f, 1.65f, 0f)).AddComponent<Camera>();
             var body = Child(root.transform, "Corp", Vector3.zero).AddComponent<BakerAvatar>();

@@ -30,12 +30,16 @@ namespace Brasatro.Game.Player
             if (IsOwner) SubmitRpc(Override ?? SettingsStore.Current.PlayerName);
             else
             {
-                var go = new GameObject("Nume", typeof(TextMeshPro));
-                go.transform.SetParent(transform, false);
-                go.transform.localPosition = Vector3.up * TagHeight;
-                Tag = go.GetComponent<TextMeshPro>();
+                // A small world-space canvas over the head carries the tag.
+                var canvas = new GameObject("Nume", typeof(RectTransform), typeof(Canvas));
+                canvas.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+                canvas.transform.SetParent(transform, false);
+                canvas.transform.localPosition = Vector3.up * TagHeight;
+                canvas.transform.localScale = Vector3.one * 0.01f;
+                var label = new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI));
+                label.transform.SetParent(canvas.transform, false);
+                Tag = label.GetComponent<TextMeshProUGUI>();
                 Tag.alignment = TextAlignmentOptions.Center;
-                Tag.fontSize = 3f;
                 Tag.text = Name.Value.ToString();
             }
         }
@@ -59,7 +63,7 @@ namespace Brasatro.Game.Player
         {
             var cam = Camera.main;
             if (Tag != null && cam != null)
-                Tag.transform.rotation = Quaternion.LookRotation(Tag.transform.position - cam.transform.position);
+                Tag.transform.parent.rotation = Quaternion.LookRotation(Tag.transform.position - cam.transform.position);
         }
     }
 }

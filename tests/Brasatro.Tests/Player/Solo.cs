@@ -1,5 +1,6 @@
 using Brasatro.Game.Net;
 using Brasatro.Game.Player;
+using Brasatro.Game.UI;
 using Brasatro.Host;
 using Unity.Netcode;
 using UnityEngine;
@@ -9,11 +10,12 @@ namespace Brasatro.Tests.Player
     /// <summary>"Play solo" from the menu, as the player starts it, and the baker it gives.</summary>
     static class Solo
     {
-        public static NetworkObject Start()
+        public static NetworkObject Start(string name = null)
         {
             Engine.Reset();
             System.Environment.SetEnvironmentVariable("BRASATRO_DATA", System.IO.Directory.CreateTempSubdirectory("brasatro-player").FullName);
             Program.Start();
+            if (name != null) SettingsStore.Edit(s => s.PlayerName = name);
             GameSession.HostSolo();
             Program.Wait(0.2f);
             return NetworkManager.Singleton.LocalClient.PlayerObject;
