@@ -40,12 +40,10 @@ namespace Brasatro.Game.Player
         private readonly Inventory<NetworkItem> _inventory = new Inventory<NetworkItem>();
         private PlaceGhost _ghost;
         private Station _holding;
+        private Station _station;
+        private NetworkItem _lookedItem;
         private float _throwHeld;
 
-        /// <summary>The station looked at, or null.</summary>
-        public Station LookedStation { get; private set; }
-        /// <summary>The loose item looked at, or null.</summary>
-        public NetworkItem LookedItem { get; private set; }
         /// <summary>The prompt for what is looked at, or null.</summary>
         public string Hint { get; private set; }
 
@@ -118,18 +116,18 @@ namespace Brasatro.Game.Player
             }
 
             var eye = motor.PlayerCamera.transform;
-            LookedStation = null;
-            LookedItem = null;
+            _station = null;
+            _lookedItem = null;
             bool hit = Physics.Raycast(eye.position, eye.forward, out var look, Reach, ~0, QueryTriggerInteraction.Ignore);
             if (hit)
             {
-                LookedStation = look.collider.GetComponentInParent<Station>();
-                LookedItem = look.collider.GetComponentInParent<NetworkItem>();
+                _station = look.collider.GetComponentInParent<Station>();
+                _lookedItem = look.collider.GetComponentInParent<NetworkItem>();
             }
 
             var active = ActiveItem;
             DoughState? heldDough = active != null && active.IsDough ? active.Dough.Value : (DoughState?)null;
-            string hint = LookedStation != null ? LookedStation.Hint(this, heldDough) : null;
+            string hint = _station != null ? _station.Hint(this, heldDough) : null;
 
             // Put down with Q where the ghost shows it fits.
             bool canPlace = active != null && hit && Placeable(active, look);
@@ -149,14 +147,14 @@ namespace Brasatro.Game.Player
             if (input.InteractPressed)
             {
                 _holding = null;
-                if (LookedStation != null)
+                if (_station != null)
                 {
-                    RequestUse(LookedStation);
-                    if (LookedStation.WantsHold) _holding = LookedStation;
+                    RequestUse(_station);
+                    if (_station.WantsHold) _holding = _station;
                 }
-                else if (LookedItem != null) RequestPickUp(LookedItem);
+                else if (_lookedItem != null) RequestPickUp(_lookedItem);
             }
-            else if (input.InteractHeld && _holding != null && _holding == LookedStation) RequestHold(_holding);
+            else if (input.InteractHeld && _holding != null && _holding == _station) RequestHold(_holding);
             else _holding = null;
 
             // Throw on release; a tap throws nothing, a longer hold throws harder.
@@ -270,7 +268,7 @@ namespace Brasatro.Game.Player
 
         /// <summary>Server: take a loose item into a free slot. False when someone else has it or
         /// the hands are full.</summary>
-        public bool ServerHold(NetworkItem item)
+        private bool ServerHold(NetworkItem item)
         {
             if (item == null || !item.IsSpawned || Held.TryGetHolder(item, out _)) return false;
             _inventory.Select(ActiveSlot.Value);

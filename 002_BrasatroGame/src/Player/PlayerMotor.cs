@@ -38,7 +38,6 @@ namespace Brasatro.Game.Player
         public float SpeedScale { get; set; } = 1f;
         /// <summary>Whether sprint still works while <see cref="SpeedScale"/> slows the baker.</summary>
         public bool SprintWhenSlowed { get; set; }
-        public bool Crouching { get; private set; }
         public bool Swimming { get; private set; }
         public bool Climbing { get; private set; }
 
@@ -89,8 +88,8 @@ namespace Brasatro.Game.Player
             _pitch = Mathf.Clamp(_pitch - look.y, -85f, 85f);
             transform.rotation = Quaternion.Euler(0f, _yaw, 0f);
 
-            Crouching = input.CrouchHeld;
-            _cc.height = Crouching ? CrouchHeight : StandHeight;
+            bool crouching = input.CrouchHeld;
+            _cc.height = crouching ? CrouchHeight : StandHeight;
             _cc.center = new Vector3(0f, _cc.height * 0.5f, 0f);
             if (playerCamera != null)
             {
@@ -103,8 +102,8 @@ namespace Brasatro.Game.Player
             var move = input.Move;
             var wish = transform.right * move.x + transform.forward * move.y;
             if (wish.sqrMagnitude > 1f) wish = wish.normalized;
-            bool sprint = input.SprintHeld && !Crouching && (SpeedScale >= 1f || SprintWhenSlowed);
-            float speed = (Crouching ? CrouchSpeed : sprint ? SprintSpeed : WalkSpeed) * SpeedScale;
+            bool sprint = input.SprintHeld && !crouching && (SpeedScale >= 1f || SprintWhenSlowed);
+            float speed = (crouching ? CrouchSpeed : sprint ? SprintSpeed : WalkSpeed) * SpeedScale;
             var planar = wish * speed;
 
             var feet = transform.position;

@@ -60,7 +60,7 @@ namespace Brasatro.Tests.Player
             float soft = jug.GetComponent<Rigidbody>().linearVelocity.magnitude;
             Assert.Null(Hands.ActiveItem);
             Program.Wait(2f);
-            Hands.ServerHold(jug);
+            Hands.RequestPickUp(jug);
             Program.Execute("hold f 1");
             Assert.True(jug.GetComponent<Rigidbody>().linearVelocity.magnitude > soft + 3f);
         }
@@ -70,7 +70,7 @@ namespace Brasatro.Tests.Player
         {
             // The sink: with the empty jug in hand it offers to fill it, and a press does.
             var jug = Jug;
-            Hands.ServerHold(jug);
+            Hands.RequestPickUp(jug);
             Solo.Stand(_me, PlayerScene.SinkPosition + new Vector3(0f, 0f, -1f), 30f);
             Assert.Equal(StationHints.FillJug + PlaceRules.HintSuffix, Hands.Hint);
             Program.Execute("press e");
@@ -109,6 +109,48 @@ namespace Brasatro.Tests.Player
             var falling = ItemRegistry.ServerSpawnDough(DoughState.Kneaded, placed.transform.position + Vector3.up * 2f);
             Program.Wait(1f);
             Assert.False(placed.IsPlaced);
+        }
+
+        [Fact]
+        public void FullHandsTakeNothingOneItemHasOneHolderAndALeaverDropsAll()
+        {
+            for (int i = 0; i < Inventory<NetworkItem>.Slots; i++) Assert.True(Hands.ServerGive(DoughState.Flour));
+            Assert.False(Hands.HasFreeSlot);
+            Assert.False(Hands.ServerGive(DoughState.Flour));
+
+            // Another baker can't take what this one holds; the host's id 0 isn't "nobody".
+            var other = Object.Instantiate(_me);
+            other.SpawnAsPlayerObject(5);
+            var otherHands = other.GetComponent<PlayerHands>();
+            Program.Execute("press 1");
+            var mine = Hands.ActiveItem;
+            otherHands.RequestPickUp(mine);
+            Assert.Null(otherHands.ActiveItem);
+            Assert.Equal(0ul, mine.HolderId.Value);
+
+            var jug = Jug;
+            Assert.False(jug.IsHeld);
+            otherHands.RequestPickUp(jug);
+            Assert.Equal(5ul, jug.HolderId.Value);
+            other.Despawn();
+            Assert.False(jug.IsHeld);
+            Assert.Null(PlayerHands.ForClient(5));
+        }
+
+        [Fact]
+        public void ATrayInHandTakesLooseDoughAndScattersItWhenThrown()
+        {
+            var tray = Object.FindObjectsByType<NetworkItem>(FindObjectsSortMode.None).First(i => i.IsTray);
+            Hands.RequestPickUp(tray);
+            var lump = ItemRegistry.ServerSpawnDough(DoughState.Kneaded, new Vector3(0f, 0f, 3f));
+            Hands.RequestPickUp(lump);
+            Assert.Equal(1, tray.Contents.Count);
+            Assert.Equal(tray, Hands.ActiveItem);
+
+            Program.Execute("hold f 0.5");
+            Program.Wait(0.1f);
+            Assert.Equal(0, tray.Contents.Count);
+            Assert.Single(Object.FindObjectsByType<NetworkItem>(FindObjectsSortMode.None), i => i.IsDough && i.Dough.Value == DoughState.Kneaded);
         }
     }
 }
