@@ -24,8 +24,7 @@ namespace Brasatro.Host
         public static void BuildBakery()
         {
             new GameObject("Main Camera");
-            var player = Prefab("Player", typeof(NetworkObject));
-            Set(new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>(), "playerPrefab", player.GetComponent<NetworkObject>());
+            Set(new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>(), "playerPrefab", PlayerScene.Player());
             new GameObject("NetworkSceneSpawner").AddComponent<NetworkSceneSpawner>();
             var hud = UiFactory.Canvas("HUD").transform;
             var code = UiFactory.Text(hud, "SessionCode", "", 26, UiFactory.Green, new Vector2(1f, 1f), new Vector2(-200, -40), new Vector2(360, 40));

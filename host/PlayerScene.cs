@@ -17,12 +17,10 @@ namespace Brasatro.Host
         public static readonly Vector3 TablePosition = new Vector3(4f, 0f, 3f);
         public static readonly Vector3 SinkPosition = new Vector3(-4f, 0f, 3f);
 
-        /// <summary>Gives the scene's PlayerSpawner the player prefab, adds the item prefabs (a jug and a
-        /// tray spawned on the table), a sink, the floor, the table and the spawn pads.</summary>
+        /// <summary>Adds the item prefabs (a jug and a tray spawned on the table), a sink, the floor,
+        /// the table and the spawn pads.</summary>
         public static void Build()
         {
-            Set(Object.FindFirstObjectByType<PlayerSpawner>(), "playerPrefab", Player());
-
             var registry = new GameObject("Obiecte").AddComponent<ItemRegistry>();
             Set(registry, "doughPrefab", Item("Aluat", NetworkItem.Kind.Dough, new Vector3(0.4f, 0.1f, 0.15f)));
             var jug = Item("Cana", NetworkItem.Kind.Jug, new Vector3(0.15f, 0.25f, 0.15f));
@@ -44,14 +42,12 @@ namespace Brasatro.Host
 
             var pads = new GameObject("SpawnPoints").AddComponent<SpawnPoints>();
             for (int i = 0; i < 4; i++)
-                new GameObject("Start " + (i + 1)).transform.SetParent(pads.transform, false);
-            for (int i = 0; i < 4; i++)
-                pads.transform.GetChild(i).position = new Vector3(i * 1.5f - 2.25f, 0f, 0f);
+                Child(pads.transform, "Start " + (i + 1), new Vector3(i * 1.5f - 2.25f, 0f, 0f));
         }
 
         /// <summary>The player: controller, movement, hands, input and name on the root, the camera
         /// at the eyes and the body with its anchors.</summary>
-        static NetworkObject Player()
+        public static NetworkObject Player()
         {
             var root = NetScenes.Prefab("Brutar");
             var net = root.AddComponent<NetworkObject>();
