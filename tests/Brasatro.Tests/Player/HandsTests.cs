@@ -152,5 +152,17 @@ namespace Brasatro.Tests.Player
             Assert.Equal(0, tray.Contents.Count);
             Assert.Single(Object.FindObjectsByType<NetworkItem>(FindObjectsSortMode.None), i => i.IsDough && i.Dough.Value == DoughState.Kneaded);
         }
+
+        [Fact]
+        public void LooseDoughPastTheLimitIsCulledOldestFirst()
+        {
+            var first = ItemRegistry.ServerSpawnDough(DoughState.Dough, new Vector3(0f, 0.5f, 8f));
+            Program.Wait(1f);
+            for (int i = 0; i < ItemLimits.MaxLooseDough; i++)
+                ItemRegistry.ServerSpawnDough(DoughState.Dough, new Vector3(i % 6 - 3f, 0.5f, 10f + i / 6));
+            Program.Wait(0.1f);
+            Assert.True(first == null);
+            Assert.Equal(ItemLimits.MaxLooseDough, Object.FindObjectsByType<NetworkItem>(FindObjectsSortMode.None).Count(i => i.IsDough));
+        }
     }
 }
