@@ -130,12 +130,11 @@ namespace Brasatro.Game.Player
             string hint = _station != null ? _station.Hint(this, heldDough) : null;
 
             // Put down with Q where the ghost shows it fits.
-            bool canPlace = active != null && hit && Placeable(active, look);
-            if (canPlace)
+            if (active != null && hit && Placeable(active, look))
             {
                 var rot = Quaternion.Euler(0f, transform.eulerAngles.y, 0f);
                 var rest = PlaceMath.RestPosition(active, look.point, rot);
-                bool free = Free(active, rest, rot);
+                bool free = Free(active, rest);
                 ShowGhost(active, rest, rot, free);
                 if (free) hint = hint == null ? PlaceRules.Hint : hint + PlaceRules.HintSuffix;
                 if (free && input.PlacePressed) RequestPlace(look.point, transform.eulerAngles.y);
@@ -177,7 +176,7 @@ namespace Brasatro.Game.Player
         }
 
         /// <summary>Nothing solid where the item would stand (its box, a little shrunk).</summary>
-        private bool Free(NetworkItem item, Vector3 rest, Quaternion rot)
+        private bool Free(NetworkItem item, Vector3 rest)
         {
             foreach (var c in item.GetComponentsInChildren<Collider>(true))
             {
