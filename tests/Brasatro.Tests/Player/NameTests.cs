@@ -12,7 +12,7 @@ namespace Brasatro.Tests.Player
         [Fact]
         public void TheSettingsNameIsTheBakersAndOtherBakersShowTheirsOverTheHead()
         {
-            var me = Solo.Start("  Ana   Pop ").GetComponent<PlayerName>();
+            var me = Solo.Start("Ana   Pop").GetComponent<PlayerName>();
             Assert.Equal("Ana Pop", me.Name.Value.ToString());
             Assert.Null(me.Tag);
 

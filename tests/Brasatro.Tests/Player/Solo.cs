@@ -1,6 +1,4 @@
-using Brasatro.Game.Net;
 using Brasatro.Game.Player;
-using Brasatro.Game.UI;
 using Brasatro.Host;
 using Unity.Netcode;
 using UnityEngine;
@@ -15,8 +13,8 @@ namespace Brasatro.Tests.Player
             Engine.Reset();
             System.Environment.SetEnvironmentVariable("BRASATRO_DATA", System.IO.Directory.CreateTempSubdirectory("brasatro-player").FullName);
             Program.Start();
-            if (name != null) SettingsStore.Edit(s => s.PlayerName = name);
-            GameSession.HostSolo();
+            if (name != null) { Program.Execute("type NameInput " + name); Program.Execute("click NameOk"); }
+            Program.Execute("click soloButton");
             Program.Wait(0.2f);
             return NetworkManager.Singleton.LocalClient.PlayerObject;
         }
