@@ -59,6 +59,7 @@ namespace Brasatro.Host
             var motor = root.AddComponent<PlayerMotor>();
             var hands = root.AddComponent<PlayerHands>();
             root.AddComponent<PlayerName>();
+            root.AddComponent<Brasatro.Game.Audio.Footsteps>();
 
             var cam = Child(root.transform, "Camera", new Vector3(0f, 1.65f, 0f)).AddComponent<Camera>();
             var body = Child(root.transform, "Corp", Vector3.zero).AddComponent<BakerAvatar>();
