@@ -14,7 +14,6 @@ namespace UnityEngine
         public static bool isBatchMode => Environment.GetCommandLineArgs().Contains("-batchmode");
         public static int targetFrameRate { get; set; } = -1;
         public static string version => "0.1";
-        public static bool runInBackground { get; set; }
 
         /// <summary>From BRASATRO_DATA, or a folder in the user's home.</summary>
         public static string persistentDataPath
@@ -71,10 +70,6 @@ namespace UnityEngine
 
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, out var i) ? i : defaultValue;
-        public static void SetInt(string key, int value) => Values[key] = value.ToString();
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
 
         public static void Save()
         {

@@ -19,12 +19,6 @@ namespace UnityEngine
             System.Array.Copy(data, 0, _data, offsetSamples * channels, System.Math.Min(data.Length, _data.Length - offsetSamples * channels));
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            System.Array.Copy(_data, offsetSamples * channels, data, 0, System.Math.Min(data.Length, _data.Length - offsetSamples * channels));
-            return true;
-        }
     }
 
     public class AudioSource : Behaviour
@@ -38,7 +32,6 @@ namespace UnityEngine
 
         public void Play() { isPlaying = clip != null; time = 0f; }
         public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip c, float volumeScale = 1f) { }
 
         private void Update()
         {
@@ -64,8 +57,5 @@ namespace UnityEngine
         public static bool pause { get; set; }
     }
 
-    public class AudioLowPassFilter : Behaviour
-    {
-        public float cutoffFrequency { get; set; } = 5000f;
-    }
+    public class AudioLowPassFilter : Behaviour { }
 }

@@ -14,11 +14,8 @@ namespace UnityEngine
         public static Color clear => new(0, 0, 0, 0);
         public static Color red => new(1, 0, 0, 1);
         public static Color green => new(0, 1, 0, 1);
-        public static Color blue => new(0, 0, 1, 1);
         public static Color yellow => new(1, 0.92156863f, 0.015686275f, 1);
         public static Color cyan => new(0, 1, 1, 1);
-        public static Color gray => new(0.5f, 0.5f, 0.5f, 1);
-        public static Color grey => gray;
 
         public static Color Lerp(Color x, Color y, float t)
         {
@@ -53,7 +50,6 @@ namespace UnityEngine
     {
         static System.Random _rng = new();
 
-        public static void InitState(int seed) => _rng = new System.Random(seed);
         public static float value => (float)_rng.NextDouble();
         /// <summary>Min and max both inclusive, as the engine's float overload.</summary>
         public static float Range(float min, float max) => min + (float)_rng.NextDouble() * (max - min);
@@ -68,6 +64,5 @@ namespace UnityEngine
                 return v;
             }
         }
-        public static Vector2 insideUnitCircle { get { var v = insideUnitSphere; return new Vector2(v.x, v.y); } }
     }
 }

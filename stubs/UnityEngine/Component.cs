@@ -16,7 +16,6 @@ namespace UnityEngine
         public Transform transform => _go?.transform;
         public override string name { get => _go?.name; set { if (_go != null) _go.name = value; } }
         public string tag { get => _go.tag; set => _go.tag = value; }
-        public bool CompareTag(string t) => _go.CompareTag(t);
 
         public T GetComponent<T>() => _go.GetComponent<T>();
         public Component GetComponent(Type t) => _go.GetComponent(t);
@@ -59,9 +58,6 @@ namespace UnityEngine
             c.Step();   // runs to its first yield at once, as in the engine
             return c;
         }
-
-        public void StopCoroutine(Coroutine c) { if (c != null) { c.Stop(); _coroutines.Remove(c); } }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in _coroutines.ToArray()) if (c.Root == routine) StopCoroutine(c); }
 
         public void StopAllCoroutines()
         {

@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => System.Console.WriteLine(message);
         public static void LogWarning(object message) => System.Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => System.Console.Error.WriteLine("Error: " + message);
         public static void LogException(System.Exception e) => System.Console.Error.WriteLine("Exception: " + e);
     }
 }

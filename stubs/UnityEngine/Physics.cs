@@ -108,8 +108,6 @@ namespace UnityEngine
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
         }
-
-        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime + Physics.gravity * Time.deltaTime); return isGrounded; }
     }
 
     public class Rigidbody : Component
@@ -120,9 +118,7 @@ namespace UnityEngine
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public bool IsSleeping() => linearVelocity.sqrMagnitude < 1e-6f;
         public void Sleep() { linearVelocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
         public void MovePosition(Vector3 p) => transform.position = p;
         public void MoveRotation(Quaternion r) => transform.rotation = r;
 
@@ -148,7 +144,6 @@ namespace UnityEngine
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
         internal ContactPoint contact;
-        public int contactCount => 1;
         /// <summary>The one contact of a box meeting a box: where they touch, normal out of the other.</summary>
         public ContactPoint GetContact(int index) => contact;
     }
@@ -301,9 +296,6 @@ namespace UnityEngine
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers,
             QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
             Fill(OverlapSphere(position, radius, layerMask, q), results);
-
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            OverlapSphere(position, radius, layerMask, q).Length > 0;
 
         static int Fill<T>(T[] found, T[] results)
         {

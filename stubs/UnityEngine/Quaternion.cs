@@ -161,8 +161,6 @@ namespace UnityEngine
         public Vector3 GetPosition() => _t;
 
         public Vector3 MultiplyPoint3x4(Vector3 p) => _t + _r * Vector3.Scale(_s, p);
-        public Vector3 MultiplyPoint(Vector3 p) => MultiplyPoint3x4(p);
-        public Vector3 MultiplyVector(Vector3 v) => _r * Vector3.Scale(_s, v);
 
         public Matrix4x4 inverse
         {

@@ -30,7 +30,6 @@ namespace UnityEngine
         readonly Dictionary<int, float> _weights = new();
         public Mesh sharedMesh { get; set; }
         public void SetBlendShapeWeight(int index, float weight) => _weights[index] = weight;
-        public float GetBlendShapeWeight(int index) => _weights.TryGetValue(index, out var w) ? w : 0f;
     }
 
     public class MeshFilter : Component
@@ -67,10 +66,7 @@ namespace UnityEngine
         public void SetColor(string n, Color c) => _colors[n] = c;
         public float GetFloat(string n) => _floats.TryGetValue(n, out var f) ? f : 0f;
         public void SetFloat(string n, float f) => _floats[n] = f;
-        public bool HasProperty(string n) => _colors.ContainsKey(n) || _floats.ContainsKey(n);
-        public void EnableKeyword(string k) => _keywords.Add(k);
         public void DisableKeyword(string k) => _keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => _keywords.Contains(k);
     }
 
     public sealed class MaterialPropertyBlock
@@ -119,9 +115,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipChain = true)
         { this.width = width; this.height = height; _pixels = new Color[width * height]; }
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public void SetPixel(int x, int y, Color c) => _pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
-        public Color[] GetPixels() => (Color[])_pixels.Clone();
         public void Apply() { }
     }
 
@@ -143,9 +136,6 @@ namespace UnityEngine
         public Vector3 max => center + extents;
         public bool Contains(Vector3 p) =>
             p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
-        public bool Intersects(Bounds b) =>
-            min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
-        public void Encapsulate(Bounds b) { var lo = Vector3.Min(min, b.min); var hi = Vector3.Max(max, b.max); center = (lo + hi) * 0.5f; size = hi - lo; }
         public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
     }
 
