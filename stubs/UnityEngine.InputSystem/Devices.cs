@@ -27,9 +27,7 @@ namespace UnityEngine.InputSystem
     {
         bool _next, _now, _before;
 
-        public bool isPressed => _now;
         public bool wasPressedThisFrame => _now && !_before;
-        public bool wasReleasedThisFrame => !_now && _before;
         public override float ReadValue() => _now ? 1f : 0f;
         internal override bool Actuated => _now;
 
@@ -113,13 +111,10 @@ namespace UnityEngine.InputSystem
                 "backslash", "comma", "period", "slash",
             }).ToArray();
 
-        readonly KeyControl[] _keys;
-
-        Keyboard() : base("Keyboard") { _keys = KeyNames.Select(k => Add(k, new KeyControl())).ToArray(); }
+        Keyboard() : base("Keyboard") { foreach (var k in KeyNames) Add(k, new KeyControl()); }
 
         public static Keyboard current { get; } = new Keyboard();
 
-        public IReadOnlyList<KeyControl> allKeys => _keys;
         public KeyControl this[string key] => TryGetChildControl(key) as KeyControl;
     }
 

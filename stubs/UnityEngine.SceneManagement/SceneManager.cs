@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
         static int _next;
         internal readonly int handle;
         public string name { get; }
-        public bool isLoaded => handle != 0;
         public bool IsValid() => handle != 0;
 
         internal Scene(string name) { this.name = name; handle = ++_next; }
