@@ -53,7 +53,6 @@ namespace TMPro
 
         public TMP_Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
-        public RectTransform textViewport { get; set; }
         public int characterLimit { get; set; }
         public OnChangeEvent onValueChanged { get; } = new();
         public SubmitEvent onEndEdit { get; } = new();
@@ -99,7 +98,6 @@ namespace TMPro
             text.transform.SetParent(area.transform, false);
             var f = root.GetComponent<TMP_InputField>();
             f.targetGraphic = root.GetComponent<Image>();
-            f.textViewport = (RectTransform)area.transform;
             f.textComponent = text;
             f.placeholder = placeholder;
             return root;

@@ -14,8 +14,6 @@ namespace Unity.Netcode
         public NetworkObject NetworkObject => _networkObject != null ? _networkObject : _networkObject = GetComponentInParent<NetworkObject>(true);
 
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
-        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-        public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
         public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
         public ulong OwnerClientId => NetworkObject != null ? NetworkObject.OwnerClientId : 0;

@@ -27,8 +27,6 @@ namespace Unity.Netcode
 
         public NetworkSceneManager SceneManager { get; private set; }
         public bool IsServer { get; private set; }
-        public bool IsHost { get; private set; }
-        public bool IsClient { get; private set; }
         public bool IsListening { get; private set; }
         public bool IsConnectedClient { get; private set; }
         public ulong LocalClientId { get; private set; }
@@ -63,7 +61,7 @@ namespace Unity.Netcode
         public bool StartHost()
         {
             if (IsListening || !Transport.StartServer(SceneNow())) return false;
-            IsServer = IsHost = IsClient = IsListening = IsConnectedClient = true;
+            IsServer = IsListening = IsConnectedClient = true;
             LocalClientId = ServerClientId;
             _clients[ServerClientId] = LocalClient = new NetworkClient { ClientId = ServerClientId };
             SpawnSceneObjects();
@@ -75,7 +73,7 @@ namespace Unity.Netcode
         public bool StartClient()
         {
             if (IsListening || !Transport.StartClient()) return false;
-            IsClient = IsListening = true;
+            IsListening = true;
             LocalClientId = 0;
             LocalClient = new NetworkClient();
             return true;
@@ -85,7 +83,7 @@ namespace Unity.Netcode
         {
             if (!IsListening) return;
             foreach (var o in Spawned) { o.Unspawn(); Destroy(o.gameObject); }
-            IsServer = IsHost = IsClient = IsListening = IsConnectedClient = false;
+            IsServer = IsListening = IsConnectedClient = false;
             _clients.Clear();
             LocalClient = null;
             LocalClientId = 0;

@@ -11,7 +11,6 @@ namespace Unity.Netcode
         public ulong NetworkObjectId { get; private set; }
         public ulong OwnerClientId { get; private set; }
         public bool IsSpawned { get; private set; }
-        public bool IsPlayerObject { get; private set; }
         public bool DestroyWithScene { get; private set; }
 
         public bool IsOwner => IsSpawned && NetworkManager.Singleton != null && OwnerClientId == NetworkManager.Singleton.LocalClientId;
@@ -32,7 +31,6 @@ namespace Unity.Netcode
         internal void SpawnHere(NetworkManager nm, ulong owner, bool player, bool destroyWithScene)
         {
             OwnerClientId = owner;
-            IsPlayerObject = player;
             DestroyWithScene = destroyWithScene;
             NetworkObjectId = nm.AddSpawned(this);
             IsSpawned = true;

@@ -38,7 +38,6 @@ namespace UnityEngine.UI
         public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
-        public bool wholeNumbers { get; set; }
         public SliderEvent onValueChanged { get; } = new();
 
         public float minValue { get => _min; set { _min = value; Set(_value, true); } }
@@ -49,7 +48,6 @@ namespace UnityEngine.UI
         void Set(float v, bool notify)
         {
             v = Mathf.Clamp(v, _min, _max);
-            if (wholeNumbers) v = Mathf.RoundToInt(v);
             if (v == _value) return;
             _value = v;
             if (notify) onValueChanged.Invoke(v);

@@ -113,7 +113,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass = 1f;
-        public bool isKinematic, useGravity = true;
+        public bool isKinematic;
         public Vector3 linearVelocity, angularVelocity;
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
@@ -169,7 +169,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~4;
         public const int AllLayers = ~0;
         public static Vector3 gravity { get; set; } = new(0, -9.81f, 0);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         static readonly HashSet<(Collider, Collider)> _ignored = new();
         static HashSet<(Collider, Collider)> _triggers = new(), _touching = new();
@@ -185,7 +184,7 @@ namespace UnityEngine
         static IEnumerable<Collider> All(int mask, QueryTriggerInteraction q) =>
             Object.FindObjectsByType<Collider>(FindObjectsSortMode.None).Where(c => c.Live
                 && (mask & (1 << c.gameObject.layer)) != 0
-                && (!c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers)));
+                && (!c.isTrigger || q != QueryTriggerInteraction.Ignore));
 
         static bool Same(Collider a, Collider b) =>
             a == b || _ignored.Contains((a, b)) || (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody)
@@ -313,7 +312,7 @@ namespace UnityEngine
             foreach (var rb in bodies)
             {
                 if (rb.isKinematic) continue;
-                if (rb.useGravity) rb.linearVelocity += gravity * dt;
+                rb.linearVelocity += gravity * dt;
                 var own = colliders.Where(c => c.attachedRigidbody == rb && !c.isTrigger).ToArray();
                 var before = rb.linearVelocity;
                 for (int axis = 0; axis < 3; axis++)
