@@ -13,11 +13,13 @@ using Xunit;
 namespace Brasatro.Tests.Player
 {
     [Collection("Engine")]
-    public sealed class HandsTests
+    public sealed class HandsTests : System.IDisposable
     {
         readonly NetworkObject _me = Solo.Start();
         PlayerHands Hands => _me.GetComponent<PlayerHands>();
         static NetworkItem Jug => Object.FindObjectsByType<NetworkItem>(FindObjectsSortMode.None).First(i => i.IsJug);
+
+        public void Dispose() => Solo.End();
 
         /// <summary>A station that writes down every ServerUse it gets.</summary>
         sealed class Bench : Station

@@ -11,9 +11,11 @@ using Xunit;
 namespace Brasatro.Tests.Player
 {
     [Collection("Engine")]
-    public sealed class MotorTests
+    public sealed class MotorTests : System.IDisposable
     {
         readonly NetworkObject _me = Solo.Start();
+
+        public void Dispose() => Solo.End();
 
         float WalkFor(float seconds, string withKey = null)
         {

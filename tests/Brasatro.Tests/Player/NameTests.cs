@@ -7,8 +7,10 @@ using Xunit;
 namespace Brasatro.Tests.Player
 {
     [Collection("Engine")]
-    public sealed class NameTests
+    public sealed class NameTests : System.IDisposable
     {
+        public void Dispose() => Solo.End();
+
         [Fact]
         public void TheSettingsNameIsTheBakersAndOtherBakersShowTheirsOverTheHead()
         {

@@ -8,15 +8,25 @@ namespace Brasatro.Tests.Player
     /// <summary>"Play solo" from the menu, as the player starts it, and the baker it gives.</summary>
     static class Solo
     {
+        static string _data;
+
         public static NetworkObject Start(string name = null)
         {
             Engine.Reset();
-            System.Environment.SetEnvironmentVariable("BRASATRO_DATA", System.IO.Directory.CreateTempSubdirectory("brasatro-player").FullName);
+            _data = System.IO.Directory.CreateTempSubdirectory("brasatro-player").FullName;
+            System.Environment.SetEnvironmentVariable("BRASATRO_DATA", _data);
             Program.Start();
             if (name != null) { Program.Execute("type NameInput " + name); Program.Execute("click NameOk"); }
             Program.Execute("click soloButton");
             Program.Wait(0.2f);
             return NetworkManager.Singleton.LocalClient.PlayerObject;
+        }
+
+        /// <summary>After the test: the game goes, and so does its data folder.</summary>
+        public static void End()
+        {
+            Engine.Reset();
+            System.IO.Directory.Delete(_data, true);
         }
 
         /// <summary>Stands the baker here facing +z, looking <paramref name="down"/> degrees below level.</summary>
