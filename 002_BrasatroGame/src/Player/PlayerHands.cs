@@ -111,8 +111,9 @@ namespace Brasatro.Game.Player
             else if (input.Scroll != 0f)
             {
                 // Wheel down is the next slot, wrapping round.
-                int n = Inventory<NetworkItem>.Slots;
-                ActiveSlot.Value = ((ActiveSlot.Value + (input.Scroll < 0f ? 1 : -1)) % n + n) % n;
+                _inventory.Select(ActiveSlot.Value);
+                _inventory.Scroll(input.Scroll < 0f ? 1 : -1);
+                ActiveSlot.Value = _inventory.Active;
             }
 
             var eye = motor.PlayerCamera.transform;
