@@ -40,8 +40,6 @@ namespace Brasatro.Game.Player
         private readonly Inventory<NetworkItem> _inventory = new Inventory<NetworkItem>();
         private PlaceGhost _ghost;
         private Station _holding;
-        private Station _station;
-        private NetworkItem _lookedItem;
         private float _throwHeld;
 
         /// <summary>The prompt for what is looked at, or null.</summary>
@@ -117,18 +115,18 @@ namespace Brasatro.Game.Player
             }
 
             var eye = motor.PlayerCamera.transform;
-            _station = null;
-            _lookedItem = null;
+            Station station = null;
+            NetworkItem lookedItem = null;
             bool hit = Physics.Raycast(eye.position, eye.forward, out var look, Reach, ~0, QueryTriggerInteraction.Ignore);
             if (hit)
             {
-                _station = look.collider.GetComponentInParent<Station>();
-                _lookedItem = look.collider.GetComponentInParent<NetworkItem>();
+                station = look.collider.GetComponentInParent<Station>();
+                lookedItem = look.collider.GetComponentInParent<NetworkItem>();
             }
 
             var active = ActiveItem;
             DoughState? heldDough = active != null && active.IsDough ? active.Dough.Value : (DoughState?)null;
-            string hint = _station != null ? _station.Hint(this, heldDough) : null;
+            string hint = station != null ? station.Hint(this, heldDough) : null;
 
             // Put down with Q where the ghost shows it fits.
             if (active != null && hit && Placeable(active, look))
@@ -147,14 +145,14 @@ namespace Brasatro.Game.Player
             if (input.InteractPressed)
             {
                 _holding = null;
-                if (_station != null)
+                if (station != null)
                 {
-                    RequestUse(_station);
-                    if (_station.WantsHold) _holding = _station;
+                    RequestUse(station);
+                    if (station.WantsHold) _holding = station;
                 }
-                else if (_lookedItem != null) RequestPickUp(_lookedItem);
+                else if (lookedItem != null) RequestPickUp(lookedItem);
             }
-            else if (input.InteractHeld && _holding != null && _holding == _station) RequestHold(_holding);
+            else if (input.InteractHeld && _holding != null && _holding == station) RequestHold(_holding);
             else _holding = null;
 
             // Throw on release; a tap throws nothing, a longer hold throws harder.
