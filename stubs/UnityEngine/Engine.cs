@@ -144,8 +144,6 @@ namespace UnityEngine
                 if (c.isActiveAndEnabled) Send(c, method, arg);
         }
 
-        internal static bool Has(Type t, string method, int args) => Find(t, method, args) != null;
-
         static MethodInfo Find(Type type, string name, int args)
         {
             var key = (type, name + "/" + args);
