@@ -51,7 +51,12 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
-            if (c is not Behaviour) return;
+            if (c is Behaviour) ActivateOrDefer(c);
+        }
+
+        /// <summary>Activates at once, or when the open <see cref="Deferred"/> scope ends.</summary>
+        static void ActivateOrDefer(Component c)
+        {
             if (_deferDepth > 0) _deferred.Add(c); else Activate(c);
         }
 
@@ -74,14 +79,14 @@ namespace UnityEngine
                 foreach (var c in t.gameObject._components.ToArray())
                     if (c is Behaviour b)
                     {
-                        if (nowActive) { if (_deferDepth > 0) _deferred.Add(b); else Activate(b); }
+                        if (nowActive) ActivateOrDefer(b);
                         else if (!b.gameObject.activeInHierarchy) Deactivate(b);
                     }
         }
 
         internal static void EnabledChanged(Behaviour b, bool value)
         {
-            if (value) { if (_deferDepth > 0) _deferred.Add(b); else Activate(b); }
+            if (value) ActivateOrDefer(b);
             else Deactivate(b);
         }
 
