@@ -39,8 +39,7 @@ namespace UnityEngine
         {
             for (var c = t; c != null && c != typeof(object); c = c.BaseType)
                 foreach (var f in c.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
-                        yield return f;
+                    if (Object.Serialized(f)) yield return f;
         }
 
         static JsonNode Write(object v, Type t)
