@@ -89,10 +89,11 @@ namespace UnityEngine
                 if (hit == null) continue;
                 if (axis != 1 && hit.bounds.max.y - bounds.min.y <= stepOffset)
                 {
-                    var up = transform.position; up.y += hit.bounds.max.y - bounds.min.y + 0.001f;
-                    transform.position = up;
+                    float rise = hit.bounds.max.y - bounds.min.y + 0.001f;
+                    transform.position += Vector3.up * rise;
                     if (Physics.Blocking(this) == null) continue;
-                    up.y = transform.position.y - (hit.bounds.max.y - bounds.min.y);
+                    // No room above the step: back down before being pushed out.
+                    transform.position -= Vector3.up * rise;
                 }
                 transform.position = Physics.PushOut(this, hit, axis, step[axis]);
                 flags |= axis == 1 ? (step.y < 0 ? CollisionFlags.Below : CollisionFlags.Above) : CollisionFlags.Sides;
