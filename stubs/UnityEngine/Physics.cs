@@ -188,8 +188,7 @@ namespace UnityEngine
                 && (!c.isTrigger || q != QueryTriggerInteraction.Ignore));
 
         static bool Same(Collider a, Collider b) =>
-            a == b || _ignored.Contains((a, b)) || (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody)
-            || a.transform.IsChildOf(b.transform.root) && b.transform.IsChildOf(a.transform.root) && a.attachedRigidbody == null && b.attachedRigidbody == null && a.gameObject == b.gameObject;
+            a.gameObject == b.gameObject || _ignored.Contains((a, b)) || (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody);
 
         static bool Overlap(Bounds a, Bounds b) =>
             a.min.x < b.max.x && a.max.x > b.min.x && a.min.y < b.max.y && a.max.y > b.min.y && a.min.z < b.max.z && a.max.z > b.min.z;
