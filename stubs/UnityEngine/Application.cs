@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine.Application, PlayerPrefs, Resources, TextAsset, Cursor, Screen).
+// Stand-in for the engine (UnityEngine.Application, PlayerPrefs, Resources, TextAsset, Cursor).
 using System;
 using System.Collections.Generic;
 using System.IO;
