@@ -151,9 +151,12 @@ namespace Brasatro.Game.UI
 
             public void Refresh() { foreach (var r in _redraw) r(); }
 
+            /// <summary>The height of the next row down the page.</summary>
+            float RowY() => -210 - 52 * _row++;
+
             float NextRow(string name, string key)
             {
-                float y = -210 - 52 * _row++;
+                float y = RowY();
                 UiFactory.LocText(_page, name + "Label", key, 28, UiFactory.Green, Top, new Vector2(-330, y), new Vector2(600, 48),
                                   TMPro.TextAlignmentOptions.Left);
                 return y;
@@ -195,7 +198,7 @@ namespace Brasatro.Game.UI
 
             public void Command(string name, string key, Action<GameSettings> change)
             {
-                var b = UiFactory.Button(_page, name, key, Top, new Vector2(0, -210 - 52 * _row++), new Vector2(500, 48));
+                var b = UiFactory.Button(_page, name, key, Top, new Vector2(0, RowY()), new Vector2(500, 48));
                 b.onClick.AddListener(() => Change(change));
             }
 
