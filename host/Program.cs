@@ -33,11 +33,15 @@ namespace Brasatro.Host
             Engine.Frame(Step);
         }
 
+        /// <summary>The game's start-up methods, found once.</summary>
+        static readonly MethodInfo[] Initializers = typeof(Brasatro.Game.Stations.IFlourSource).Assembly.GetTypes()
+            .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))).ToArray();
+
         static void RunInitializers(RuntimeInitializeLoadType when)
         {
-            var game = typeof(Brasatro.Game.Stations.IFlourSource).Assembly;
-            foreach (var m in game.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
-                if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is { } a && a.loadType == when)
+            foreach (var m in Initializers)
+                if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType == when)
                     m.Invoke(null, null);
         }
 
