@@ -2,7 +2,7 @@
 // overrides and the camera's anti-aliasing, as values only.
 namespace UnityEngine.Rendering.Universal
 {
-    public sealed class Bloom : VolumeComponent { public readonly VolumeParameter<float> intensity = new(); }
+    public sealed class Bloom : VolumeComponent { }
     public sealed class ColorAdjustments : VolumeComponent { public readonly VolumeParameter<float> postExposure = new(); }
     public sealed class ScreenSpaceAmbientOcclusion : VolumeComponent { }
 

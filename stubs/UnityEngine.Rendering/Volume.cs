@@ -8,8 +8,7 @@ namespace UnityEngine.Rendering
     public class VolumeParameter<T>
     {
         public T value;
-        public bool overrideState;
-        public void Override(T x) { overrideState = true; value = x; }
+        public void Override(T x) => value = x;
     }
 
     public abstract class VolumeComponent
@@ -20,13 +19,6 @@ namespace UnityEngine.Rendering
     public sealed class VolumeProfile : Object
     {
         public readonly List<VolumeComponent> components = new();
-
-        public T Add<T>(bool overrides = false) where T : VolumeComponent, new()
-        {
-            var c = new T();
-            components.Add(c);
-            return c;
-        }
 
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
