@@ -18,7 +18,6 @@ namespace UnityEngine
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
         public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
-        public Bounds bounds => new(transform.position, transform.lossyScale);
         public void GetPropertyBlock(MaterialPropertyBlock b) => b.CopyFrom(_block);
         public void SetPropertyBlock(MaterialPropertyBlock b) { _block = new MaterialPropertyBlock(); _block.CopyFrom(b); }
     }
@@ -167,7 +166,6 @@ namespace UnityEngine
     {
         public float intensity { get; set; } = 1f;
         public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
     }
 
     public class Camera : Behaviour
