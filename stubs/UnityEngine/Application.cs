@@ -13,7 +13,6 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isBatchMode => Environment.GetCommandLineArgs().Contains("-batchmode");
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "0.1";
 
         /// <summary>From BRASATRO_DATA, or a folder in the user's home.</summary>
         public static string persistentDataPath

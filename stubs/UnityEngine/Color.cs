@@ -12,8 +12,6 @@ namespace UnityEngine
         public static Color white => new(1, 1, 1, 1);
         public static Color black => new(0, 0, 0, 1);
         public static Color clear => new(0, 0, 0, 0);
-        public static Color red => new(1, 0, 0, 1);
-        public static Color green => new(0, 1, 0, 1);
         public static Color yellow => new(1, 0.92156863f, 0.015686275f, 1);
         public static Color cyan => new(0, 1, 1, 1);
 
