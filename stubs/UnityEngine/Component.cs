@@ -72,7 +72,5 @@ namespace UnityEngine
             yield return new WaitForSeconds(delay);
             Engine.Send(this, method);
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -72,13 +72,11 @@ namespace UnityEngine
         public Vector3 center = new(0, 1, 0);
         public float radius = 0.5f, height = 2f, stepOffset = 0.3f, slopeLimit = 45f, skinWidth = 0.08f;
         public bool isGrounded { get; private set; }
-        public Vector3 velocity { get; private set; }
         internal override (Vector3, Vector3) LocalBox => (center, new Vector3(radius * 2f, height, radius * 2f));
 
         /// <summary>Moves axis by axis, stopping at colliders; a small step is climbed.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
-            var start = transform.position;
             var flags = CollisionFlags.None;
             for (int axis = 0; axis < 3; axis++)
             {
@@ -106,7 +104,6 @@ namespace UnityEngine
                 isGrounded = Physics.Blocking(this) != null;
                 transform.position = p;
             }
-            velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
         }
     }
@@ -116,7 +113,6 @@ namespace UnityEngine
         public float mass = 1f;
         public bool isKinematic;
         public Vector3 linearVelocity, angularVelocity;
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void Sleep() { linearVelocity = Vector3.zero; angularVelocity = Vector3.zero; }

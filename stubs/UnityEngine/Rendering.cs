@@ -15,9 +15,7 @@ namespace UnityEngine
         public bool forceRenderingOff { get; set; }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set => m_Materials = new[] { value }; }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
         public void GetPropertyBlock(MaterialPropertyBlock b) => b.CopyFrom(_block);
         public void SetPropertyBlock(MaterialPropertyBlock b) { _block = new MaterialPropertyBlock(); _block.CopyFrom(b); }
     }
@@ -35,7 +33,6 @@ namespace UnityEngine
     {
         [SerializeField] Mesh m_Mesh;
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public Mesh mesh { get => m_Mesh; set => m_Mesh = value; }
     }
 
     public class Mesh : Object
@@ -63,7 +60,6 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Color GetColor(string n) => _colors.TryGetValue(n, out var c) ? c : Color.white;
         public void SetColor(string n, Color c) => _colors[n] = c;
-        public float GetFloat(string n) => _floats.TryGetValue(n, out var f) ? f : 0f;
         public void SetFloat(string n, float f) => _floats[n] = f;
         public void DisableKeyword(string k) => _keywords.Remove(k);
     }
@@ -73,9 +69,7 @@ namespace UnityEngine
         readonly Dictionary<int, Color> _colors = new();
         readonly Dictionary<int, float> _floats = new();
         public void SetColor(int id, Color c) => _colors[id] = c;
-        public Color GetColor(int id) => _colors.TryGetValue(id, out var c) ? c : default;
         public void SetFloat(int id, float f) => _floats[id] = f;
-        public float GetFloat(int id) => _floats.TryGetValue(id, out var f) ? f : 0f;
         public void Clear() { _colors.Clear(); _floats.Clear(); }
         internal void CopyFrom(MaterialPropertyBlock b)
         {
