@@ -152,8 +152,10 @@ namespace Brasatro.Game.Items
             var loose = new List<NetworkItem>();
             foreach (var item in Spawned.Values)
                 if (item != null && item.IsDough && PlaceRules.CountsAsLoose(item.IsHeld, item.IsPlaced)) loose.Add(item);
+            int excess = ItemLimits.Excess(loose.Count);
+            if (excess == 0) return;
             loose.Sort((a, b) => b._idle.CompareTo(a._idle));
-            for (int i = ItemLimits.Excess(loose.Count) - 1; i >= 0; i--) loose[i].NetworkObject.Despawn();
+            for (int i = excess - 1; i >= 0; i--) loose[i].NetworkObject.Despawn();
         }
 
         private void OnCollisionEnter(Collision collision)
