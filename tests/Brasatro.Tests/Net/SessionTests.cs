@@ -96,7 +96,7 @@ namespace Brasatro.Tests.Net
         public void ABadIpConnectsNowhereAndAnAbsentHostSendsTheMenuBackAfterTenSeconds()
         {
             Program.Execute("click lanButton");
-            Program.Execute("type ipInput 192.168.1");
+            Program.Execute("type ipInput 127.0.0");
             Program.Execute("click joinLocalButton");
             Assert.Equal("Bad IP. Example: 192.168.1.5", Text("status"));
             Assert.False(Nm.IsListening);
