@@ -53,7 +53,7 @@ namespace UnityEngine
             if (routine == null) throw new ArgumentNullException(nameof(routine));
             if (!gameObject.activeInHierarchy)
                 throw new InvalidOperationException("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
-            var c = new Coroutine(this, routine);
+            var c = new Coroutine(routine);
             _coroutines.Add(c);
             c.Step();   // runs to its first yield at once, as in the engine
             return c;
@@ -63,14 +63,6 @@ namespace UnityEngine
         {
             foreach (var c in _coroutines) c.Stop();
             _coroutines.Clear();
-        }
-
-        public void Invoke(string method, float delay) => StartCoroutine(InvokeLater(method, delay));
-
-        IEnumerator InvokeLater(string method, float delay)
-        {
-            yield return new WaitForSeconds(delay);
-            Engine.Send(this, method);
         }
     }
 }
