@@ -47,26 +47,6 @@ namespace UnityEngine
         internal override (Vector3, Vector3) LocalBox => (center, size);
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        internal override (Vector3, Vector3) LocalBox => (center, Vector3.one * radius * 2f);
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        public int direction = 1;
-        internal override (Vector3, Vector3) LocalBox
-        {
-            get { var s = Vector3.one * radius * 2f; s[direction] = Mathf.Max(height, radius * 2f); return (center, s); }
-        }
-    }
-
-    public class MeshCollider : BoxCollider { }
-
     public class CharacterController : Collider
     {
         public Vector3 center = new(0, 1, 0);
