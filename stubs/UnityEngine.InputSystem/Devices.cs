@@ -1,6 +1,6 @@
 // Stand-in for the Input System package (UnityEngine.InputSystem): the keyboard and mouse as devices
 // of named controls. The host sets a control's next state; every frame (Engine.FrameStarted) the
-// devices take those states, so "pressed this frame" and "released this frame" compare with the last.
+// devices take those states, so "pressed this frame" compares with the last.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,14 +12,12 @@ namespace UnityEngine.InputSystem
         public string name { get; internal set; }
         public InputDevice device { get; internal set; }
         internal abstract void Update();
-        internal abstract object Boxed { get; }
         internal abstract bool Actuated { get; }
     }
 
     public abstract class InputControl<TValue> : InputControl where TValue : struct
     {
         public abstract TValue ReadValue();
-        internal override object Boxed => ReadValue();
     }
 
     /// <summary>A key or mouse button: down or up.</summary>

@@ -14,13 +14,9 @@ namespace UnityEngine.InputSystem
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null,
                            string interactions = null, string processors = null, string expectedControlType = null)
         {
-            this.name = name;
-            this.type = type;
             if (!string.IsNullOrEmpty(binding)) _paths.Add(binding);
         }
 
-        public string name { get; }
-        public InputActionType type { get; }
         public bool enabled { get; private set; }
 
         public void AddBinding(string path, string interactions = null, string groups = null, string processors = null) => _paths.Add(path);
@@ -35,12 +31,5 @@ namespace UnityEngine.InputSystem
 
         public bool IsPressed() => Controls.Any(c => c.Actuated);
         public bool WasPressedThisFrame() => Controls.OfType<ButtonControl>().Any(b => b.wasPressedThisFrame);
-
-        /// <summary>The first actuated control's value, or the default.</summary>
-        public T ReadValue<T>() where T : struct
-        {
-            var c = Controls.FirstOrDefault(x => x.Actuated && x.Boxed is T) ?? Controls.FirstOrDefault(x => x.Boxed is T);
-            return c != null ? (T)c.Boxed : default;
-        }
     }
 }
