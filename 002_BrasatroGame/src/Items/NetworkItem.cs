@@ -47,6 +47,7 @@ namespace Brasatro.Game.Items
         /// <summary>A tray's contents.</summary>
         public ProductSlots Contents => _contents;
         public MeshFilter[] Meshes => _meshes;
+        public Collider[] Colliders => _colliders;
 
         private void Awake()
         {

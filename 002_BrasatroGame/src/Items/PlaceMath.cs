@@ -10,7 +10,7 @@ namespace Brasatro.Game.Items
         public static Vector3 RestPosition(NetworkItem item, Vector3 surfacePoint, Quaternion rotation)
         {
             float below = 0f;
-            foreach (var c in item.GetComponentsInChildren<Collider>(true))
+            foreach (var c in item.Colliders)
                 below = Mathf.Max(below, item.transform.position.y - c.bounds.min.y);
             return surfacePoint + Vector3.up * below;
         }

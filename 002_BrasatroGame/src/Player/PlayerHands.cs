@@ -177,7 +177,7 @@ namespace Brasatro.Game.Player
         /// <summary>Nothing solid where the item would stand (its box, a little shrunk).</summary>
         private bool Free(NetworkItem item, Vector3 rest)
         {
-            foreach (var c in item.GetComponentsInChildren<Collider>(true))
+            foreach (var c in item.Colliders)
             {
                 var b = c.bounds;
                 var center = b.center - item.transform.position + rest + Vector3.up * 0.01f;
