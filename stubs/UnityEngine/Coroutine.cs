@@ -25,6 +25,8 @@ namespace UnityEngine
     {
         readonly Stack<IEnumerator> _stack = new();
         internal bool Done { get; private set; }
+        /// <summary>The frame it started in: it ran to its first yield then, and goes on from the next.</summary>
+        internal readonly int Frame = Time.frameCount;
 
         internal Coroutine(IEnumerator routine) { _stack.Push(routine); }
 

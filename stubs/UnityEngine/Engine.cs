@@ -192,16 +192,18 @@ namespace UnityEngine
                 Time.deltaTime = keep;
             }
 
-            foreach (var b in Running())
+            // Scripts that come into the frame after it began get their Start and Update next frame.
+            var running = Running();
+            foreach (var b in running)
                 if (_enabled.Contains(b) && _started.Add(b)) Send(b, "Start");
-            foreach (var b in Running()) if (_enabled.Contains(b) && _started.Contains(b)) Send(b, "Update");
-            foreach (var m in Running().OfType<MonoBehaviour>())
+            foreach (var b in running) if (_enabled.Contains(b) && _started.Contains(b)) Send(b, "Update");
+            foreach (var m in running.OfType<MonoBehaviour>())
                 foreach (var c in m._coroutines.ToArray())
                 {
-                    c.Step();
+                    if (c.Frame != Time.frameCount) c.Step();
                     if (c.Done) m._coroutines.Remove(c);
                 }
-            foreach (var b in Running()) if (_enabled.Contains(b) && _started.Contains(b)) Send(b, "LateUpdate");
+            foreach (var b in running) if (_enabled.Contains(b) && _started.Contains(b)) Send(b, "LateUpdate");
 
             foreach (var d in _toDestroy.Where(d => d.at <= Time.time).ToArray())
             {
