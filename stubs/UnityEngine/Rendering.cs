@@ -111,13 +111,19 @@ namespace UnityEngine
         public void Apply() { }
     }
 
+    public enum SpriteMeshType { FullRect, Tight }
+
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public float pixelsPerUnit { get; private set; }
+        /// <summary>The 9-slice edges: left, bottom, right, top, in pixels.</summary>
+        public Vector4 border { get; private set; }
         public static Sprite Create(Texture2D t, Rect r, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new() { texture = t, rect = r, pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D t, Rect r, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
+            new() { texture = t, rect = r, pixelsPerUnit = pixelsPerUnit, border = border };
     }
 
     public struct Bounds

@@ -126,7 +126,9 @@ namespace Brasatro.Game.Player
 
             var active = ActiveItem;
             DoughState? heldDough = active != null && active.IsDough ? active.Dough.Value : (DoughState?)null;
-            string hint = station != null ? station.Hint(this, heldDough) : null;
+            // The recipe terminal is no station: it opens this player's own recipe panel.
+            var recipes = hit && station == null ? look.collider.GetComponentInParent<RecipeTerminal>() : null;
+            string hint = station != null ? station.Hint(this, heldDough) : recipes != null ? RecipeTerminal.Hint : null;
 
             // Put down with Q where the ghost shows it fits.
             if (active != null && hit && Placeable(active, look))
@@ -150,6 +152,7 @@ namespace Brasatro.Game.Player
                     RequestUse(station);
                     if (station.WantsHold) _holding = station;
                 }
+                else if (recipes != null) UI.RecipeScreen.Open();
                 else if (lookedItem != null) RequestPickUp(lookedItem);
             }
             else if (input.InteractHeld && _holding != null && _holding == station) RequestHold(_holding);
