@@ -165,7 +165,11 @@ namespace Brasatro.Game.Items
             // Good bread that lands on the floor can't be sold any more.
             var contact = collision.GetContact(0);
             if (IsDough && Rejects.BecomesReject(Dough.Value, Reject.Value, contact.point.y, contact.normal.y))
+            {
                 Reject.Value = true;
+                // Each one takes from a won shift's bonus.
+                if (Shift.ShiftManager.Instance != null) Shift.ShiftManager.Instance.ServerAddReject();
+            }
             // A hard hit takes a placed item off its table.
             if (IsPlaced && PlaceRules.Knocked(collision.relativeVelocity.magnitude))
                 ServerKnock(-collision.relativeVelocity * 0.5f * _rb.mass);

@@ -1,6 +1,8 @@
 using Brasatro.Core;
+using Brasatro.Game.Customers;
 using Brasatro.Game.Line;
 using Brasatro.Game.Net;
+using Brasatro.Game.Stations;
 using Brasatro.Game.UI;
 using TMPro;
 using Unity.Netcode;
@@ -40,6 +42,7 @@ namespace Brasatro.Game.Shift
         private BakeryProgress _progress;
         private OrderBoard _board;
         private InputAction _nextShift;
+        private float _saleTimer;
 
         private float _nextBoard;
 
@@ -192,8 +195,21 @@ namespace Brasatro.Game.Shift
                     Sync();
                 }
                 else if (_nextShift.WasPressedThisFrame()) StartShift(ShiftNumber.Value + 1);
+                ServerSales(Time.deltaTime);
             }
             ShowBoard();
+        }
+
+        /// <summary>While the shift runs and a shelf holds bread, a customer comes in every sale
+        /// period; with no customer spawner in the scene the sale rings up by itself.</summary>
+        private void ServerSales(float dt)
+        {
+            _saleTimer = ShopShelfRules.Tick(_saleTimer, dt, _board.Result == ShiftResult.InProgress,
+                ShopShelf.AnyDisplayed(), out bool sale);
+            if (!sale) return;
+            var spawner = CustomerSpawner.Instance;
+            if (spawner != null) spawner.ServerSend();
+            else ShopShelf.ServerWalkInSale(this);
         }
 
         /// <summary>The order while the shift runs, the result once it's over; four times a second.</summary>
