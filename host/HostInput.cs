@@ -31,10 +31,12 @@ namespace Brasatro.Host
             Engine.Frame(Program.Step);
         }
 
-        /// <summary>Clicks the active button of that name, then runs a frame.</summary>
+        /// <summary>Clicks the active button of that name on a canvas that takes clicks (one with a raycaster),
+        /// then runs a frame.</summary>
         public static void Click(string name)
         {
-            var b = GameObject.Find(name)?.GetComponent<Button>();
+            var b = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.InstanceID)
+                .FirstOrDefault(x => x.name == name && x.GetComponentInParent<Canvas>()?.GetComponent<GraphicRaycaster>() != null);
             if (b == null || !b.isActiveAndEnabled) { Console.WriteLine("? no button on screen: " + name); return; }
             if (!b.interactable) Console.WriteLine("? " + name + " can't be clicked now");
             var e = new PointerEventData(EventSystem.current);

@@ -1,9 +1,12 @@
-// The office corner of the Bakery scene (x -2..7, z 12..18), standing in for its scene objects: the
-// recipe terminal, and the screens the player opens there and anywhere (recipes, pause), on their own
-// canvas with the scene's one EventSystem.
+// The office corner of the Bakery scene (x -2..7, z 12..18), standing in for its scene objects and
+// prefabs: the equipment terminal with its rewards, the office monitor, the recipe terminal, and the
+// screens the player opens there and anywhere (equipment, recipes, pause), on their own canvas with the
+// scene's one EventSystem. No art: boxes, and named objects where a script looks one up.
+using Brasatro.Game.Net;
 using Brasatro.Game.Stations;
 using Brasatro.Game.UI;
 using TMPro;
+using Unity.Netcode;
 using UnityEngine;
 
 namespace Brasatro.Host
@@ -11,11 +14,17 @@ namespace Brasatro.Host
     public static class OfficeScene
     {
         public static readonly Vector3 RecipeTerminalPosition = new Vector3(-1f, 0f, 17f);
+        public static readonly Vector3 TerminalPosition = new Vector3(1.5f, 0f, 17f);
+        public static readonly Vector3 MonitorPosition = new Vector3(5f, 1f, 17.3f);
+        /// <summary>Where the bought second oven and rotary oven stand.</summary>
+        public static readonly Vector3 OvenPosition = new Vector3(6f, 0f, 13f);
+        public static readonly Vector3 RotaryOvenPosition = new Vector3(2.5f, 0f, 13f);
 
         public static void Build()
         {
             var canvas = UiFactory.Canvas("Ecrane", 10).transform;
             UiFactory.EventSystem();
+            Screen<UpgradeScreen>(canvas, "Utilaje");
             Screen<RecipeScreen>(canvas, "Retete");
             Screen<PauseMenu>(canvas, "Meniu pauza");
 
@@ -31,7 +40,39 @@ namespace Brasatro.Host
             Child(recipes.transform, "anim_cable", new Vector3(0.35f, 0.4f, 0.3f));
             recipes.AddComponent<RecipeTerminal>();
             recipes.AddComponent<RecipeTerminalAnim>();
+
+            // The equipment terminal, its in-world screen, and the rewards it spawns once bought.
+            var terminal = Solid("Terminal utilaje", new Vector3(1f, 1.2f, 0.6f));
+            var upgrades = terminal.AddComponent<UpgradeTerminal>();
+            Set(upgrades, "screen", Child(terminal.transform, "Ecran", new Vector3(0f, 1f, -0.31f)).AddComponent<TextMeshProUGUI>());
+            Set(upgrades, "ovenPrefab", Solid("Cuptor 2", new Vector3(1.2f, 1.4f, 1f)).GetComponent<NetworkObject>());
+            Set(upgrades, "ovenPosition", OvenPosition);
+            Set(upgrades, "rackPrefab", Solid("Cuptor rotativ", new Vector3(1.6f, 2.2f, 1.6f)).GetComponent<NetworkObject>());
+            Set(upgrades, "rackPosition", RotaryOvenPosition);
+            Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(new NetworkSceneSpawner.Entry
+            { prefab = terminal.GetComponent<NetworkObject>(), position = TerminalPosition });
+
+            // The office monitor: a 15" CRT, then a 24" flat panel from the third building.
+            var monitor = new GameObject("Monitor birou").AddComponent<DeskScreen>();
+            monitor.transform.position = MonitorPosition;
+            Set(monitor, "crtCenter", new Vector3(0f, 0.2f, -0.2f));
+            Set(monitor, "crtSize", new Vector2(0.3f, 0.225f));
+            Set(monitor, "lcdCenter", new Vector3(0f, 0.25f, -0.03f));
+            Set(monitor, "lcdSize", new Vector2(0.53f, 0.3f));
         }
+
+        /// <summary>A networked prefab standing on its pivot, with a box of the given size.</summary>
+        static GameObject Solid(string name, Vector3 size)
+        {
+            var go = NetScenes.Prefab(name);
+            go.AddComponent<NetworkObject>();
+            var box = go.AddComponent<BoxCollider>();
+            box.center = Vector3.up * (size.y / 2f);
+            box.size = size;
+            return go;
+        }
+
+        static void Set(object target, string field, object value) => NetScenes.Set(target, field, value);
 
         /// <summary>A full-screen panel script on its own object of the canvas.</summary>
         static T Screen<T>(Transform canvas, string name) where T : Component

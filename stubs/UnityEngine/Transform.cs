@@ -160,6 +160,41 @@ namespace UnityEngine
         public Rect rect => new(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
     }
 
+    /// <summary>Screen points in a rect's own space, for screen-space overlay canvases: the rects are laid out
+    /// from the canvas (the screen at its scaler's scale) down, by their anchors, pivots and sizes.</summary>
+    public static class RectTransformUtility
+    {
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            var canvas = rect.GetComponentInParent<Canvas>();
+            var scaler = canvas != null ? canvas.GetComponent<UI.CanvasScaler>() : null;
+            float scale = 1f;
+            if (scaler != null && scaler.uiScaleMode == UI.CanvasScaler.ScaleMode.ScaleWithScreenSize)
+                scale = System.MathF.Pow(2f, Mathf.Lerp(System.MathF.Log2(Screen.width / scaler.referenceResolution.x),
+                                                        System.MathF.Log2(Screen.height / scaler.referenceResolution.y), scaler.matchWidthOrHeight));
+            localPoint = screenPoint / scale - Layout(rect, canvas, new Vector2(Screen.width, Screen.height) / scale, out _, out _);
+            return true;
+        }
+
+        /// <summary>The rect's pivot, its lower-left corner and size, in canvas units from the screen's lower left.</summary>
+        static Vector2 Layout(RectTransform rt, Canvas canvas, Vector2 screen, out Vector2 min, out Vector2 size)
+        {
+            if (canvas == null || rt == canvas.transform || rt.parent is not RectTransform parent)
+            {
+                min = Vector2.zero;
+                size = screen;
+                return Vector2.Scale(screen, rt.pivot);
+            }
+            Layout(parent, canvas, screen, out var pMin, out var pSize);
+            var a = pMin + Vector2.Scale(pSize, rt.anchorMin);
+            var b = pMin + Vector2.Scale(pSize, rt.anchorMax);
+            size = b - a + rt.sizeDelta;
+            var pivot = a + Vector2.Scale(b - a, rt.pivot) + rt.anchoredPosition;
+            min = pivot - Vector2.Scale(size, rt.pivot);
+            return pivot;
+        }
+    }
+
     public struct Rect
     {
         public float x, y, width, height;

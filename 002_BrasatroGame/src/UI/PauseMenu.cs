@@ -54,8 +54,9 @@ namespace Brasatro.Game.UI
         {
             if (!_escape.WasPressedThisFrame()) return;
             if (IsOpen) { Close(); return; }
-            // The recipe panel takes its own Escape, and so does the press that just closed it.
-            if (RecipeScreen.IsOpen || Time.frameCount == RecipeScreen.ClosedFrame) return;
+            // The equipment and recipe screens take their own Escape, and so does the press that just closed one.
+            if (UpgradeScreen.IsOpen || RecipeScreen.IsOpen || Time.frameCount == UpgradeScreen.ClosedFrame ||
+                Time.frameCount == RecipeScreen.ClosedFrame) return;
             Open();
         }
 

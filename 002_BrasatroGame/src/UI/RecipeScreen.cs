@@ -73,7 +73,7 @@ namespace Brasatro.Game.UI
         private void Show()
         {
             // One screen at a time.
-            if (IsOpen || PauseMenu.IsOpen) return;
+            if (IsOpen || UpgradeScreen.IsOpen || PauseMenu.IsOpen) return;
             _root.SetActive(true);
             _root.transform.SetAsLastSibling();
             IsOpen = true;

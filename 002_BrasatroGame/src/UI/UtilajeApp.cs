@@ -8,7 +8,7 @@ namespace Brasatro.Game.UI
     /// <summary>
     /// "Utilaje.exe", the equipment program on the Doors desktop: every upgrade with its buy
     /// button, the bakery's account and the next building's goal with its bars, the move-on
-    /// button and a status line. It only shows; what a click does is up to its host
+    /// button once the goal is met, and a status line. It only shows; what a click does is up to its host
     /// (<see cref="OnBuy"/>, <see cref="OnMoveOn"/>).
     /// </summary>
     public sealed class UtilajeApp
@@ -119,16 +119,16 @@ namespace Brasatro.Game.UI
             _next.Text = next ? Loc.F("Next building: {0} ({1} $ + {2} won shifts)", ProgressText.Building(level + 1), target.Money, target.Shifts)
                               : ProgressText.FinalStop;
             _bars.SetActive(next);
-            _moveOn.Button.gameObject.SetActive(next);
             if (next)
             {
                 _money.Text = Loc.F("Money {0}/{1} $", money, target.Money);
                 _shiftGoal.Text = Loc.F("Shifts {0}/{1}", shiftsWon, target.Shifts);
                 Fill(_moneyBar, money, target.Money);
                 Fill(_shiftBar, shiftsWon, target.Shifts);
-                _moveOn.Label.Text = ProgressText.MoveOn;
-                _moveOn.Button.interactable = Shown.CanMoveOn;
             }
+            // The move-on button is there only once the goal is met.
+            _moveOn.Button.gameObject.SetActive(Shown.CanMoveOn);
+            _moveOn.Label.Text = ProgressText.MoveOn;
             _goal.Text = Shown.CanMoveOn ? Loc.T("Goal reached. Time to move!") : "";
             SetStatus(_statusText);
         }

@@ -1,4 +1,5 @@
 using Brasatro.Game.Net;
+using Brasatro.Game.Stations;
 using Brasatro.Game.UI;
 using Brasatro.Tests.Player;
 using Brasatro.Host;
@@ -50,9 +51,10 @@ namespace Brasatro.Tests.Office
         {
             Solo.Start();
             Program.Execute("press escape");
-            // Paused, the recipe terminal's panel stays shut.
+            // Paused, the terminals' screens stay shut.
             RecipeScreen.Open();
-            Assert.False(RecipeScreen.IsOpen);
+            UpgradeScreen.Open(UpgradeTerminal.Instance);
+            Assert.False(RecipeScreen.IsOpen || UpgradeScreen.IsOpen);
             Program.Execute("click PauseQuit");
             Program.Wait(0.2f);
 
