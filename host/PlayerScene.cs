@@ -78,7 +78,7 @@ namespace Brasatro.Host
         }
 
         /// <summary>An item: a box collider resting on the pivot and one mesh to draw.</summary>
-        static NetworkItem Item(string name, NetworkItem.Kind kind, Vector3 size)
+        public static NetworkItem Item(string name, NetworkItem.Kind kind, Vector3 size)
         {
             var go = NetScenes.Prefab(name);
             go.AddComponent<NetworkObject>();

@@ -155,6 +155,9 @@ namespace Brasatro.Game.Player
             else if (input.InteractHeld && _holding != null && _holding == station) RequestHold(_holding);
             else _holding = null;
 
+            // The hose's nozzle in hand sprays where it points while the use key is held.
+            if (input.InteractHeld && WaterHose.Of(active) != null && !(station is WaterHose)) RequestSpray(eye.position, eye.forward);
+
             // Throw on release; a tap throws nothing, a longer hold throws harder.
             if (input.ThrowHeld && active != null) _throwHeld += Time.deltaTime;
             else if (_throwHeld > 0f)
@@ -204,6 +207,9 @@ namespace Brasatro.Game.Player
 
         public void RequestPlace(Vector3 point, float yaw) => PlaceRpc(point, yaw);
 
+        /// <summary>Owner: spray the hose's nozzle in hand along this ray, for a moment.</summary>
+        public void RequestSpray(Vector3 origin, Vector3 direction) => SprayRpc(origin, direction);
+
         /// <summary>Owner: the baker went down; the hands let go of everything.</summary>
         public void NotifyFell() => FellRpc();
 
@@ -226,6 +232,13 @@ namespace Brasatro.Game.Player
                 return;
             }
             ServerHold(item);
+        }
+
+        [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]
+        private void SprayRpc(Vector3 origin, Vector3 direction)
+        {
+            var hose = WaterHose.Of(ServerActiveItem);
+            if (hose != null) hose.ServerSpray(origin, direction);
         }
 
         [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]
@@ -266,7 +279,7 @@ namespace Brasatro.Game.Player
 
         /// <summary>Server: take a loose item into a free slot. False when someone else has it or
         /// the hands are full.</summary>
-        private bool ServerHold(NetworkItem item)
+        public bool ServerHold(NetworkItem item)
         {
             if (item == null || !item.IsSpawned || Held.TryGetHolder(item, out _)) return false;
             _inventory.Select(ActiveSlot.Value);

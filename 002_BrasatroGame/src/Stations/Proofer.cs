@@ -57,7 +57,15 @@ namespace Brasatro.Game.Stations
         private MaterialPropertyBlock _mpb;
 
         public bool HasReady => _chamber.ReadyCount > 0;
-        public int Capacity => _chamber.Capacity;
+        /// <summary>From the synced upgrades, so every peer reads the same.</summary>
+        public int Capacity
+        {
+            get
+            {
+                var sm = ShiftManager.Instance;
+                return sm != null && Upgrades.Has(sm.OwnedUpgrades.Value, UpgradeId.SecondProofer) ? 8 : 4;
+            }
+        }
 
         private void Awake()
         {
@@ -145,10 +153,8 @@ namespace Brasatro.Game.Stations
 
         private void UpdateCapacity()
         {
-            var sm = ShiftManager.Instance;
-            bool more = sm != null && Upgrades.Has(sm.OwnedUpgrades.Value, UpgradeId.SecondProofer);
             // If capacity drops to 4 while more doughs are inside, the chamber keeps them.
-            _chamber.Capacity = more ? 8 : 4;
+            _chamber.Capacity = Capacity;
         }
 
         public void ServerTick(float dt)

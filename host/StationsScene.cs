@@ -1,0 +1,57 @@
+// The hand stations' part of the Bakery scene: the flour sack, the sifter, the mixer, the oven, the
+// proofer, the reject bin, the water hose's reel (its nozzle comes with the upgrade) and a silo. No
+// art: each is a box to look at and use, with its look script on it.
+using System;
+using Brasatro.Game.Net;
+using Brasatro.Game.Items;
+using Brasatro.Game.Stations;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace Brasatro.Host
+{
+    public static class StationsScene
+    {
+        public static readonly Vector3 SackPosition = new Vector3(-6f, 0f, 3f);
+        public static readonly Vector3 SifterPosition = new Vector3(-8f, 0f, 3f);
+        public static readonly Vector3 MixerPosition = new Vector3(-10f, 0f, 3f);
+        public static readonly Vector3 OvenPosition = new Vector3(-12f, 0f, 3f);
+        public static readonly Vector3 ProoferPosition = new Vector3(-12f, 0f, 7f);
+        public static readonly Vector3 BinPosition = new Vector3(-9f, 0f, 7f);
+        public static readonly Vector3 HosePosition = new Vector3(-6f, 0f, 7f);
+        public static readonly Vector3 SiloPosition = new Vector3(11f, 0f, 9f);
+
+        public static void Build()
+        {
+            var unit = Vector3.one;
+            Station<FlourSack>("Sac de faina", SackPosition, unit, typeof(FlourSackAnim));
+            Station<Sifter>("Cernator", SifterPosition, unit, typeof(SifterAnim));
+            Station<KneadTable>("Malaxor", MixerPosition, unit);
+            Station<Oven>("Cuptor", OvenPosition, unit, typeof(OvenAnim));
+            Station<Proofer>("Dospitor", ProoferPosition, unit);
+            // The bin's lid: bread dropped or thrown in goes.
+            var lid = Station<RejectBin>("Cos de rebuturi", BinPosition, unit).gameObject.AddComponent<BoxCollider>();
+            lid.isTrigger = true;
+            lid.center = new Vector3(0f, 1.1f, 0f);
+            lid.size = new Vector3(0.8f, 0.2f, 0.8f);
+            var hose = Station<WaterHose>("Furtun de apa", HosePosition, unit);
+            NetScenes.Set(hose, "nozzlePrefab", PlayerScene.Item("Furtun", NetworkItem.Kind.Other, new Vector3(0.1f, 0.1f, 0.3f)));
+            Station<Silo>("Siloz", SiloPosition, new Vector3(1.8f, 3f, 1.8f));
+        }
+
+        /// <summary>A station prefab (a box standing on the pivot) spawned at the position.</summary>
+        static T Station<T>(string name, Vector3 position, Vector3 size, params Type[] looks) where T : Station
+        {
+            var go = NetScenes.Prefab(name);
+            var net = go.AddComponent<NetworkObject>();
+            var box = go.AddComponent<BoxCollider>();
+            box.center = Vector3.up * (size.y / 2f);
+            box.size = size;
+            var station = go.AddComponent<T>();
+            foreach (var look in looks) go.AddComponent(look);
+            UnityEngine.Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(
+                new NetworkSceneSpawner.Entry { prefab = net, position = position });
+            return station;
+        }
+    }
+}
