@@ -16,13 +16,17 @@ namespace Brasatro.Game.Shift
 
         static string SavePath => Path.Combine(Application.persistentDataPath, "progress.json");
 
-        /// <summary>The saved progress, or a fresh one at level 1.</summary>
-        public static BakeryProgress Load() => BakeryProgress.Load(SavePath);
+        /// <summary>While disabled the progress is kept here instead, so it still goes along to the next building.</summary>
+        static BakeryProgress _unsaved;
+
+        /// <summary>The saved progress, or a fresh one at level 1; while disabled, the one kept in memory.</summary>
+        public static BakeryProgress Load() => Enabled ? BakeryProgress.Load(SavePath) : _unsaved ?? new BakeryProgress();
 
         /// <summary>Writes nothing while disabled.</summary>
         public static void Save(BakeryProgress progress)
         {
             if (Enabled) progress.Save(SavePath);
+            else _unsaved = progress;
         }
 
         /// <summary>Returns whether there was a save to delete.</summary>

@@ -44,8 +44,6 @@ namespace Brasatro.Game.Shift
         private InputAction _nextShift;
         private float _saleTimer;
 
-        private float _nextBoard;
-
         public override void OnNetworkSpawn()
         {
             Instance = this;
@@ -212,11 +210,10 @@ namespace Brasatro.Game.Shift
             else ShopShelf.ServerWalkInSale(this);
         }
 
-        /// <summary>The order while the shift runs, the result once it's over; four times a second.</summary>
+        /// <summary>The order while the shift runs, the result once it's over.</summary>
         private void ShowBoard()
         {
-            if (board == null || Time.unscaledTime < _nextBoard) return;
-            _nextBoard = Time.unscaledTime + 0.25f;
+            if (board == null) return;
             int s = Mathf.CeilToInt(Mathf.Max(0f, TimeLeft.Value));
             board.text = Result.Value == ShiftResult.Won ? Loc.F("SHIFT COMPLETE! Bonus +{0} $\nHost presses R", _bonus.Value)
                 : Result.Value == ShiftResult.Lost ? Loc.T("SHIFT FAILED\nHost presses R")

@@ -66,7 +66,6 @@ namespace Brasatro.Tests.Shift
             Program.Execute("press e");
             Assert.Equal(0, tray.Contents.Count);
             Assert.Equal((ShiftResult.Won, 240, 1), (Shift.Result.Value, Shift.Money.Value, Shift.ShiftsWon.Value));
-            Program.Wait(0.3f);
             Assert.Equal(Loc.F("SHIFT COMPLETE! Bonus +{0} $\nHost presses R", 40), Board);
 
             // R: the next shift asks for more, and running out of time loses it.
