@@ -48,8 +48,6 @@ namespace Brasatro.Tests.Stations
         /// <summary>The bakery at this level, owning these upgrades.</summary>
         static void Bakery(int level, params UpgradeId[] owned)
         {
-            if (ShiftManager.Instance == null)
-                new GameObject("Tura", typeof(NetworkObject), typeof(ShiftManager)).GetComponent<NetworkObject>().Spawn();
             var progress = new BakeryProgress { level = level };
             foreach (var id in owned) progress.upgrades.Add(id.ToString());
             ShiftManager.Instance.ServerUseProgress(progress);
