@@ -41,11 +41,15 @@ namespace Brasatro.Host
             recipes.AddComponent<RecipeTerminal>();
             recipes.AddComponent<RecipeTerminalAnim>();
 
-            // The equipment terminal, its in-world screen, and the rewards it spawns once bought.
+            // The equipment terminal, its in-world screen, and the rewards it spawns once bought: a second
+            // oven, and a box standing in for the rotary oven until that machine is in the build.
             var terminal = Solid("Terminal utilaje", new Vector3(1f, 1.2f, 0.6f));
             var upgrades = terminal.AddComponent<UpgradeTerminal>();
             Set(upgrades, "screen", Child(terminal.transform, "Ecran", new Vector3(0f, 1f, -0.31f)).AddComponent<TextMeshProUGUI>());
-            Set(upgrades, "ovenPrefab", Solid("Cuptor 2", new Vector3(1.2f, 1.4f, 1f)).GetComponent<NetworkObject>());
+            var oven = Solid("Cuptor 2", Vector3.one);
+            oven.AddComponent<Oven>();
+            oven.AddComponent<OvenAnim>();
+            Set(upgrades, "ovenPrefab", oven.GetComponent<NetworkObject>());
             Set(upgrades, "ovenPosition", OvenPosition);
             Set(upgrades, "rackPrefab", Solid("Cuptor rotativ", new Vector3(1.6f, 2.2f, 1.6f)).GetComponent<NetworkObject>());
             Set(upgrades, "rackPosition", RotaryOvenPosition);

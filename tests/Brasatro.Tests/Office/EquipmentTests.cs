@@ -54,6 +54,7 @@ namespace Brasatro.Tests.Office
             Assert.Equal(100, Shift.Money.Value);
             Assert.True(Upgrades.Has(Shift.OwnedUpgrades.Value, UpgradeId.SecondOven));
             Assert.Equal(1, SpawnedAt(OfficeScene.OvenPosition));
+            Assert.Equal(2, Object.FindObjectsByType<Oven>(FindObjectsSortMode.None).Length);
             Program.Wait(1f);
             Assert.Equal("Owned", UpgradeScreen.BuyLabelOf(UpgradeId.SecondOven));
             Assert.Equal("Ready", Status);
