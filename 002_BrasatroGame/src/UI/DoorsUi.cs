@@ -115,7 +115,7 @@ namespace Brasatro.Game.UI
         {
             var face = accent ? theme.Accent : theme.Face;
             var img = Img(parent, name, Color.white, anchor, pos, size,
-                DoorsArt.Round(Mathf.Min(theme.Radius, 6), face, face * 0.92f, theme.Border, 1));
+                DoorsArt.Round(Mathf.Min(theme.Radius, 6), face, Shade(face, 0.92f), theme.Border, 1));
             img.raycastTarget = true;
             var b = img.gameObject.AddComponent<Button>();
             b.targetGraphic = img;
@@ -149,13 +149,15 @@ namespace Brasatro.Game.UI
             caption.Tmp.fontStyle |= FontStyles.Bold;
 
             var close = Button(tr, theme, "Inchide", "×", Right, new Vector2(-4f, 0f), new Vector2(bar - 8f, bar - 8f), bar * 0.6f);
-            close.Button.GetComponent<Image>().sprite = DoorsArt.Round(Mathf.Min(theme.Radius, 4), theme.Close, theme.Close * 0.9f, theme.Border, 1);
+            close.Button.GetComponent<Image>().sprite = DoorsArt.Round(Mathf.Min(theme.Radius, 4), theme.Close, Shade(theme.Close, 0.9f), theme.Border, 1);
             if (!dialog)
                 for (int i = 1; i <= 2; i++)
                 {
                     var box = Img(tr, i == 1 ? "Maximizeaza" : "Minimizeaza", Color.white, Right, new Vector2(-4f - i * (bar - 4f), 0f),
-                        new Vector2(bar - 8f, bar - 8f), DoorsArt.Round(Mathf.Min(theme.Radius, 4), theme.Face, theme.Face * 0.92f, theme.Border, 1));
-                    Text(box.transform, theme, "Text", i == 1 ? "□" : "_", bar * 0.5f, theme.Text, Center, Vector2.zero, new Vector2(bar, bar));
+                        new Vector2(bar - 8f, bar - 8f), DoorsArt.Round(Mathf.Min(theme.Radius, 4), theme.Face, Shade(theme.Face, 0.92f), theme.Border, 1));
+                    if (i == 1) Img(box.transform, "Semn", Color.white, Center, Vector2.zero, new Vector2(bar * 0.4f, bar * 0.35f),
+                        DoorsArt.Round(0, theme.Face, theme.Face, theme.Text, 2));
+                    else Text(box.transform, theme, "Text", "_", bar * 0.5f, theme.Text, Center, Vector2.zero, new Vector2(bar, bar));
                 }
 
             var body = new GameObject("Continut", typeof(RectTransform));
@@ -191,11 +193,11 @@ namespace Brasatro.Game.UI
             bool centred = theme.Style == OsStyle.Doors11;
             var start = Img(br, "Start", theme.Start, centred ? Center : Left, new Vector2(centred ? -120f : 4f, 0f),
                 new Vector2(theme.StartLabel.Length > 0 ? 120f : 44f, TaskbarHeight - 8f),
-                DoorsArt.Round(Mathf.Min(theme.Radius, 8), theme.Start, theme.Start * 0.85f, theme.Border, 1));
+                DoorsArt.Round(Mathf.Min(theme.Radius, 8), theme.Start, Shade(theme.Start, 0.85f), theme.Border, 1));
             Text(start.transform, theme, "Text", theme.StartLabel, font + 2f, theme.Style == OsStyle.Doors98 ? Color.black : Color.white,
                 Center, Vector2.zero, start.rectTransform.sizeDelta).Tmp.fontStyle = FontStyles.Bold | FontStyles.Italic;
             var task = Img(br, "Program", Color.white, centred ? Center : Left, new Vector2(centred ? 40f : 140f, 0f), new Vector2(220f, TaskbarHeight - 8f),
-                DoorsArt.Round(Mathf.Min(theme.Radius, 6), theme.Face, theme.Face * 0.9f, theme.Border, 1));
+                DoorsArt.Round(Mathf.Min(theme.Radius, 6), theme.Face, Shade(theme.Face, 0.9f), theme.Border, 1));
             Raw(task.transform, "Iconita", DoorsArt.IconTex(DoorsArt.Icon.Equipment, theme.Style), Left, new Vector2(6f, 0f), new Vector2(28f, 28f));
             Text(task.transform, theme, "Text", programTitle, font, theme.Text, Left, new Vector2(40f, 0f), new Vector2(176f, TaskbarHeight - 8f));
             if (centred)
@@ -217,6 +219,9 @@ namespace Brasatro.Game.UI
             var now = DateTime.Now;
             desk.Clock.Text = now.ToString(theme.Style >= OsStyle.Doors7 ? "HH:mm\ndd.MM.yyyy" : "HH:mm", CultureInfo.InvariantCulture);
         }
+
+        /// <summary>The colour darkened for the lower half of a raised face, its alpha kept.</summary>
+        private static Color Shade(Color c, float k) => new Color(c.r * k, c.g * k, c.b * k, c.a);
 
         /// <summary>A text shown from a catalog key, following the language.</summary>
         public static Label LocText(Transform parent, DoorsTheme theme, string key, float size, Color color, Vector2 anchor, Vector2 pos, Vector2 box)
