@@ -74,6 +74,11 @@ namespace Brasatro.Host
             Set(hands, "input", input);
             Set(hands, "motor", motor);
             Set(hands, "ghostMaterial", new Material(Shader.Find("Ghost")) { name = "Fantoma" });
+
+            // Voice chat, the others' voices at their heads, and the head under water.
+            var voice = root.AddComponent<Brasatro.Game.Voice.PlayerVoice>();
+            Set(voice, "motor", motor);
+            Set(voice, "input", input);
             return net;
         }
 

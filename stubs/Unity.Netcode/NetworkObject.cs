@@ -50,9 +50,10 @@ namespace Unity.Netcode
         internal void Unspawn()
         {
             if (!IsSpawned) return;
+            // Still spawned and owned while its scripts hear of it, as in the package.
+            foreach (var b in GetComponentsInChildren<NetworkBehaviour>(true)) b.OnNetworkDespawn();
             IsSpawned = false;
             NetworkManager.Singleton?.RemoveSpawned(this);
-            foreach (var b in GetComponentsInChildren<NetworkBehaviour>(true)) b.OnNetworkDespawn();
         }
 
         // Destroying a spawned object despawns it, as the package does.

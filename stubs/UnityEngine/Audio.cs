@@ -57,5 +57,5 @@ namespace UnityEngine
         public static bool pause { get; set; }
     }
 
-    public class AudioLowPassFilter : Behaviour { }
+    public class AudioLowPassFilter : Behaviour { public float cutoffFrequency = 5000f; }
 }
