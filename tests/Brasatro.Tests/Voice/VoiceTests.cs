@@ -8,7 +8,6 @@ using Brasatro.Game.UI;
 using Brasatro.Game.Voice;
 using Brasatro.Game.World;
 using Brasatro.Host;
-using Brasatro.Tests.Player;
 using Unity.Netcode;
 using Unity.Services.Authentication;
 using Unity.Services.Vivox;
