@@ -34,6 +34,7 @@ namespace Brasatro.Host
             StationsScene.Build();
             VoiceScene.Build();
             OfficeScene.Build();
+            WorldScene.Build();
         }
 
         static GameObject _prefabs;

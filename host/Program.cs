@@ -1,11 +1,14 @@
 // The start: plays the engine's part for the game's scripts. It runs the game's start-up methods,
 // registers the scenes (built in code, see Scenes.cs), loads the menu and runs the frame loop at a
-// fixed simulated step, taking the player's input as typed commands from standard input.
+// fixed simulated step, taking the player's input as typed commands from standard input (a scripted
+// run, -autoplay <role>, plays by itself instead).
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -18,8 +21,24 @@ namespace Brasatro.Host
         public static int Main(string[] args)
         {
             Start();
-            Run(Console.In);
+            // A scripted run (-autoplay <role>) plays by itself; -mute alone still takes commands.
+            int i = Array.IndexOf(args, "-autoplay");
+            if (i >= 0 && i + 1 < args.Length) RunByItself();
+            else Run(Console.In);
             return Engine.ExitCode;
+        }
+
+        /// <summary>Runs frames until Application.Quit, paced to the wall clock: the roles meet another
+        /// process over a real socket and time their steps in real seconds.</summary>
+        static void RunByItself()
+        {
+            var clock = Stopwatch.StartNew();
+            for (long frames = 1; !Engine.QuitRequested; frames++)
+            {
+                Engine.Frame(Step);
+                var ahead = frames * Step - clock.Elapsed.TotalSeconds;
+                if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+            }
         }
 
         /// <summary>Start-up as the engine does it: BeforeSceneLoad methods, the first scene, AfterSceneLoad.</summary>

@@ -128,6 +128,8 @@ namespace Brasatro.Game.Player
             DoughState? heldDough = active != null && active.IsDough ? active.Dough.Value : (DoughState?)null;
             // The recipe terminal is no station: it opens this player's own recipe panel.
             var recipes = hit && station == null ? look.collider.GetComponentInParent<RecipeTerminal>() : null;
+            // A sash window opens and shuts for this player only.
+            var window = hit && station == null ? look.collider.GetComponentInParent<World.WindowSash>() : null;
             string hint = station != null ? station.Hint(this, heldDough) : recipes != null ? RecipeTerminal.Hint : null;
 
             // Put down with Q where the ghost shows it fits.
@@ -153,6 +155,7 @@ namespace Brasatro.Game.Player
                     if (station.WantsHold) _holding = station;
                 }
                 else if (recipes != null) UI.RecipeScreen.Open();
+                else if (window != null) window.Toggle();
                 else if (lookedItem != null) RequestPickUp(lookedItem);
             }
             else if (input.InteractHeld && _holding != null && _holding == station) RequestHold(_holding);
