@@ -30,6 +30,7 @@ namespace Brasatro.Host
             var code = UiFactory.Text(hud, "SessionCode", "", 26, UiFactory.Green, new Vector2(1f, 1f), new Vector2(-200, -40), new Vector2(360, 40));
             Set(code.gameObject.AddComponent<SessionCodeLabel>(), "label", code);
             PlayerScene.Build();
+            CartScene.Build();
         }
 
         static GameObject _prefabs;

@@ -73,7 +73,26 @@ namespace Brasatro.Host
             Set(motor, "avatar", body);
             Set(hands, "input", input);
             Set(hands, "motor", motor);
-            Set(hands, "ghostMaterial", new Material(Shader.Find("Ghost")) { name = "Fantoma" });
+            var ghost = new Material(Shader.Find("Ghost")) { name = "Fantoma" };
+            Set(hands, "ghostMaterial", ghost);
+
+            // The body: a ragdoll of one body at the hips that falls on its own; moving machines and
+            // the cart; slaps and punches.
+            var ragdoll = body.gameObject.AddComponent<BakerRagdoll>();
+            var hips = Child(Child(body.transform, "Model", Vector3.zero).transform, "Solduri", new Vector3(0f, 0.9f, 0f));
+            Set(ragdoll, "animator", body.gameObject.AddComponent<Animator>());
+            Set(ragdoll, "model", hips.transform.parent);
+            Set(ragdoll, "bodies", new[] { hips.AddComponent<Rigidbody>() });
+            var hipsBox = hips.AddComponent<BoxCollider>();
+            hipsBox.size = new Vector3(0.4f, 0.4f, 0.3f);
+            Set(ragdoll, "colliders", new Collider[] { hipsBox });
+            Set(root.AddComponent<PlayerRagdoll>(), "ragdoll", ragdoll);
+            var carrier = root.AddComponent<StationCarrier>();
+            Set(carrier, "input", input);
+            Set(carrier, "motor", motor);
+            Set(carrier, "ghostMaterial", ghost);
+            Set(carrier, "truck", Child(root.transform, "Diabla", Vector3.zero).transform);
+            root.AddComponent<Brasatro.Game.Combat.PlayerBrawl>();
             return net;
         }
 

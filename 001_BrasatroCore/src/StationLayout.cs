@@ -19,6 +19,24 @@ public static class StationLayout
         return sane;
     }
 
+    /// <summary>Where the named machine was last put down; false when it has not been moved.</summary>
+    public static bool TryGet(System.Collections.Generic.List<string> moved, string name, out float x, out float y, out float z, out float yaw)
+    {
+        x = y = z = yaw = 0f;
+        foreach (var e in moved ?? new System.Collections.Generic.List<string>())
+            if (TryParse(e, out var n, out x, out y, out z, out yaw) && n == name) return true;
+        x = y = z = yaw = 0f;
+        return false;
+    }
+
+    /// <summary>Records where the named machine now stands, in place of its earlier entry.</summary>
+    public static void Put(System.Collections.Generic.List<string> moved, string name, float x, float y, float z, float yaw)
+    {
+        moved.RemoveAll(e => TryParse(e, out var n, out _, out _, out _, out _) && n == name);
+        var inv = System.Globalization.CultureInfo.InvariantCulture;
+        moved.Add(string.Join(";", name, x.ToString("R", inv), y.ToString("R", inv), z.ToString("R", inv), yaw.ToString("R", inv)));
+    }
+
     private static bool TryParse(string entry, out string name, out float x, out float y, out float z, out float yaw)
     {
         name = null; x = y = z = yaw = 0f;

@@ -4,7 +4,7 @@ using System;
 
 namespace Unity.Netcode
 {
-    public enum SendTo { Server, NotServer, NotOwner, Everyone, SpecifiedInParams }
+    public enum SendTo { Server, NotServer, Owner, NotOwner, Everyone, SpecifiedInParams }
     public enum RpcInvokePermission { Everyone, Owner }
     public enum RpcTargetUse { Temp }
 

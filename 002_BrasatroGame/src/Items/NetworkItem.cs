@@ -48,6 +48,9 @@ namespace Brasatro.Game.Items
         public ProductSlots Contents => _contents;
         public MeshFilter[] Meshes => _meshes;
         public Collider[] Colliders => _colliders;
+        /// <summary>Server: who last threw it (<see cref="Nobody"/> when dropped) and when.</summary>
+        public ulong ThrownBy { get; private set; } = Nobody;
+        public float ThrownAt { get; private set; } = float.NegativeInfinity;
 
         private void Awake()
         {
@@ -104,8 +107,10 @@ namespace Brasatro.Game.Items
 
         /// <summary>Server: nobody holds it any more; it falls from where it is with this velocity
         /// (thrown when there is one, or dropped by a holder who fell).</summary>
-        public void ServerRelease(Vector3 velocity, bool fell = false)
+        public void ServerRelease(Vector3 velocity, bool fell = false, ulong thrower = Nobody)
         {
+            ThrownBy = thrower;
+            ThrownAt = Time.time;
             HolderId.Value = Nobody;
             _placed.Value = false;
             _rb.isKinematic = false;

@@ -39,6 +39,7 @@ namespace Brasatro.Game.Player
 
         private readonly Inventory<NetworkItem> _inventory = new Inventory<NetworkItem>();
         private PlaceGhost _ghost;
+        private StationCarrier _carrier;
         private Station _holding;
         private float _throwHeld;
 
@@ -76,6 +77,8 @@ namespace Brasatro.Game.Player
                 if (h != null && h.IsSpawned && h.OwnerClientId == clientId) return h;
             return null;
         }
+
+        private void Awake() => _carrier = GetComponent<StationCarrier>();
 
         public override void OnNetworkSpawn()
         {
@@ -127,6 +130,10 @@ namespace Brasatro.Game.Player
             var active = ActiveItem;
             DoughState? heldDough = active != null && active.IsDough ? active.Dough.Value : (DoughState?)null;
             string hint = station != null ? station.Hint(this, heldDough) : null;
+            // Moving machines and the cart add their prompts; carrying a machine, only its own shows.
+            if (_carrier != null)
+                hint = _carrier.IsCarrying ? _carrier.CarryHint
+                     : _carrier.CartHint(_carrier.LookHint(hint, station, hit ? look.collider : null), station);
 
             // Put down with Q where the ghost shows it fits.
             if (active != null && hit && Placeable(active, look))
@@ -154,6 +161,8 @@ namespace Brasatro.Game.Player
             }
             else if (input.InteractHeld && _holding != null && _holding == station) RequestHold(_holding);
             else _holding = null;
+
+            if (input.PushPressed && station is Cart cart) RequestPushCart(cart, eye.forward);
 
             // Throw on release; a tap throws nothing, a longer hold throws harder.
             if (input.ThrowHeld && active != null) _throwHeld += Time.deltaTime;
@@ -204,6 +213,9 @@ namespace Brasatro.Game.Player
 
         public void RequestPlace(Vector3 point, float yaw) => PlaceRpc(point, yaw);
 
+        /// <summary>Shove the cart along <paramref name="direction"/>.</summary>
+        public void RequestPushCart(Cart cart, Vector3 direction) => PushCartRpc(cart.NetworkObject, direction);
+
         /// <summary>Owner: the baker went down; the hands let go of everything.</summary>
         public void NotifyFell() => FellRpc();
 
@@ -232,13 +244,19 @@ namespace Brasatro.Game.Player
         private void PlaceRpc(Vector3 point, float yaw) => ServerPlace(point, yaw);
 
         [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]
+        private void PushCartRpc(NetworkObjectReference cartRef, Vector3 direction)
+        {
+            if (cartRef.TryGet(out var no) && no.TryGetComponent<Cart>(out var cart)) cart.ServerPush(this, direction);
+        }
+
+        [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]
         private void ThrowRpc(Vector3 direction, float force)
         {
             var item = ServerActiveItem;
             if (item == null) return;
             ServerLetGo(item);
             item.transform.position = HoldPoint;
-            item.ServerRelease(direction.normalized * force);
+            item.ServerRelease(direction.normalized * force, thrower: OwnerClientId);
         }
 
         [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]

@@ -28,6 +28,7 @@ namespace Brasatro.Game.Player
         [SerializeField] private BakerAvatar avatar;
 
         private CharacterController _cc;
+        private PlayerRagdoll _ragdoll;
         private float _yaw;
         private float _pitch;
         private float _vy;
@@ -41,7 +42,11 @@ namespace Brasatro.Game.Player
         public bool Swimming { get; private set; }
         public bool Climbing { get; private set; }
 
-        private void Awake() => _cc = GetComponent<CharacterController>();
+        private void Awake()
+        {
+            _cc = GetComponent<CharacterController>();
+            _ragdoll = GetComponent<PlayerRagdoll>();
+        }
 
         public override void OnNetworkSpawn()
         {
@@ -95,6 +100,8 @@ namespace Brasatro.Game.Player
             {
                 playerCamera.transform.localPosition = new Vector3(0f, _cc.height - EyeBelowTop, 0f);
                 playerCamera.transform.localRotation = Quaternion.Euler(_pitch, 0f, 0f);
+                // Down or getting up, the camera follows the body.
+                if (_ragdoll != null) playerCamera.transform.position = _ragdoll.CameraPosition(playerCamera.transform.position);
             }
 
             if (!_cc.enabled) return;

@@ -1,0 +1,93 @@
+using Brasatro.Core;
+using Brasatro.Game.Player;
+using Brasatro.Game.Shift;
+using Brasatro.Game.Stations;
+using Brasatro.Host;
+using Brasatro.Tests.Player;
+using Unity.Netcode;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Brasatro.Tests.Body
+{
+    [Collection("Engine")]
+    public sealed class MoveTests : System.IDisposable
+    {
+        static readonly Vector3 OvenAt = new Vector3(0f, 0f, 8f);
+        readonly NetworkObject _me = Solo.Start();
+        PlayerHands Hands => _me.GetComponent<PlayerHands>();
+        StationCarrier Carrier => _me.GetComponent<StationCarrier>();
+
+        public void Dispose() => Solo.End();
+
+        /// <summary>A machine that carries MovableStation, as the oven will (issue 10 brings it).</summary>
+        sealed class Machine : Station
+        {
+            public override string Hint(PlayerHands hands, DoughState? held) => "cuptor";
+            public override void ServerUse(PlayerHands hands, bool held, float dt) { }
+        }
+
+        /// <summary>Spawned as the scene spawner does it, at its place in the scene.</summary>
+        static MovableStation Oven()
+        {
+            var go = new GameObject("Cuptor");
+            go.SetActive(false);
+            go.AddComponent<NetworkObject>();
+            var box = go.AddComponent<BoxCollider>();
+            box.center = new Vector3(0f, 0.5f, 0f);
+            box.size = new Vector3(1f, 1f, 0.8f);
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "Cuptor" };
+            go.AddComponent<Machine>();
+            var oven = go.AddComponent<MovableStation>();
+            go.transform.position = OvenAt;
+            go.SetActive(true);
+            go.GetComponent<NetworkObject>().Spawn();
+            return oven;
+        }
+
+        [Fact]
+        public void HoldGToPickAMachineUpTurnItPutItDownWhereItFitsAndItStaysAfterARestart()
+        {
+            var oven = Oven();
+            Solo.Stand(_me, OvenAt - new Vector3(0f, 0f, 1.5f), 35f);
+            Assert.False(Carrier.IsCarrying);
+            Assert.Equal("cuptor  ·  " + Loc.T("Move the machine (hold G)"), Hands.Hint);
+
+            Program.Execute("hold g 0.3");
+            Assert.False(oven.IsCarried);
+            Program.Execute("hold g 0.6");
+            Assert.Equal(NetworkManager.Singleton.LocalClientId, oven.Carrier.Value);
+            Assert.Equal(MoveRules.PlaceHint, Hands.Hint);
+            Mouse.current.scroll.Set(new Vector2(0f, 1f));
+            Program.Wait(0.05f);
+            Assert.Equal(15f, oven.CarryYaw, 3);
+
+            // Up against the table it doesn't fit, and G leaves it carried.
+            _me.GetComponent<PlayerMotor>().TeleportTo(PlayerScene.TablePosition - new Vector3(0f, 0f, 1.4f), Quaternion.identity);
+            Program.Wait(0.05f);
+            Assert.Equal(MoveRules.BlockedHint, Hands.Hint);
+            Program.Execute("press g");
+            Assert.True(oven.IsCarried);
+
+            _me.GetComponent<PlayerMotor>().TeleportTo(OvenAt, Quaternion.identity);
+            Program.Execute("hold w 1");
+            var (target, yaw, fits) = Carrier.Target;
+            Assert.True(fits);
+            Program.Execute("press g");
+            Assert.False(oven.IsCarried);
+            Assert.InRange(Vector3.Distance(target, oven.transform.position), 0f, 0.01f);
+            Assert.True(oven.transform.position.z - OvenAt.z > 2f);
+            Assert.Equal(0f, oven.transform.position.y, 3);
+            Assert.Equal(15f, oven.transform.eulerAngles.y, 1);
+
+            Engine.Reset();
+            Program.Start();
+            Program.Execute("click soloButton");
+            Program.Wait(0.2f);
+            var again = Oven();
+            Assert.InRange(Vector3.Distance(target, again.transform.position), 0f, 0.01f);
+            Assert.Equal(15f, again.transform.eulerAngles.y, 1);
+        }
+    }
+}
