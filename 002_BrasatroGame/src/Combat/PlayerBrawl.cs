@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Brasatro.Core;
 using Brasatro.Game.Audio;
 using Brasatro.Game.Items;
@@ -26,6 +27,8 @@ namespace Brasatro.Game.Combat
         private CharacterController _cc;
         private readonly BrawlCooldown _cooldown = new BrawlCooldown();
         private float _held;
+        /// <summary>Items inside the capsule at the last step, and at this one.</summary>
+        private HashSet<NetworkItem> _touching = new HashSet<NetworkItem>(), _touchingNow = new HashSet<NetworkItem>();
 
         private void Awake()
         {
@@ -92,16 +95,20 @@ namespace Brasatro.Game.Combat
             else _ragdoll.Fall(velocity, DownFor);
         }
 
-        /// <summary>Server: a thrown item passing through the standing baker knocks him by its
+        /// <summary>Server: a thrown item coming into the standing baker knocks him by its
         /// <see cref="BrawlRules.ThrownImpulse"/>.</summary>
         private void FixedUpdate()
         {
-            if (!IsSpawned || !IsServer || !_cc.enabled || _ragdoll.IsDown || !SettingsStore.Current.PlayerFights) return;
+            if (!IsSpawned || !IsServer) return;
+            (_touching, _touchingNow) = (_touchingNow, _touching);
+            _touchingNow.Clear();
+            if (!_cc.enabled || _ragdoll.IsDown || !SettingsStore.Current.PlayerFights) return;
             var body = _cc.bounds;
             foreach (var c in Physics.OverlapBox(body.center, body.extents, Quaternion.identity, ~0, QueryTriggerInteraction.Ignore))
             {
                 var item = c.GetComponentInParent<NetworkItem>();
-                if (item == null || item.IsHeld) continue;
+                // Only the step it comes in is the hit.
+                if (item == null || item.IsHeld || !_touchingNow.Add(item) || _touching.Contains(item)) continue;
                 var v = item.GetComponent<Rigidbody>().linearVelocity;
                 var kind = BrawlRules.KindOf(item.IsDough, item.Dough.Value, item.IsTray);
                 float impulse = BrawlRules.ThrownImpulse(kind, v.magnitude, Time.time - item.ThrownAt, item.ThrownBy == OwnerClientId);

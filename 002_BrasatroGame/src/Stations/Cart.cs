@@ -34,6 +34,7 @@ namespace Brasatro.Game.Stations
         private Rigidbody _rb;
         private Transform _view;
         private Vector3 _holderWas;
+        private float _holderSpeed;
 
         public ProductSlots Slots => _slots;
         public bool IsHeld => Holder.Value != NetworkItem.Nobody;
@@ -150,24 +151,29 @@ namespace Brasatro.Game.Stations
             var holder = PlayerHands.ForClient(Holder.Value);
             if (holder == null) { Holder.Value = NetworkItem.Nobody; return; }
             float dt = Time.deltaTime;
-            float holderSpeed = Vector3.Distance(holder.transform.position, _holderWas) / dt;
-            _holderWas = holder.transform.position;
 
             // Walked toward the grip's pose, no faster than the holder allows, turning at most MaxTurnRate.
             var (want, wantRot) = HoldPose(holder.transform, handle);
             var step = want - transform.position; step.y = 0f;
-            var velocity = Vector3.ClampMagnitude(step / dt, CartRules.HoldSpeedLimit(holderSpeed));
+            var velocity = Vector3.ClampMagnitude(step / dt, CartRules.HoldSpeedLimit(_holderSpeed));
             float turn = Mathf.DeltaAngle(transform.eulerAngles.y, wantRot.eulerAngles.y) * Mathf.Deg2Rad / dt;
             turn = Mathf.Clamp(turn, -CartRules.MaxTurnRate, CartRules.MaxTurnRate);
-            if (CartRules.TurnTips(velocity.magnitude, turn)) { ServerTip(velocity); return; }
+            if (CartRules.TurnTips(_holderSpeed, turn)) { ServerTip(velocity); return; }
             _rb.linearVelocity = new Vector3(velocity.x, _rb.linearVelocity.y, velocity.z);
             _rb.MoveRotation(Quaternion.Euler(0f, transform.eulerAngles.y + turn * Mathf.Rad2Deg * dt, 0f));
         }
 
-        /// <summary>The holder's own screen shows the model at the grip's pose at once, ahead of the server.</summary>
+        /// <summary>The server times the holder's pace each frame, after he moved; the holder's own
+        /// screen shows the model at the grip's pose at once, ahead of the server.</summary>
         private void LateUpdate()
         {
-            if (_view == null || !IsSpawned) return;
+            if (!IsSpawned) return;
+            if (IsServer && PlayerHands.ForClient(Holder.Value) is { } holder)
+            {
+                _holderSpeed = Vector3.Distance(holder.transform.position, _holderWas) / Time.deltaTime;
+                _holderWas = holder.transform.position;
+            }
+            if (_view == null) return;
             var mine = !IsServer && Holder.Value == NetworkManager.LocalClientId ? PlayerHands.ForClient(Holder.Value) : null;
             if (mine == null) { _view.localPosition = Vector3.zero; _view.localRotation = Quaternion.identity; return; }
             var (position, rotation) = HoldPose(mine.transform, handle);

@@ -113,6 +113,24 @@ namespace Brasatro.Tests.Body
             Assert.True(cart.Tipped.Value);
         }
 
+        [Fact]
+        public void AThrownItemKnocksByItsSpeedButNotItsThrowerRightAway()
+        {
+            var at = new Vector3(-15f, 0f, -1.5f);
+            _me.GetComponent<PlayerMotor>().TeleportTo(at, Quaternion.identity);
+            bool Hit(float speed, ulong thrower)
+            {
+                Program.Wait(4f);
+                var loaf = ItemRegistry.ServerSpawnDough(DoughState.Baked, _me.transform.position + new Vector3(-0.55f, 1f, 0f));
+                loaf.ServerRelease(Vector3.right * speed, thrower: thrower);
+                Program.Wait(0.3f);
+                return Ragdoll.IsDown;
+            }
+            Assert.False(Hit(BrawlRules.ThrownMinSpeed - 0.5f, 5));
+            Assert.False(Hit(6f, NetworkManager.Singleton.LocalClientId));
+            Assert.True(Hit(6f, 5));
+        }
+
         void Flightless(NetworkObject other, Vector3 start)
         {
             _me.GetComponent<PlayerMotor>().TeleportTo(start, Quaternion.identity);

@@ -89,5 +89,46 @@ namespace Brasatro.Tests.Body
             Assert.InRange(Vector3.Distance(target, again.transform.position), 0f, 0.01f);
             Assert.Equal(15f, again.transform.eulerAngles.y, 1);
         }
+
+        [Fact]
+        public void OneCarrierAtATimePutDownOnlyNearHimDroppedWhenHeFallsOrLeavesAndSavedOnce()
+        {
+            var oven = Oven();
+            var other = Object.Instantiate(_me);
+            other.SpawnAsPlayerObject(5);
+            Solo.Stand(_me, OvenAt - new Vector3(0f, 0f, 1.5f), 35f);
+
+            // Hands full: no grab.
+            Assert.True(Hands.ServerGive(DoughState.Flour));
+            Assert.False(Carrier.ServerGrab(oven, 0f));
+            Program.Execute("press 2");
+            Assert.True(Carrier.ServerGrab(oven, 0f));
+            Assert.False(other.GetComponent<StationCarrier>().ServerGrab(oven, 0f));
+            Assert.False(oven.ServerTryPlace(5, OvenAt, OvenAt, 0f));
+            Assert.False(oven.ServerTryPlace(0, _me.transform.position, _me.transform.position + Vector3.forward * 8f, 0f));
+            Assert.True(oven.IsCarried);
+
+            // Knocked down with it, he lets it down where it rides.
+            Program.Wait(0.1f);
+            var rides = oven.transform.position;
+            _me.GetComponent<PlayerRagdoll>().Fall(Vector3.zero, 1f);
+            Program.Wait(0.1f);
+            Assert.False(oven.IsCarried);
+            Assert.Equal(0f, oven.transform.position.y, 3);
+            Assert.InRange(Vector3.Distance(new Vector3(rides.x, 0f, rides.z), oven.transform.position), 0f, 0.01f);
+
+            // Carried off by a baker who leaves, it stays where he left it; the save holds its last place, once.
+            Assert.True(oven.ServerGrab(5, 0f));
+            other.transform.position = new Vector3(-1f, 0f, 10f);
+            Program.Wait(0.1f);
+            other.Despawn();
+            Program.Wait(0.1f);
+            Assert.False(oven.IsCarried);
+            Assert.True(oven.transform.position.z > 10.5f);
+            var saved = ProgressStore.Load().movedStations;
+            Assert.Single(saved);
+            Assert.True(StationLayout.TryGet(saved, "Cuptor", out _, out _, out var z, out _));
+            Assert.Equal(oven.transform.position.z, z, 3);
+        }
     }
 }
