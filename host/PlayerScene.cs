@@ -46,7 +46,7 @@ namespace Brasatro.Host
         }
 
         /// <summary>The player: controller, movement, hands, input and name on the root, the camera
-        /// at the eyes and the body with its anchors.</summary>
+        /// at the eyes and the body with its anchors; its ragdoll, machine carrier and fists.</summary>
         public static NetworkObject Player()
         {
             var root = NetScenes.Prefab("Brutar");

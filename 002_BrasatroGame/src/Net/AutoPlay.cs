@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using Brasatro.Core;
+using Brasatro.Game.Combat;
 using Brasatro.Game.Customers;
 using Brasatro.Game.Items;
 using Brasatro.Game.Player;
