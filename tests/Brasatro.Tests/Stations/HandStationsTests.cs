@@ -297,7 +297,7 @@ namespace Brasatro.Tests.Stations
             Assert.True(oven.OnFire.Value);
             // Busy: more dough stays in hand; a full hand takes nothing out.
             Program.Execute("press 1");
-            Assert.Equal(StationHints.FreeHand, Hands.Hint);
+            Assert.Equal(MoveRules.LookHint(StationHints.FreeHand, false), Hands.Hint);
             Program.Execute("press e");
             Assert.Equal(DoughState.Baked, Held);
             Program.Execute("press 3");
