@@ -34,6 +34,7 @@ namespace Brasatro.Host
             StationsScene.Build();
             VoiceScene.Build();
             OfficeScene.Build();
+            CartScene.Build();
             WorldScene.Build();
         }
 

@@ -49,6 +49,7 @@ namespace Brasatro.Host
             var oven = Solid("Cuptor 2", Vector3.one);
             oven.AddComponent<Oven>();
             oven.AddComponent<OvenAnim>();
+            oven.AddComponent<MovableStation>();
             Set(upgrades, "ovenPrefab", oven.GetComponent<NetworkObject>());
             Set(upgrades, "ovenPosition", OvenPosition);
             Set(upgrades, "rackPrefab", Solid("Cuptor rotativ", new Vector3(1.6f, 2.2f, 1.6f)).GetComponent<NetworkObject>());
