@@ -32,6 +32,7 @@ namespace Brasatro.Host
             PlayerScene.Build();
             ShiftScene.Build();
             StationsScene.Build();
+            LineScene.Build();
         }
 
         static GameObject _prefabs;

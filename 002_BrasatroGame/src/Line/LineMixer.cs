@@ -88,7 +88,7 @@ namespace Brasatro.Game.Line
             _rules.Tick(dt);
 
             // Aluatul gata iese pe banda, daca locul e liber.
-            if (_rules.Ready && LineOutput.ServerSpawnAt(DoughState.Dough, transform.TransformPoint(LocalOutput), transform.rotation) != null)
+            if (_rules.Ready && LineOutput.ServerSpawnAt(DoughState.Kneaded, transform.TransformPoint(LocalOutput), transform.rotation) != null)
                 _rules.TryTake();
 
             Sync();

@@ -199,9 +199,9 @@ namespace Brasatro.Game.Player
 
         // ---- requests (owner) ------------------------------------------------
 
-        public void RequestUse(Station station) => UseRpc(station.NetworkObject, false, 0f);
+        public void RequestUse(Station station) => UseRpc(station, false, 0f);
 
-        public void RequestHold(Station station) => UseRpc(station.NetworkObject, true, Time.deltaTime);
+        public void RequestHold(Station station) => UseRpc(station, true, Time.deltaTime);
 
         public void RequestPickUp(NetworkItem item) => PickUpRpc(item.NetworkObject);
 
@@ -214,9 +214,9 @@ namespace Brasatro.Game.Player
         public void NotifyFell() => FellRpc();
 
         [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]
-        private void UseRpc(NetworkObjectReference stationRef, bool held, float dt)
+        private void UseRpc(NetworkBehaviourReference stationRef, bool held, float dt)
         {
-            if (!stationRef.TryGet(out var no) || !no.TryGetComponent<Station>(out var station)) return;
+            if (!stationRef.TryGet(out Station station)) return;
             station.ServerUse(this, held, dt);
         }
 
