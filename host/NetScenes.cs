@@ -31,6 +31,7 @@ namespace Brasatro.Host
             Set(code.gameObject.AddComponent<SessionCodeLabel>(), "label", code);
             PlayerScene.Build();
             ShiftScene.Build();
+            FlourScene.Build();
         }
 
         static GameObject _prefabs;

@@ -266,7 +266,7 @@ namespace Brasatro.Game.Player
 
         /// <summary>Server: take a loose item into a free slot. False when someone else has it or
         /// the hands are full.</summary>
-        private bool ServerHold(NetworkItem item)
+        public bool ServerHold(NetworkItem item)
         {
             if (item == null || !item.IsSpawned || Held.TryGetHolder(item, out _)) return false;
             _inventory.Select(ActiveSlot.Value);

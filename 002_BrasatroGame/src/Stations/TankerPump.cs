@@ -1,0 +1,104 @@
+using Brasatro.Core;
+using Brasatro.Game.Items;
+using Brasatro.Game.Player;
+using Brasatro.Game.Shift;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace Brasatro.Game.Stations
+{
+    /// <summary>
+    /// The tanker pump. The use key starts and stops it, or takes its hose end off it; the hose end
+    /// goes onto a silo inlet (<see cref="Silo.ServerConnect"/>). Running, it moves the parked
+    /// tanker's flour into that silo at <see cref="PumpRules.RateFor"/>; with the hose anywhere else
+    /// the flour spills on the floor (<see cref="PumpRules.FlowFor"/>).
+    /// </summary>
+    public sealed class TankerPump : Station
+    {
+        [SerializeField] private NetworkItem hosePrefab;
+        [Tooltip("Unde sta agatat capatul furtunului (local)")]
+        [SerializeField] private Vector3 hook = new Vector3(0f, 1f, -0.4f);
+
+        public readonly NetworkVariable<bool> Running = new();
+        private readonly NetworkVariable<ulong> _hoseId = new(NetworkItem.Nobody);
+        private readonly NetworkVariable<bool> _tanker = new();
+        private readonly NetworkVariable<PumpRules.Flow> _flow = new();
+
+        private MachineStatus _status;
+        private float _spill;
+
+        public NetworkItem Hose => NetworkItem.Find(_hoseId.Value);
+
+        private Vector3 Hook => transform.TransformPoint(hook);
+
+        /// <summary>The hose end hangs on the pump.</summary>
+        private bool HoseHome => Hose != null && !Hose.IsHeld && Vector3.Distance(Hose.transform.position, Hook) < 0.35f;
+
+        private static int Mask =>
+            ShiftManager.Instance != null ? ShiftManager.Instance.OwnedUpgrades.Value : 0;
+
+        public override void OnNetworkSpawn()
+        {
+            _status = MachineBoard.Register("Pump");
+            if (!IsServer) return;
+            var hose = Instantiate(hosePrefab, Hook, transform.rotation);
+            hose.NetworkObject.Spawn();
+            hose.ServerPlace(Hook, transform.rotation);
+            _hoseId.Value = hose.NetworkObjectId;
+        }
+
+        public override void OnNetworkDespawn()
+        {
+            if (_status != null) MachineBoard.Unregister(_status);
+        }
+
+        public override string Hint(PlayerHands hands, DoughState? held)
+        {
+            if (!Running.Value && HoseHome && hands.ActiveItem == null) return PumpRules.TakeHose;
+            if (Running.Value) return PumpRules.Stop;
+            return _tanker.Value ? PumpRules.Start : PumpRules.NoTanker;
+        }
+
+        public override void ServerUse(PlayerHands hands, bool held, float dt)
+        {
+            if (held) return;
+            if (!Running.Value && HoseHome && hands.ServerActiveItem == null) hands.ServerHold(Hose);
+            else Running.Value = !Running.Value;
+        }
+
+        private void Update()
+        {
+            if (!IsSpawned) return;
+            if (IsServer) ServerPump(Time.deltaTime);
+            if (_status == null) return;
+            _status.State = !Running.Value ? MachineState.Idle
+                : !_tanker.Value ? MachineState.NoFlour
+                : _flow.Value == PumpRules.Flow.Spill ? MachineState.Broken
+                : _flow.Value == PumpRules.Flow.ToSilo ? MachineState.Working : MachineState.Idle;
+            _status.Detail = !Running.Value ? Loc.T("pump|off")
+                : !_tanker.Value ? Loc.T("on, no tanker")
+                : _flow.Value == PumpRules.Flow.Spill ? Loc.T("hose not connected!") : Loc.T("pumping");
+        }
+
+        private void ServerPump(float dt)
+        {
+            var van = DeliveryVan.Nearest(transform.position);
+            var hose = Hose;
+            // The hose is at a silo when it sits on one of the inlets of the silo it reached.
+            var silo = Silo.Nearest(hose.transform.position, PumpRules.ConnectRange);
+            bool connected = silo != null && silo.ConnectedInlet(hose) >= 0;
+            _tanker.Value = van != null && van.TankerReady;
+            var flow = PumpRules.FlowFor(Running.Value, _tanker.Value, connected, silo != null && silo.IsFull);
+            // Past the hose's length nothing flows.
+            if (PumpRules.TooFar(Vector3.Distance(hose.transform.position, transform.position))) flow = PumpRules.Flow.None;
+            _flow.Value = flow;
+            if (flow == PumpRules.Flow.ToSilo)
+                silo.ServerFill(van.ServerDrawTank(Mathf.Min(PumpRules.RateFor(Mask) * dt, silo.Capacity - silo.Level.Value)));
+            else if (flow == PumpRules.Flow.Spill && (_spill += dt) >= PumpRules.SpillEvery)
+            {
+                _spill = 0f;
+                if (van.ServerDrawTank(1f) > 0f) ItemRegistry.ServerSpawnDough(DoughState.Flour, hose.transform.position);
+            }
+        }
+    }
+}

@@ -1,0 +1,99 @@
+// The flour orders' part of the Bakery scene: the order terminal with its screen and beacon, the
+// delivery van with its pallet (it drives in from the street behind it), the tanker pump with its
+// hose end, and the flour-sack item the van unloads (no art: boxes, and named objects where a script
+// looks one up).
+using Brasatro.Game.Items;
+using Brasatro.Game.Net;
+using Brasatro.Game.Stations;
+using TMPro;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace Brasatro.Host
+{
+    public static class FlourScene
+    {
+        public static readonly Vector3 TerminalPosition = new Vector3(9.5f, 0f, 5f);
+        public static readonly Vector3 PumpPosition = new Vector3(14f, 0f, 6f);
+        /// <summary>Where the van stands, facing the bakery (-z); the street is behind it.</summary>
+        public static readonly Vector3 VanPosition = new Vector3(16f, 0f, 14f);
+        /// <summary>The top of the pallet beside the van.</summary>
+        public static readonly Vector3 PalletTop = new Vector3(13.5f, 0.15f, 14f);
+
+        public static void Build()
+        {
+            var sceneSpawner = Object.FindFirstObjectByType<NetworkSceneSpawner>();
+
+            var terminal = Station<OrderTerminal>("Terminal comenzi", new Vector3(0.6f, 1.2f, 0.4f));
+            var canvas = new GameObject("Ecran", typeof(RectTransform), typeof(Canvas));
+            canvas.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+            canvas.transform.SetParent(terminal.transform, false);
+            canvas.transform.localPosition = new Vector3(0f, 1f, -0.21f);
+            canvas.transform.localScale = Vector3.one * 0.001f;
+            var screen = new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI));
+            screen.transform.SetParent(canvas.transform, false);
+            Set(terminal, "screen", screen.GetComponent<TMP_Text>());
+            Point(terminal.transform, "fx_beacon", new Vector3(0f, 1.3f, 0f));
+            Spawn(sceneSpawner, terminal.gameObject, TerminalPosition, Vector3.zero);
+
+            var van = NetScenes.Prefab("Duba faina");
+            van.AddComponent<NetworkObject>();
+            var delivery = van.AddComponent<DeliveryVan>();
+            Set(delivery, "body", Point(van.transform, "Duba", Vector3.zero));
+            var pallet = Point(van.transform, "Palet", new Vector3(2.5f, PalletTop.y, 0f));
+            var palletBox = pallet.gameObject.AddComponent<BoxCollider>();
+            palletBox.center = new Vector3(0f, -0.075f, 0f);
+            palletBox.size = new Vector3(1.2f, 0.15f, 1f);
+            Set(delivery, "pallet", pallet);
+            var sack = Item("Sac de faina", new Vector3(0.45f, 0.28f, 0.35f));
+            sack.gameObject.AddComponent<FlourBagItem>();
+            Set(delivery, "sackPrefab", sack);
+            Spawn(sceneSpawner, van, VanPosition, new Vector3(0f, 180f, 0f));
+
+            var pump = Station<TankerPump>("Pompa", new Vector3(0.8f, 1f, 0.6f));
+            var hose = Item("Capat furtun", new Vector3(0.15f, 0.15f, 0.3f));
+            hose.gameObject.AddComponent<HoseEndItem>();
+            Set(pump, "hosePrefab", hose);
+            Set(pump, "hook", new Vector3(0.55f, 0.8f, 0f));
+            Spawn(sceneSpawner, pump.gameObject, PumpPosition, Vector3.zero);
+        }
+
+        /// <summary>A station: its box standing on the floor.</summary>
+        static T Station<T>(string name, Vector3 size) where T : Station
+        {
+            var go = NetScenes.Prefab(name);
+            go.AddComponent<NetworkObject>();
+            var box = go.AddComponent<BoxCollider>();
+            box.center = Vector3.up * (size.y / 2f);
+            box.size = size;
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>An item of no dough kind: a box collider resting on the pivot.</summary>
+        static NetworkItem Item(string name, Vector3 size)
+        {
+            var go = NetScenes.Prefab(name);
+            go.AddComponent<NetworkObject>();
+            go.AddComponent<Rigidbody>();
+            var box = go.AddComponent<BoxCollider>();
+            box.center = Vector3.up * (size.y / 2f);
+            box.size = size;
+            var item = go.AddComponent<NetworkItem>();
+            Set(item, "kind", NetworkItem.Kind.Other);
+            return item;
+        }
+
+        static void Spawn(NetworkSceneSpawner spawner, GameObject prefab, Vector3 at, Vector3 eulerAngles) =>
+            spawner.Entries.Add(new NetworkSceneSpawner.Entry { prefab = prefab.GetComponent<NetworkObject>(), position = at, eulerAngles = eulerAngles });
+
+        static Transform Point(Transform parent, string name, Vector3 localPosition)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = localPosition;
+            return go.transform;
+        }
+
+        static void Set(object target, string field, object value) => NetScenes.Set(target, field, value);
+    }
+}
