@@ -45,13 +45,13 @@ namespace Brasatro.Host
             palletBox.center = new Vector3(0f, -0.075f, 0f);
             palletBox.size = new Vector3(1.2f, 0.15f, 1f);
             Set(delivery, "pallet", pallet);
-            var sack = Item("Sac de faina", new Vector3(0.45f, 0.28f, 0.35f));
+            var sack = PlayerScene.Item("Sac de faina", NetworkItem.Kind.Other, new Vector3(0.45f, 0.28f, 0.35f));
             sack.gameObject.AddComponent<FlourBagItem>();
             Set(delivery, "sackPrefab", sack);
             Spawn(sceneSpawner, van, VanPosition, new Vector3(0f, 180f, 0f));
 
             var pump = Station<TankerPump>("Pompa", new Vector3(0.8f, 1f, 0.6f));
-            var hose = Item("Capat furtun", new Vector3(0.15f, 0.15f, 0.3f));
+            var hose = PlayerScene.Item("Capat furtun", NetworkItem.Kind.Other, new Vector3(0.15f, 0.15f, 0.3f));
             hose.gameObject.AddComponent<HoseEndItem>();
             Set(pump, "hosePrefab", hose);
             Set(pump, "hook", new Vector3(0.55f, 0.8f, 0f));
@@ -67,20 +67,6 @@ namespace Brasatro.Host
             box.center = Vector3.up * (size.y / 2f);
             box.size = size;
             return go.AddComponent<T>();
-        }
-
-        /// <summary>An item of no dough kind: a box collider resting on the pivot.</summary>
-        static NetworkItem Item(string name, Vector3 size)
-        {
-            var go = NetScenes.Prefab(name);
-            go.AddComponent<NetworkObject>();
-            go.AddComponent<Rigidbody>();
-            var box = go.AddComponent<BoxCollider>();
-            box.center = Vector3.up * (size.y / 2f);
-            box.size = size;
-            var item = go.AddComponent<NetworkItem>();
-            Set(item, "kind", NetworkItem.Kind.Other);
-            return item;
         }
 
         static void Spawn(NetworkSceneSpawner spawner, GameObject prefab, Vector3 at, Vector3 eulerAngles) =>

@@ -31,6 +31,7 @@ namespace Brasatro.Host
             Set(code.gameObject.AddComponent<SessionCodeLabel>(), "label", code);
             PlayerScene.Build();
             ShiftScene.Build();
+            StationsScene.Build();
             FlourScene.Build();
         }
 
