@@ -9,7 +9,7 @@ namespace Brasatro.Game.Stations
 {
     /// <summary>
     /// The tanker pump. The use key starts and stops it, or takes its hose end off it; the hose end
-    /// goes onto a silo inlet (<see cref="Silo.ServerConnect"/>). Running, it moves the parked
+    /// goes onto a silo inlet (<see cref="Silo.ServerConnect"/>), as far as the hose reaches. Running, it moves the parked
     /// tanker's flour into that silo at <see cref="PumpRules.RateFor"/>; with the hose anywhere else
     /// the flour spills on the floor (<see cref="PumpRules.FlowFor"/>).
     /// </summary>
@@ -71,26 +71,32 @@ namespace Brasatro.Game.Stations
             if (!IsSpawned) return;
             if (IsServer) ServerPump(Time.deltaTime);
             if (_status == null) return;
+            var flow = _flow.Value;
             _status.State = !Running.Value ? MachineState.Idle
                 : !_tanker.Value ? MachineState.NoFlour
-                : _flow.Value == PumpRules.Flow.Spill ? MachineState.Broken
-                : _flow.Value == PumpRules.Flow.ToSilo ? MachineState.Working : MachineState.Idle;
+                : flow == PumpRules.Flow.Spill ? MachineState.Broken
+                : flow == PumpRules.Flow.ToSilo ? MachineState.Working : MachineState.Done;
             _status.Detail = !Running.Value ? Loc.T("pump|off")
                 : !_tanker.Value ? Loc.T("on, no tanker")
-                : _flow.Value == PumpRules.Flow.Spill ? Loc.T("hose not connected!") : Loc.T("pumping");
+                : flow == PumpRules.Flow.Spill ? Loc.T("hose not connected!")
+                : flow == PumpRules.Flow.ToSilo ? Loc.T("pumping") : FlourPitRules.SiloFull;
         }
 
         private void ServerPump(float dt)
         {
             var van = DeliveryVan.Nearest(transform.position);
             var hose = Hose;
+            // Carried past the hose's length, it is pulled out of the hand back onto the pump.
+            if (hose.IsHeld && PumpRules.TooFar(Vector3.Distance(hose.transform.position, transform.position)))
+            {
+                var holder = PlayerHands.ForClient(hose.HolderId.Value);
+                if (holder != null && holder.ServerTakeItem(hose)) hose.ServerPlace(Hook, transform.rotation);
+            }
             // The hose is at a silo when it sits on one of the inlets of the silo it reached.
             var silo = Silo.Nearest(hose.transform.position, PumpRules.ConnectRange);
             bool connected = silo != null && silo.ConnectedInlet(hose) >= 0;
             _tanker.Value = van != null && van.TankerReady;
             var flow = PumpRules.FlowFor(Running.Value, _tanker.Value, connected, silo != null && silo.IsFull);
-            // Past the hose's length nothing flows.
-            if (PumpRules.TooFar(Vector3.Distance(hose.transform.position, transform.position))) flow = PumpRules.Flow.None;
             _flow.Value = flow;
             if (flow == PumpRules.Flow.ToSilo)
                 silo.ServerFill(van.ServerDrawTank(Mathf.Min(PumpRules.RateFor(Mask) * dt, silo.Capacity - silo.Level.Value)));

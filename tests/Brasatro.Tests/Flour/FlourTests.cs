@@ -89,5 +89,125 @@ namespace Brasatro.Tests.Flour
             Assert.Equal(FlourOrders.ResultText(OrderResult.NotEnoughMoney), Order());
             Assert.Equal(10, Shift.Money.Value);
         }
+
+        [Fact]
+        public void FromLevelThreeAHeldPressOrdersATankerThatThePumpSpillsOrEmptiesIntoTheSilo()
+        {
+            Restart(3, 200);
+            var silo = Object.FindFirstObjectByType<Silo>();
+            float before = silo.Level.Value;
+            Assert.Equal(FlourOrders.ResultText(OrderResult.Ok), Order(1.2f));
+            Assert.Equal(0, Shift.Money.Value);
+            Program.Wait(25f);
+            Assert.Equal(Loc.F("tanker {0} portions", 60), Card("Flour delivery"));
+
+            // The hose off the pump, and the pump started with it loose: flour falls on the floor.
+            At(FlourScene.PumpPosition, 30f);
+            Assert.Equal(PumpRules.TakeHose, Hands.Hint);
+            Program.Execute("press e");
+            Assert.Equal(Pump.Hose, Hands.ActiveItem);
+            Assert.Equal(PumpRules.Start, Hands.Hint);
+            Program.Execute("press e");
+            Program.Wait(18f);
+            Assert.Equal(Loc.T("hose not connected!"), Card("Pump"));
+            Assert.Contains(Object.FindObjectsByType<NetworkItem>(FindObjectsSortMode.None), i => i.IsDough && i.Dough.Value == DoughState.Flour);
+            int left = int.Parse(Card("Flour delivery").Split(' ')[1]);
+            Assert.InRange(left, 30, 39);
+
+            // Stopped, the hose on the silo's inlet, started again: the silo takes the rest.
+            Assert.Equal(PumpRules.Stop, Hands.Hint);
+            Program.Execute("press e");
+            At(StationsScene.SiloPosition, 10f);
+            Assert.Equal(PumpRules.Connect, Hands.Hint);
+            Program.Execute("press e");
+            At(FlourScene.PumpPosition, 30f);
+            Program.Execute("press e");
+            Program.Wait(1f);
+            Assert.Equal(Loc.T("pumping"), Card("Pump"));
+            Program.Wait(left / PumpRules.Rate + 0.5f);
+            Assert.Equal(before + left, silo.Level.Value, 2);
+            Assert.Equal(Loc.T("leaving"), Card("Flour delivery"));
+        }
+
+        [Fact]
+        public void ADeliveredSackRefillsTheFlourSackByEightPortions()
+        {
+            Restart(2, 120);
+            Order();
+            Program.Wait(26f);
+            At(FlourScene.PalletTop + new Vector3(0.25f, -0.15f, 0f), 42f);
+            Program.Execute("press e");
+            Assert.NotNull(Hands.ActiveItem.GetComponent<FlourBagItem>());
+
+            var sack = Object.FindFirstObjectByType<FlourSack>();
+            At(StationsScene.SackPosition, 30f);
+            Assert.StartsWith(Loc.T("Empty the sack in here (E)"), Hands.Hint);
+            Program.Execute("press e");
+            Assert.Equal(16, sack.Portions.Value);
+            Assert.Null(Hands.ActiveItem);
+            Assert.Equal(3, Sacks);
+        }
+
+        [Fact]
+        public void AShortPressAtLevelThreeOrdersSacksAndThePalletHoldsNoMoreThanEight()
+        {
+            Restart(3, 480, Upgrades.Bit(UpgradeId.BigOrder) | Upgrades.Bit(UpgradeId.FastDelivery));
+            At(FlourScene.TerminalPosition, 20f);
+            Assert.Equal(Loc.T("Order sacks (E) · tanker (hold E)"), Hands.Hint);
+            Assert.Equal(FlourOrders.ResultText(OrderResult.Ok), Order(holdFor: 0.3f));
+            Assert.Equal(240, Shift.Money.Value);
+            Program.Wait(16f);
+            Assert.Equal(8, Sacks);
+            Program.Wait(9f);
+
+            // One sack taken off: the next eight find one place.
+            Hands.RequestPickUp(Object.FindFirstObjectByType<FlourBagItem>().GetComponent<NetworkItem>());
+            Assert.Equal(FlourOrders.ResultText(OrderResult.Ok), Order());
+            Program.Wait(16f);
+            Assert.Equal(9, Sacks);
+            Assert.Equal(0, Shift.Money.Value);
+        }
+
+        [Fact]
+        public void ThePumpRunsDryWithoutATankerKeepsItsHoseInReachAndAnUnpumpedTankerLeavesInTime()
+        {
+            Restart(3, 200, Upgrades.Bit(UpgradeId.FastPump));
+            var silo = Object.FindFirstObjectByType<Silo>();
+            At(FlourScene.PumpPosition, 30f);
+            Program.Execute("press e");
+            Assert.Equal(PumpRules.NoTanker, Hands.Hint);
+            Program.Execute("press e");
+            Assert.Equal(Loc.T("on, no tanker"), Card("Pump"));
+            Program.Execute("press e");
+            Assert.Equal(Loc.T("pump|off"), Card("Pump"));
+
+            // Carried past the hose's length, the hose end goes back onto the pump.
+            _me.GetComponent<PlayerMotor>().TeleportTo(FlourScene.PumpPosition + new Vector3(0f, 0f, 9f), Quaternion.identity);
+            Program.Wait(0.1f);
+            Assert.Null(Hands.ActiveItem);
+            At(FlourScene.PumpPosition, 30f);
+            Assert.Equal(PumpRules.TakeHose, Hands.Hint);
+
+            Assert.Equal(FlourOrders.ResultText(OrderResult.Ok), Order(1.2f));
+            Program.Wait(25f);
+            At(FlourScene.PumpPosition, 30f);
+            Program.Execute("press e");
+            At(StationsScene.SiloPosition, 10f);
+            Program.Execute("press e");
+            float before = silo.Level.Value;
+            At(FlourScene.PumpPosition, 30f);
+            Program.Execute("press e");
+            Program.Wait(2f);
+            Program.Execute("press e");
+            Assert.InRange(silo.Level.Value - before, 5.8f, 6.3f);
+
+            // Stopped with flour left, the tanker still goes when its wait is up.
+            float level = silo.Level.Value;
+            Program.Wait(DeliveryRun.TankerMaxWait - 10f);
+            Assert.True(Van.Busy);
+            Program.Wait(DeliveryRun.DriveSeconds + 10f);
+            Assert.False(Van.Busy);
+            Assert.Equal(level, silo.Level.Value);
+        }
     }
 }
