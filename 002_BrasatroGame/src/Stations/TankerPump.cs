@@ -9,9 +9,9 @@ namespace Brasatro.Game.Stations
 {
     /// <summary>
     /// The tanker pump. The use key starts and stops it, or takes its hose end off it; the hose end
-    /// goes onto a silo inlet (<see cref="Silo.ServerConnect"/>), as far as the hose reaches. Running, it moves the parked
-    /// tanker's flour into that silo at <see cref="PumpRules.RateFor"/>; with the hose anywhere else
-    /// the flour spills on the floor (<see cref="PumpRules.FlowFor"/>).
+    /// goes onto a silo inlet (<see cref="Silo.ServerConnect"/>), as far as the hose reaches.
+    /// Running, it moves the parked tanker's flour into that silo at <see cref="PumpRules.RateFor"/>;
+    /// with the hose anywhere else the flour spills on the floor (<see cref="PumpRules.FlowFor"/>).
     /// </summary>
     public sealed class TankerPump : Station
     {
@@ -19,7 +19,7 @@ namespace Brasatro.Game.Stations
         [Tooltip("Unde sta agatat capatul furtunului (local)")]
         [SerializeField] private Vector3 hook = new Vector3(0f, 1f, -0.4f);
 
-        public readonly NetworkVariable<bool> Running = new();
+        private readonly NetworkVariable<bool> _running = new();
         private readonly NetworkVariable<ulong> _hoseId = new(NetworkItem.Nobody);
         private readonly NetworkVariable<bool> _tanker = new();
         private readonly NetworkVariable<PumpRules.Flow> _flow = new();
@@ -27,7 +27,7 @@ namespace Brasatro.Game.Stations
         private MachineStatus _status;
         private float _spill;
 
-        public NetworkItem Hose => NetworkItem.Find(_hoseId.Value);
+        private NetworkItem Hose => NetworkItem.Find(_hoseId.Value);
 
         private Vector3 Hook => transform.TransformPoint(hook);
 
@@ -54,16 +54,16 @@ namespace Brasatro.Game.Stations
 
         public override string Hint(PlayerHands hands, DoughState? held)
         {
-            if (!Running.Value && HoseHome && hands.ActiveItem == null) return PumpRules.TakeHose;
-            if (Running.Value) return PumpRules.Stop;
+            if (!_running.Value && HoseHome && hands.ActiveItem == null) return PumpRules.TakeHose;
+            if (_running.Value) return PumpRules.Stop;
             return _tanker.Value ? PumpRules.Start : PumpRules.NoTanker;
         }
 
         public override void ServerUse(PlayerHands hands, bool held, float dt)
         {
             if (held) return;
-            if (!Running.Value && HoseHome && hands.ServerActiveItem == null) hands.ServerHold(Hose);
-            else Running.Value = !Running.Value;
+            if (!_running.Value && HoseHome && hands.ServerActiveItem == null) hands.ServerHold(Hose);
+            else _running.Value = !_running.Value;
         }
 
         private void Update()
@@ -72,11 +72,11 @@ namespace Brasatro.Game.Stations
             if (IsServer) ServerPump(Time.deltaTime);
             if (_status == null) return;
             var flow = _flow.Value;
-            _status.State = !Running.Value ? MachineState.Idle
+            _status.State = !_running.Value ? MachineState.Idle
                 : !_tanker.Value ? MachineState.NoFlour
                 : flow == PumpRules.Flow.Spill ? MachineState.Broken
                 : flow == PumpRules.Flow.ToSilo ? MachineState.Working : MachineState.Done;
-            _status.Detail = !Running.Value ? Loc.T("pump|off")
+            _status.Detail = !_running.Value ? Loc.T("pump|off")
                 : !_tanker.Value ? Loc.T("on, no tanker")
                 : flow == PumpRules.Flow.Spill ? Loc.T("hose not connected!")
                 : flow == PumpRules.Flow.ToSilo ? Loc.T("pumping") : FlourPitRules.SiloFull;
@@ -96,7 +96,7 @@ namespace Brasatro.Game.Stations
             var silo = Silo.Nearest(hose.transform.position, PumpRules.ConnectRange);
             bool connected = silo != null && silo.ConnectedInlet(hose) >= 0;
             _tanker.Value = van != null && van.TankerReady;
-            var flow = PumpRules.FlowFor(Running.Value, _tanker.Value, connected, silo != null && silo.IsFull);
+            var flow = PumpRules.FlowFor(_running.Value, _tanker.Value, connected, silo != null && silo.IsFull);
             _flow.Value = flow;
             if (flow == PumpRules.Flow.ToSilo)
                 silo.ServerFill(van.ServerDrawTank(Mathf.Min(PumpRules.RateFor(Mask) * dt, silo.Capacity - silo.Level.Value)));

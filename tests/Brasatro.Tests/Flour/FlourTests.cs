@@ -21,7 +21,6 @@ namespace Brasatro.Tests.Flour
         PlayerHands Hands => _me.GetComponent<PlayerHands>();
         static ShiftManager Shift => ShiftManager.Instance;
         static DeliveryVan Van => Object.FindFirstObjectByType<DeliveryVan>();
-        static TankerPump Pump => Object.FindFirstObjectByType<TankerPump>();
         static string Screen => Object.FindFirstObjectByType<OrderTerminal>().GetComponentInChildren<TMP_Text>().text;
         static string Card(string name) => MachineBoard.All.Single(m => m.Name == name).Detail;
         static int Sacks => Object.FindObjectsByType<FlourBagItem>(FindObjectsSortMode.None).Length;
@@ -105,7 +104,7 @@ namespace Brasatro.Tests.Flour
             At(FlourScene.PumpPosition, 30f);
             Assert.Equal(PumpRules.TakeHose, Hands.Hint);
             Program.Execute("press e");
-            Assert.Equal(Pump.Hose, Hands.ActiveItem);
+            Assert.NotNull(Hands.ActiveItem.GetComponent<HoseEndItem>());
             Assert.Equal(PumpRules.Start, Hands.Hint);
             Program.Execute("press e");
             Program.Wait(18f);
