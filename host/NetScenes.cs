@@ -32,6 +32,8 @@ namespace Brasatro.Host
             PlayerScene.Build();
             ShiftScene.Build();
             StationsScene.Build();
+            VoiceScene.Build();
+            OfficeScene.Build();
             FlourScene.Build();
         }
 
