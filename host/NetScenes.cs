@@ -35,6 +35,7 @@ namespace Brasatro.Host
             VoiceScene.Build();
             OfficeScene.Build();
             CartScene.Build();
+            FlourScene.Build();
         }
 
         static GameObject _prefabs;
