@@ -1,7 +1,7 @@
 // The production line's part of the Bakery scene: the console, the line mixer beside its flour sack,
 // the belts (straight and curved), the divider, a proofer with its line port, the conveyor oven with
-// its panel, the packer and a rotary oven with its own panel. No art: boxes, and named objects where a
-// script moves, lights or writes one.
+// its panel and the packer; and the rotary oven with its own panel, which the equipment terminal spawns
+// once bought. No art: boxes, and named objects where a script moves, lights or writes one.
 using System.Reflection;
 using Brasatro.Core;
 using Brasatro.Game.Audio;
@@ -25,7 +25,6 @@ namespace Brasatro.Host
         /// <summary>The conveyor oven runs along +x; its belt starts where the curve ends.</summary>
         public static readonly Vector3 OvenPosition = new Vector3(-13.44f, 0f, -8.883f);
         public static readonly Vector3 PackerPosition = new Vector3(-11.29f, 0f, -8.883f);
-        public static readonly Vector3 RotaryPosition = new Vector3(-7f, 0f, -14f);
         /// <summary>The conveyor oven's controls, in the order they sit along its panel.</summary>
         public static readonly OvenControlKind[] OvenControls =
             { OvenControlKind.Power, OvenControlKind.TempDown, OvenControlKind.TempUp, OvenControlKind.Speed, OvenControlKind.Intake };
@@ -71,24 +70,37 @@ namespace Brasatro.Host
             Set(packer, "roll", Child(packer.transform, "Rola", new Vector3(0f, 0.8f, 0.5f)));
             Set(packer, "lightGreen", Lamp(packer.transform, "Bec verde", new Vector3(-0.2f, 1.4f, 0.5f)));
             Set(packer, "lightYellow", Lamp(packer.transform, "Bec galben", new Vector3(0.2f, 1.4f, 0.5f)));
+        }
 
-            var rotary = Station<RotaryOven>("Cuptor rotativ", RotaryPosition, 0f, new Vector3(1.2f, 2f, 1.2f));
+        /// <summary>The rotary oven, the rotary-oven upgrade's reward that the equipment terminal spawns:
+        /// its rack and door, and a panel with the one temperature button. It can be moved.</summary>
+        public static NetworkObject RotaryOven()
+        {
+            var rotary = Prefab<RotaryOven>("Cuptor rotativ", new Vector3(1.2f, 2f, 1.2f));
             Set(rotary, "rack", Child(rotary.transform, "Rastel", new Vector3(0f, 1f, 0f)));
             Set(rotary, "door", Child(rotary.transform, "Usa", new Vector3(-0.6f, 1f, -0.6f)));
             Control(Panel(rotary.transform, new Vector3(0.62f, 1.3f, -0.3f)), OvenControlKind.TempUp, new Vector3(0f, -0.3f, 0f));
+            rotary.gameObject.AddComponent<MovableStation>();
+            return rotary.GetComponent<NetworkObject>();
         }
 
-        /// <summary>A station prefab (a box standing on the pivot) spawned at the position, turned to the yaw.</summary>
-        static T Station<T>(string name, Vector3 position, float yaw, Vector3 size) where T : Component
+        /// <summary>A station prefab: a box standing on the pivot.</summary>
+        static T Prefab<T>(string name, Vector3 size) where T : Component
         {
             var go = NetScenes.Prefab(name);
-            var net = go.AddComponent<NetworkObject>();
+            go.AddComponent<NetworkObject>();
             var body = go.AddComponent<BoxCollider>();
             body.center = Vector3.up * (size.y / 2f);
             body.size = size;
-            var station = go.AddComponent<T>();
-            Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(
-                new NetworkSceneSpawner.Entry { prefab = net, position = position, eulerAngles = new Vector3(0f, yaw, 0f) });
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>A station prefab spawned at the position, turned to the yaw.</summary>
+        static T Station<T>(string name, Vector3 position, float yaw, Vector3 size) where T : Component
+        {
+            var station = Prefab<T>(name, size);
+            Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(new NetworkSceneSpawner.Entry
+            { prefab = station.GetComponent<NetworkObject>(), position = position, eulerAngles = new Vector3(0f, yaw, 0f) });
             return station;
         }
 

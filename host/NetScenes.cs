@@ -32,6 +32,10 @@ namespace Brasatro.Host
             PlayerScene.Build();
             ShiftScene.Build();
             StationsScene.Build();
+            VoiceScene.Build();
+            OfficeScene.Build();
+            CartScene.Build();
+            FlourScene.Build();
             LineScene.Build();
         }
 

@@ -27,7 +27,7 @@ namespace Brasatro.Host
             Station<FlourSack>("Sac de faina", SackPosition, unit, typeof(FlourSackAnim));
             Station<Sifter>("Cernator", SifterPosition, unit, typeof(SifterAnim));
             Station<KneadTable>("Malaxor", MixerPosition, unit);
-            Station<Oven>("Cuptor", OvenPosition, unit, typeof(OvenAnim));
+            Station<Oven>("Cuptor", OvenPosition, unit, typeof(OvenAnim), typeof(MovableStation));
             Station<Proofer>("Dospitor", ProoferPosition, unit);
             // The bin's lid: bread dropped or thrown in goes.
             var lid = Station<RejectBin>("Cos de rebuturi", BinPosition, unit).gameObject.AddComponent<BoxCollider>();

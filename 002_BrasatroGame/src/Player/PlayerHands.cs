@@ -39,6 +39,7 @@ namespace Brasatro.Game.Player
 
         private readonly Inventory<NetworkItem> _inventory = new Inventory<NetworkItem>();
         private PlaceGhost _ghost;
+        private StationCarrier _carrier;
         private Station _holding;
         private float _throwHeld;
 
@@ -76,6 +77,8 @@ namespace Brasatro.Game.Player
                 if (h != null && h.IsSpawned && h.OwnerClientId == clientId) return h;
             return null;
         }
+
+        private void Awake() => _carrier = GetComponent<StationCarrier>();
 
         public override void OnNetworkSpawn()
         {
@@ -126,7 +129,13 @@ namespace Brasatro.Game.Player
 
             var active = ActiveItem;
             DoughState? heldDough = active != null && active.IsDough ? active.Dough.Value : (DoughState?)null;
-            string hint = station != null ? station.Hint(this, heldDough) : null;
+            // The recipe terminal is no station: it opens this player's own recipe panel.
+            var recipes = hit && station == null ? look.collider.GetComponentInParent<RecipeTerminal>() : null;
+            string hint = station != null ? station.Hint(this, heldDough) : recipes != null ? RecipeTerminal.Hint : null;
+            // Moving machines and the cart add their prompts; carrying a machine, only its own shows.
+            if (_carrier != null)
+                hint = _carrier.IsCarrying ? _carrier.CarryHint
+                     : _carrier.CartHint(_carrier.LookHint(hint, station, hit ? look.collider : null), station);
 
             // Put down with Q where the ghost shows it fits.
             if (active != null && hit && Placeable(active, look))
@@ -150,6 +159,7 @@ namespace Brasatro.Game.Player
                     RequestUse(station);
                     if (station.WantsHold) _holding = station;
                 }
+                else if (recipes != null) UI.RecipeScreen.Open();
                 else if (lookedItem != null) RequestPickUp(lookedItem);
             }
             else if (input.InteractHeld && _holding != null && _holding == station) RequestHold(_holding);
@@ -157,6 +167,7 @@ namespace Brasatro.Game.Player
 
             // The hose's nozzle in hand sprays where it points while the use key is held.
             if (input.InteractHeld && WaterHose.Of(active) != null && !(station is WaterHose)) RequestSpray(eye.position, eye.forward);
+            if (input.PushPressed && station is Cart cart) RequestPushCart(cart, eye.forward);
 
             // Throw on release; a tap throws nothing, a longer hold throws harder.
             if (input.ThrowHeld && active != null) _throwHeld += Time.deltaTime;
@@ -209,6 +220,8 @@ namespace Brasatro.Game.Player
 
         /// <summary>Owner: spray the hose's nozzle in hand along this ray, for a moment.</summary>
         public void RequestSpray(Vector3 origin, Vector3 direction) => SprayRpc(origin, direction);
+        /// <summary>Shove the cart along <paramref name="direction"/>.</summary>
+        public void RequestPushCart(Cart cart, Vector3 direction) => PushCartRpc(cart.NetworkObject, direction);
 
         /// <summary>Owner: the baker went down; the hands let go of everything.</summary>
         public void NotifyFell() => FellRpc();
@@ -245,13 +258,19 @@ namespace Brasatro.Game.Player
         private void PlaceRpc(Vector3 point, float yaw) => ServerPlace(point, yaw);
 
         [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]
+        private void PushCartRpc(NetworkObjectReference cartRef, Vector3 direction)
+        {
+            if (cartRef.TryGet(out var no) && no.TryGetComponent<Cart>(out var cart)) cart.ServerPush(this, direction);
+        }
+
+        [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]
         private void ThrowRpc(Vector3 direction, float force)
         {
             var item = ServerActiveItem;
             if (item == null) return;
             ServerLetGo(item);
             item.transform.position = HoldPoint;
-            item.ServerRelease(direction.normalized * force);
+            item.ServerRelease(direction.normalized * force, thrower: OwnerClientId);
         }
 
         [Rpc(SendTo.Server, InvokePermission = RpcInvokePermission.Owner)]

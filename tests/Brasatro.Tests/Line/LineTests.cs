@@ -308,9 +308,12 @@ namespace Brasatro.Tests.Line
         }
 
         [Fact]
-        public void TheRotaryOvenTakesEightPiecesBakesThemAndGivesThemBackInOrder()
+        public void TheBoughtRotaryOvenTakesEightPiecesBakesThemAndGivesThemBackInOrder()
         {
+            Shift.ServerUseProgress(BakeryProgress.FromState(3, 0, 0, Upgrades.Bit(UpgradeId.RotaryOven)));
+            Brasatro.Game.Stations.UpgradeTerminal.Instance.ServerApplyOwned();
             var oven = Machine<RotaryOven>();
+            Assert.Equal(OfficeScene.RotaryOvenPosition, oven.transform.position);
             var temp = Control(oven, OvenControlKind.TempUp);
             Face(temp);
             Assert.Equal(Loc.F("Temperature: {0} °C  ·  +10 (E)", 200), Hands.Hint);
@@ -320,12 +323,12 @@ namespace Brasatro.Tests.Line
             Assert.Equal(160, oven.SetTemp.Value);
             Press(temp, 4);
 
-            var body = new Vector3(-7.3f, 0f, -15.8f);
+            var body = oven.transform.TransformPoint(new Vector3(-0.3f, 0f, -1.8f));
             for (int i = 0; i < 9; i++)
             {
-                Hands.ServerGive(DoughState.Kneaded);
-                Face(body, LineScene.RotaryPosition + new Vector3(-0.3f, 0.8f, -0.6f));
-                Assert.Equal(i < 8 ? LineTexts.RackIn : LineTexts.RackFull, Hands.Hint);
+                Hands.ServerGive(DoughState.Proofed);
+                Face(body, oven.transform.TransformPoint(new Vector3(-0.3f, 0.8f, -0.6f)));
+                Assert.StartsWith(i < 8 ? LineTexts.RackIn : LineTexts.RackFull, Hands.Hint);
                 Program.Execute("press e");
                 if (i == 0) Program.Wait(10f);
             }
@@ -335,12 +338,12 @@ namespace Brasatro.Tests.Line
 
             Assert.True(WaitFor(() => oven.Worst.Value == DoughState.Baked, 30f));
             Assert.Equal("200°C →200\n8/8", oven.DisplayText);
-            Assert.Equal(LineTexts.RackOut, Hands.Hint);
+            Assert.StartsWith(LineTexts.RackOut, Hands.Hint);
             Program.Execute("press e");
             Assert.Equal(DoughState.Baked, Hands.ActiveItem.Dough.Value);
             Program.Execute("press 3");
             Program.Execute("press e");
-            Assert.Equal(DoughState.Kneaded, Hands.ActiveItem.Dough.Value);
+            Assert.Equal(DoughState.Proofed, Hands.ActiveItem.Dough.Value);
             Assert.Equal(6, oven.Count.Value);
         }
 

@@ -48,8 +48,6 @@ namespace Brasatro.Tests.Stations
         /// <summary>The bakery at this level, owning these upgrades.</summary>
         static void Bakery(int level, params UpgradeId[] owned)
         {
-            if (ShiftManager.Instance == null)
-                new GameObject("Tura", typeof(NetworkObject), typeof(ShiftManager)).GetComponent<NetworkObject>().Spawn();
             var progress = new BakeryProgress { level = level };
             foreach (var id in owned) progress.upgrades.Add(id.ToString());
             ShiftManager.Instance.ServerUseProgress(progress);
@@ -299,7 +297,7 @@ namespace Brasatro.Tests.Stations
             Assert.True(oven.OnFire.Value);
             // Busy: more dough stays in hand; a full hand takes nothing out.
             Program.Execute("press 1");
-            Assert.Equal(StationHints.FreeHand, Hands.Hint);
+            Assert.Equal(MoveRules.LookHint(StationHints.FreeHand, false), Hands.Hint);
             Program.Execute("press e");
             Assert.Equal(DoughState.Baked, Held);
             Program.Execute("press 3");
