@@ -35,6 +35,8 @@ namespace Brasatro.Host
             VoiceScene.Build();
             OfficeScene.Build();
             CartScene.Build();
+            FlourScene.Build();
+            LineScene.Build();
             WorldScene.Build();
         }
 

@@ -42,7 +42,7 @@ namespace Brasatro.Host
             recipes.AddComponent<RecipeTerminalAnim>();
 
             // The equipment terminal, its in-world screen, and the rewards it spawns once bought: a second
-            // oven, and a box standing in for the rotary oven until that machine is in the build.
+            // oven, and the rotary oven.
             var terminal = Solid("Terminal utilaje", new Vector3(1f, 1.2f, 0.6f));
             var upgrades = terminal.AddComponent<UpgradeTerminal>();
             Set(upgrades, "screen", Child(terminal.transform, "Ecran", new Vector3(0f, 1f, -0.31f)).AddComponent<TextMeshProUGUI>());
@@ -52,7 +52,7 @@ namespace Brasatro.Host
             oven.AddComponent<MovableStation>();
             Set(upgrades, "ovenPrefab", oven.GetComponent<NetworkObject>());
             Set(upgrades, "ovenPosition", OvenPosition);
-            Set(upgrades, "rackPrefab", Solid("Cuptor rotativ", new Vector3(1.6f, 2.2f, 1.6f)).GetComponent<NetworkObject>());
+            Set(upgrades, "rackPrefab", LineScene.RotaryOven());
             Set(upgrades, "rackPosition", RotaryOvenPosition);
             Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(new NetworkSceneSpawner.Entry
             { prefab = terminal.GetComponent<NetworkObject>(), position = TerminalPosition });

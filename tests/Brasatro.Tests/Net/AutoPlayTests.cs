@@ -26,9 +26,7 @@ namespace Brasatro.Tests.Net
             var (host, hostOut) = Child("-autoplay", "host");
             Until(() => Lines(hostOut).Contains("AUTOPLAY host ready"), 30);
             var (client, clientOut) = Child("-autoplay", "client");
-            Assert.True(host.WaitForExit(150_000) && client.WaitForExit(60_000));
-            host.WaitForExit();
-            client.WaitForExit();
+            Assert.True(Exited(host, 150) && Exited(client, 60));
 
             // No game state crosses between the processes here: the host never sees the client's
             // delivery, and the client's baker is spawned only in the host's process.
@@ -51,7 +49,7 @@ namespace Brasatro.Tests.Net
             Until(() => Lines(mutedOut).Contains("Ready"), 30);
             Assert.False(muted.HasExited);
             muted.StandardInput.WriteLine("quit");
-            Assert.True(muted.WaitForExit(30_000));
+            Assert.True(Exited(muted, 30));
             Assert.Equal(0, muted.ExitCode);
             Assert.Contains("AUDIO MUTED (test)", Lines(mutedOut));
             Assert.Empty(Autoplay(mutedOut));
@@ -60,7 +58,7 @@ namespace Brasatro.Tests.Net
             var (bare, bareOut) = Child("-autoplay");
             bare.StandardInput.WriteLine("screen");
             bare.StandardInput.Close();
-            Assert.True(bare.WaitForExit(30_000));
+            Assert.True(Exited(bare, 30));
             Assert.Equal(0, bare.ExitCode);
             Assert.Contains(Lines(bareOut), l => l.Contains("[soloButton]"));
             Assert.DoesNotContain("AUDIO MUTED (test)", Lines(bareOut));
@@ -79,6 +77,14 @@ namespace Brasatro.Tests.Net
             p.OutputDataReceived += (_, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
             p.BeginOutputReadLine();
             return (p, output);
+        }
+
+        /// <summary>Waits for the process to end, and for the last of its output.</summary>
+        static bool Exited(Process p, int seconds)
+        {
+            if (!p.WaitForExit(seconds * 1000)) return false;
+            p.WaitForExit();
+            return true;
         }
 
         static string[] Lines(List<string> output) { lock (output) return output.ToArray(); }
