@@ -122,12 +122,13 @@ namespace Brasatro.Game.Shift
         }
 
         /// <summary>Server only: takes this progress as the bakery's (level, bank, shifts, upgrades).
-        /// The upgrade rewards follow <see cref="OwnedUpgrades"/>, which the stations read.</summary>
+        /// The stations follow <see cref="OwnedUpgrades"/>; the terminal spawns the owned rewards.</summary>
         public void ServerUseProgress(BakeryProgress progress)
         {
             if (!IsServer) return;
             _progress = progress;
             Commit();
+            if (UpgradeTerminal.Instance != null) UpgradeTerminal.Instance.ServerApplyOwned();
         }
 
         /// <summary>Server only: with the level's target met, moves to the next building's scene.

@@ -311,7 +311,6 @@ namespace Brasatro.Tests.Line
         public void TheBoughtRotaryOvenTakesEightPiecesBakesThemAndGivesThemBackInOrder()
         {
             Shift.ServerUseProgress(BakeryProgress.FromState(3, 0, 0, Upgrades.Bit(UpgradeId.RotaryOven)));
-            Brasatro.Game.Stations.UpgradeTerminal.Instance.ServerApplyOwned();
             var oven = Machine<RotaryOven>();
             Assert.Equal(OfficeScene.RotaryOvenPosition, oven.transform.position);
             var temp = Control(oven, OvenControlKind.TempUp);
