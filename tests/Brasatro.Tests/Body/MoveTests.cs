@@ -60,6 +60,8 @@ namespace Brasatro.Tests.Body
             Assert.True(oven.transform.position.z - Clear.z > 2f);
             Assert.Equal(0f, oven.transform.position.y, 3);
             Assert.Equal(15f, oven.transform.eulerAngles.y, 1);
+            // The shift saves the bakery's progress after the move, and the move stays in it.
+            Assert.True(ShiftManager.Instance.ServerTrySpend(0));
 
             Engine.Reset();
             Program.Start();
