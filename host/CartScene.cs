@@ -1,10 +1,10 @@
 // The cart's part of the Bakery scene: the push cart (no art: a box, and the "Vizual" child the
 // holder's screen moves).
 using Brasatro.Game.Items;
-using Brasatro.Game.Net;
 using Brasatro.Game.Stations;
 using Unity.Netcode;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -15,18 +15,16 @@ namespace Brasatro.Host
         /// <summary>Adds the cart, spawned at <see cref="CartPosition"/>.</summary>
         public static void Build()
         {
-            var cart = NetScenes.Prefab("Carucior", typeof(NetworkObject), typeof(Rigidbody));
+            var cart = Prefab("Carucior", typeof(NetworkObject), typeof(Rigidbody));
             var box = cart.AddComponent<BoxCollider>();
             box.center = new Vector3(0f, 0.45f, 0f);
             box.size = new Vector3(0.6f, 0.9f, 0.62f);
-            NetScenes.Set(cart.AddComponent<ProductSlots>(), "kind", ContainerKind.Cart);
+            Set(cart.AddComponent<ProductSlots>(), "kind", ContainerKind.Cart);
             cart.AddComponent<Cart>();
-            var view = new GameObject("Vizual");
-            view.transform.SetParent(cart.transform, false);
+            var view = Child(cart.transform, "Vizual", Vector3.zero).gameObject;
             view.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "Carucior" };
             view.AddComponent<MeshRenderer>();
-            Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(new NetworkSceneSpawner.Entry
-            { prefab = cart.GetComponent<NetworkObject>(), position = CartPosition });
+            Spawn(cart, CartPosition);
         }
     }
 }

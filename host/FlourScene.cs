@@ -3,11 +3,11 @@
 // hose end, and the flour-sack item the van unloads (no art: boxes, and named objects where a script
 // looks one up).
 using Brasatro.Game.Items;
-using Brasatro.Game.Net;
 using Brasatro.Game.Stations;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -22,9 +22,7 @@ namespace Brasatro.Host
 
         public static void Build()
         {
-            var sceneSpawner = Object.FindFirstObjectByType<NetworkSceneSpawner>();
-
-            var terminal = Station<OrderTerminal>("Terminal comenzi", new Vector3(0.6f, 1.2f, 0.4f));
+            var terminal = Solid<OrderTerminal>("Terminal comenzi", new Vector3(0.6f, 1.2f, 0.4f));
             var canvas = new GameObject("Ecran", typeof(RectTransform), typeof(Canvas));
             canvas.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
             canvas.transform.SetParent(terminal.transform, false);
@@ -33,14 +31,14 @@ namespace Brasatro.Host
             var screen = new GameObject("Text", typeof(RectTransform), typeof(TextMeshProUGUI));
             screen.transform.SetParent(canvas.transform, false);
             Set(terminal, "screen", screen.GetComponent<TMP_Text>());
-            Point(terminal.transform, "fx_beacon", new Vector3(0f, 1.3f, 0f));
-            Spawn(sceneSpawner, terminal.gameObject, TerminalPosition, Vector3.zero);
+            Child(terminal.transform, "fx_beacon", new Vector3(0f, 1.3f, 0f));
+            Spawn(terminal.gameObject, TerminalPosition);
 
-            var van = NetScenes.Prefab("Duba faina");
+            var van = Prefab("Duba faina");
             van.AddComponent<NetworkObject>();
             var delivery = van.AddComponent<DeliveryVan>();
-            Set(delivery, "body", Point(van.transform, "Duba", Vector3.zero));
-            var pallet = Point(van.transform, "Palet", new Vector3(2.5f, PalletTop.y, 0f));
+            Set(delivery, "body", Child(van.transform, "Duba", Vector3.zero));
+            var pallet = Child(van.transform, "Palet", new Vector3(2.5f, PalletTop.y, 0f));
             var palletBox = pallet.gameObject.AddComponent<BoxCollider>();
             palletBox.center = new Vector3(0f, -0.075f, 0f);
             palletBox.size = new Vector3(1.2f, 0.15f, 1f);
@@ -48,38 +46,14 @@ namespace Brasatro.Host
             var sack = PlayerScene.Item("Sac de faina", NetworkItem.Kind.Other, new Vector3(0.45f, 0.28f, 0.35f));
             sack.gameObject.AddComponent<FlourBagItem>();
             Set(delivery, "sackPrefab", sack);
-            Spawn(sceneSpawner, van, VanPosition, new Vector3(0f, 180f, 0f));
+            Spawn(van, VanPosition, new Vector3(0f, 180f, 0f));
 
-            var pump = Station<TankerPump>("Pompa", new Vector3(0.8f, 1f, 0.6f));
+            var pump = Solid<TankerPump>("Pompa", new Vector3(0.8f, 1f, 0.6f));
             var hose = PlayerScene.Item("Capat furtun", NetworkItem.Kind.Other, new Vector3(0.15f, 0.15f, 0.3f));
             hose.gameObject.AddComponent<HoseEndItem>();
             Set(pump, "hosePrefab", hose);
             Set(pump, "hook", new Vector3(0.55f, 0.8f, 0f));
-            Spawn(sceneSpawner, pump.gameObject, PumpPosition, Vector3.zero);
+            Spawn(pump.gameObject, PumpPosition);
         }
-
-        /// <summary>A station: its box standing on the floor.</summary>
-        static T Station<T>(string name, Vector3 size) where T : Station
-        {
-            var go = NetScenes.Prefab(name);
-            go.AddComponent<NetworkObject>();
-            var box = go.AddComponent<BoxCollider>();
-            box.center = Vector3.up * (size.y / 2f);
-            box.size = size;
-            return go.AddComponent<T>();
-        }
-
-        static void Spawn(NetworkSceneSpawner spawner, GameObject prefab, Vector3 at, Vector3 eulerAngles) =>
-            spawner.Entries.Add(new NetworkSceneSpawner.Entry { prefab = prefab.GetComponent<NetworkObject>(), position = at, eulerAngles = eulerAngles });
-
-        static Transform Point(Transform parent, string name, Vector3 localPosition)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = localPosition;
-            return go.transform;
-        }
-
-        static void Set(object target, string field, object value) => NetScenes.Set(target, field, value);
     }
 }

@@ -2,16 +2,15 @@
 // the belts (straight and curved), the divider, a proofer with its line port, the conveyor oven with
 // its panel and the packer; and the rotary oven with its own panel, which the equipment terminal spawns
 // once bought. No art: boxes, and named objects where a script moves, lights or writes one.
-using System.Reflection;
 using Brasatro.Core;
 using Brasatro.Game.Audio;
 using Brasatro.Game.Items;
 using Brasatro.Game.Line;
-using Brasatro.Game.Net;
 using Brasatro.Game.Stations;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -76,7 +75,7 @@ namespace Brasatro.Host
         /// its rack and door, and a panel with the one temperature button. It can be moved.</summary>
         public static NetworkObject RotaryOven()
         {
-            var rotary = Prefab<RotaryOven>("Cuptor rotativ", new Vector3(1.2f, 2f, 1.2f));
+            var rotary = Solid<RotaryOven>("Cuptor rotativ", new Vector3(1.2f, 2f, 1.2f));
             Set(rotary, "rack", Child(rotary.transform, "Rastel", new Vector3(0f, 1f, 0f)));
             Set(rotary, "door", Child(rotary.transform, "Usa", new Vector3(-0.6f, 1f, -0.6f)));
             Control(Panel(rotary.transform, new Vector3(0.62f, 1.3f, -0.3f)), OvenControlKind.TempUp, new Vector3(0f, -0.3f, 0f));
@@ -84,23 +83,11 @@ namespace Brasatro.Host
             return rotary.GetComponent<NetworkObject>();
         }
 
-        /// <summary>A station prefab: a box standing on the pivot.</summary>
-        static T Prefab<T>(string name, Vector3 size) where T : Component
-        {
-            var go = NetScenes.Prefab(name);
-            go.AddComponent<NetworkObject>();
-            var body = go.AddComponent<BoxCollider>();
-            body.center = Vector3.up * (size.y / 2f);
-            body.size = size;
-            return go.AddComponent<T>();
-        }
-
         /// <summary>A station prefab spawned at the position, turned to the yaw.</summary>
         static T Station<T>(string name, Vector3 position, float yaw, Vector3 size) where T : Component
         {
-            var station = Prefab<T>(name, size);
-            Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(new NetworkSceneSpawner.Entry
-            { prefab = station.GetComponent<NetworkObject>(), position = position, eulerAngles = new Vector3(0f, yaw, 0f) });
+            var station = Solid<T>(name, size);
+            Spawn(station.gameObject, position, new Vector3(0f, yaw, 0f));
             return station;
         }
 
@@ -185,22 +172,6 @@ namespace Brasatro.Host
             var lamp = Child(parent, name, localPosition);
             lamp.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Lit")) { name = name };
             return lamp.gameObject.AddComponent<Lamp>();
-        }
-
-        static Transform Child(Transform parent, string name, Vector3 localPosition)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = localPosition;
-            return go.transform;
-        }
-
-        /// <summary>As <see cref="NetScenes.Set"/>, for a field the script may have from its base class.</summary>
-        static void Set(object target, string field, object value)
-        {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null) type = type.BaseType;
-            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
         }
     }
 }

@@ -1,5 +1,6 @@
 // The network parts of the scenes: the menu's NetBootstrap with the network-manager prefab, and the
-// Bakery scene. Prefabs sit under an inactive "Prefabs" object, so only their copies come alive.
+// Bakery scene, with the helpers its scene files share. Prefabs sit under an inactive "Prefabs" object,
+// so only their copies come alive.
 using System;
 using System.Reflection;
 using Brasatro.Game.Net;
@@ -51,8 +52,49 @@ namespace Brasatro.Host
             return go;
         }
 
-        /// <summary>Sets a serialized field, as the scene file would.</summary>
-        public static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        /// <summary>A networked prefab with a box of the given size standing on its pivot.</summary>
+        public static GameObject Solid(string name, Vector3 size)
+        {
+            var go = Prefab(name);
+            go.AddComponent<NetworkObject>();
+            var box = go.AddComponent<BoxCollider>();
+            box.center = Vector3.up * (size.y / 2f);
+            box.size = size;
+            return go;
+        }
+
+        /// <summary>A <see cref="Solid(string, Vector3)"/> with its script.</summary>
+        public static T Solid<T>(string name, Vector3 size) where T : Component => Solid(name, size).AddComponent<T>();
+
+        /// <summary>Has the scene's NetworkSceneSpawner spawn the prefab at the position, turned to the angles.</summary>
+        public static void Spawn(GameObject prefab, Vector3 position, Vector3 eulerAngles = default) =>
+            UnityEngine.Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(new NetworkSceneSpawner.Entry
+            { prefab = prefab.GetComponent<NetworkObject>(), position = position, eulerAngles = eulerAngles });
+
+        /// <summary>A plain box collider object centred on the point.</summary>
+        public static GameObject Box(string name, Vector3 center, Vector3 size)
+        {
+            var go = new GameObject(name);
+            go.transform.position = center;
+            go.AddComponent<BoxCollider>().size = size;
+            return go;
+        }
+
+        /// <summary>A named child object at the local position.</summary>
+        public static Transform Child(Transform parent, string name, Vector3 localPosition)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = localPosition;
+            return go.transform;
+        }
+
+        /// <summary>Sets a serialized field, as the scene file would; the field may be a base class's.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null) type = type.BaseType;
+            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        }
     }
 }

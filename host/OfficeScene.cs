@@ -2,12 +2,12 @@
 // prefabs: the equipment terminal with its rewards, the office monitor, the recipe terminal, and the
 // screens the player opens there and anywhere (equipment, recipes, pause), on their own canvas with the
 // scene's one EventSystem. No art: boxes, and named objects where a script looks one up.
-using Brasatro.Game.Net;
 using Brasatro.Game.Stations;
 using Brasatro.Game.UI;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -34,9 +34,9 @@ namespace Brasatro.Host
             var box = recipes.AddComponent<BoxCollider>();
             box.center = new Vector3(0f, 0.6f, 0f);
             box.size = new Vector3(0.8f, 1.2f, 0.6f);
-            Child(recipes.transform, "Ecran text", new Vector3(0f, 1f, -0.31f)).AddComponent<TextMeshProUGUI>();
-            Child(recipes.transform, "Screen", new Vector3(0f, 1f, -0.3f)).AddComponent<MeshRenderer>();
-            Child(recipes.transform, "anim_redbutton", new Vector3(0.3f, 0.7f, -0.3f)).AddComponent<MeshRenderer>();
+            Child(recipes.transform, "Ecran text", new Vector3(0f, 1f, -0.31f)).gameObject.AddComponent<TextMeshProUGUI>();
+            Child(recipes.transform, "Screen", new Vector3(0f, 1f, -0.3f)).gameObject.AddComponent<MeshRenderer>();
+            Child(recipes.transform, "anim_redbutton", new Vector3(0.3f, 0.7f, -0.3f)).gameObject.AddComponent<MeshRenderer>();
             Child(recipes.transform, "anim_cable", new Vector3(0.35f, 0.4f, 0.3f));
             recipes.AddComponent<RecipeTerminal>();
             recipes.AddComponent<RecipeTerminalAnim>();
@@ -45,7 +45,7 @@ namespace Brasatro.Host
             // oven, and the rotary oven.
             var terminal = Solid("Terminal utilaje", new Vector3(1f, 1.2f, 0.6f));
             var upgrades = terminal.AddComponent<UpgradeTerminal>();
-            Set(upgrades, "screen", Child(terminal.transform, "Ecran", new Vector3(0f, 1f, -0.31f)).AddComponent<TextMeshProUGUI>());
+            Set(upgrades, "screen", Child(terminal.transform, "Ecran", new Vector3(0f, 1f, -0.31f)).gameObject.AddComponent<TextMeshProUGUI>());
             var oven = Solid("Cuptor 2", Vector3.one);
             oven.AddComponent<Oven>();
             oven.AddComponent<OvenAnim>();
@@ -54,8 +54,7 @@ namespace Brasatro.Host
             Set(upgrades, "ovenPosition", OvenPosition);
             Set(upgrades, "rackPrefab", LineScene.RotaryOven());
             Set(upgrades, "rackPosition", RotaryOvenPosition);
-            Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(new NetworkSceneSpawner.Entry
-            { prefab = terminal.GetComponent<NetworkObject>(), position = TerminalPosition });
+            Spawn(terminal, TerminalPosition);
 
             // The office monitor: a 15" CRT, then a 24" flat panel from the third building.
             var monitor = new GameObject("Monitor birou").AddComponent<DeskScreen>();
@@ -66,33 +65,12 @@ namespace Brasatro.Host
             Set(monitor, "lcdSize", new Vector2(0.53f, 0.3f));
         }
 
-        /// <summary>A networked prefab standing on its pivot, with a box of the given size.</summary>
-        static GameObject Solid(string name, Vector3 size)
-        {
-            var go = NetScenes.Prefab(name);
-            go.AddComponent<NetworkObject>();
-            var box = go.AddComponent<BoxCollider>();
-            box.center = Vector3.up * (size.y / 2f);
-            box.size = size;
-            return go;
-        }
-
-        static void Set(object target, string field, object value) => NetScenes.Set(target, field, value);
-
         /// <summary>A full-screen panel script on its own object of the canvas.</summary>
         static T Screen<T>(Transform canvas, string name) where T : Component
         {
             var go = new GameObject(name, typeof(RectTransform));
             UiFactory.Stretch(go, canvas);
             return go.AddComponent<T>();
-        }
-
-        static GameObject Child(Transform parent, string name, Vector3 localPosition)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = localPosition;
-            return go;
         }
     }
 }

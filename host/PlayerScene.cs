@@ -1,11 +1,11 @@
 // The baker's part of the Bakery scene, standing in for the player prefab, the item prefabs and the
 // level's floor, work table and spawn pads (no art: boxes, and named objects where a script looks one up).
 using Brasatro.Game.Items;
-using Brasatro.Game.Net;
 using Brasatro.Game.Player;
 using Brasatro.Game.Stations;
 using Unity.Netcode;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -26,16 +26,9 @@ namespace Brasatro.Host
             var jug = Item("Cana", NetworkItem.Kind.Jug, new Vector3(0.15f, 0.25f, 0.15f));
             var tray = Item("Tava", NetworkItem.Kind.Tray, new Vector3(0.6f, 0.04f, 0.4f));
             tray.gameObject.AddComponent<ProductSlots>();
-            var sceneSpawner = Object.FindFirstObjectByType<NetworkSceneSpawner>();
             foreach (var (item, x) in new[] { (jug, -0.5f), (tray, 0.3f) })
-                sceneSpawner.Entries.Add(new NetworkSceneSpawner.Entry
-                { prefab = item.GetComponent<NetworkObject>(), position = TablePosition + new Vector3(x, TableTop, 0f) });
-
-            var sink = NetScenes.Prefab("Chiuveta");
-            sink.AddComponent<NetworkObject>();
-            sink.AddComponent<BoxCollider>().center = Vector3.up * 0.5f;
-            sink.AddComponent<Sink>();
-            sceneSpawner.Entries.Add(new NetworkSceneSpawner.Entry { prefab = sink.GetComponent<NetworkObject>(), position = SinkPosition });
+                Spawn(item.gameObject, TablePosition + new Vector3(x, TableTop, 0f));
+            Spawn(Solid<Sink>("Chiuveta", Vector3.one).gameObject, SinkPosition);
 
             Box("Podea", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 40f));
             Box(Table, TablePosition + Vector3.up * (TableTop / 2f), new Vector3(1.6f, TableTop, 0.8f));
@@ -49,7 +42,7 @@ namespace Brasatro.Host
         /// at the eyes and the body with its anchors; its ragdoll, machine carrier and fists.</summary>
         public static NetworkObject Player()
         {
-            var root = NetScenes.Prefab("Brutar");
+            var root = Prefab("Brutar");
             var net = root.AddComponent<NetworkObject>();
             var cc = root.AddComponent<CharacterController>();
             cc.center = new Vector3(0f, 0.9f, 0f);
@@ -61,11 +54,11 @@ namespace Brasatro.Host
             root.AddComponent<PlayerName>();
             root.AddComponent<Brasatro.Game.Audio.Footsteps>();
 
-            var cam = Child(root.transform, "Camera", new Vector3(0f, 1.65f, 0f)).AddComponent<Camera>();
-            var body = Child(root.transform, "Corp", Vector3.zero).AddComponent<BakerAvatar>();
-            Set(body, "headAnchor", Child(body.transform, "Cap", new Vector3(0f, 1.6f, 0f)).transform);
-            Set(body, "handAnchor", Child(body.transform, "Mana", new Vector3(0.3f, 1.1f, 0.3f)).transform);
-            Set(body, "mouth", Child(body.transform, "Gura", new Vector3(0f, 1.5f, 0.12f)).transform);
+            var cam = Child(root.transform, "Camera", new Vector3(0f, 1.65f, 0f)).gameObject.AddComponent<Camera>();
+            var body = Child(root.transform, "Corp", Vector3.zero).gameObject.AddComponent<BakerAvatar>();
+            Set(body, "headAnchor", Child(body.transform, "Cap", new Vector3(0f, 1.6f, 0f)));
+            Set(body, "handAnchor", Child(body.transform, "Mana", new Vector3(0.3f, 1.1f, 0.3f)));
+            Set(body, "mouth", Child(body.transform, "Gura", new Vector3(0f, 1.5f, 0.12f)));
             Set(body, "bodyRenderers", new Renderer[0]);
 
             Set(motor, "input", input);
@@ -79,7 +72,7 @@ namespace Brasatro.Host
             // The body: a ragdoll of one body at the hips that falls on its own; moving machines and
             // the cart; slaps and punches.
             var ragdoll = body.gameObject.AddComponent<BakerRagdoll>();
-            var hips = Child(Child(body.transform, "Model", Vector3.zero).transform, "Solduri", new Vector3(0f, 0.9f, 0f));
+            var hips = Child(Child(body.transform, "Model", Vector3.zero), "Solduri", new Vector3(0f, 0.9f, 0f)).gameObject;
             Set(ragdoll, "animator", body.gameObject.AddComponent<Animator>());
             Set(ragdoll, "model", hips.transform.parent);
             Set(ragdoll, "bodies", new[] { hips.AddComponent<Rigidbody>() });
@@ -91,7 +84,7 @@ namespace Brasatro.Host
             Set(carrier, "input", input);
             Set(carrier, "motor", motor);
             Set(carrier, "ghostMaterial", ghost);
-            Set(carrier, "truck", Child(root.transform, "Diabla", Vector3.zero).transform);
+            Set(carrier, "truck", Child(root.transform, "Diabla", Vector3.zero));
             root.AddComponent<Brasatro.Game.Combat.PlayerBrawl>();
 
             // Voice chat, the others' voices at their heads, and the head under water.
@@ -104,7 +97,7 @@ namespace Brasatro.Host
         /// <summary>An item: a box collider resting on the pivot and one mesh to draw.</summary>
         public static NetworkItem Item(string name, NetworkItem.Kind kind, Vector3 size)
         {
-            var go = NetScenes.Prefab(name);
+            var go = Prefab(name);
             go.AddComponent<NetworkObject>();
             go.AddComponent<Rigidbody>();
             var box = go.AddComponent<BoxCollider>();
@@ -112,29 +105,11 @@ namespace Brasatro.Host
             box.size = size;
             var item = go.AddComponent<NetworkItem>();
             Set(item, "kind", kind);
-            var model = Child(go.transform, "Model", box.center);
+            var model = Child(go.transform, "Model", box.center).gameObject;
             model.transform.localScale = size;
             model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
             model.AddComponent<MeshRenderer>();
             return item;
         }
-
-        static GameObject Box(string name, Vector3 center, Vector3 size)
-        {
-            var go = new GameObject(name);
-            go.transform.position = center;
-            go.AddComponent<BoxCollider>().size = size;
-            return go;
-        }
-
-        static GameObject Child(Transform parent, string name, Vector3 localPosition)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = localPosition;
-            return go;
-        }
-
-        static void Set(object target, string field, object value) => NetScenes.Set(target, field, value);
     }
 }

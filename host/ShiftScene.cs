@@ -4,13 +4,13 @@
 using Brasatro.Core;
 using Brasatro.Game.Customers;
 using Brasatro.Game.Items;
-using Brasatro.Game.Net;
 using Brasatro.Game.Player;
 using Brasatro.Game.Shift;
 using Brasatro.Game.Stations;
 using Brasatro.Game.UI;
 using Unity.Netcode;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -25,13 +25,12 @@ namespace Brasatro.Host
         public static void Build()
         {
             var hud = GameObject.Find("HUD").transform;
-            var sceneSpawner = Object.FindFirstObjectByType<NetworkSceneSpawner>();
 
             var board = UiFactory.Text(hud, "Comanda", "", 28, UiFactory.Green, new Vector2(0f, 1f), new Vector2(260, -90), new Vector2(480, 170), TMPro.TextAlignmentOptions.TopLeft);
-            var shift = NetScenes.Prefab("Tura");
+            var shift = Prefab("Tura");
             shift.AddComponent<NetworkObject>();
             Set(shift.AddComponent<ShiftManager>(), "board", board);
-            Spawn(sceneSpawner, shift, Vector3.zero);
+            Spawn(shift, Vector3.zero);
 
             var panel = new GameObject("Ceas", typeof(RectTransform));
             UiFactory.Place(panel, hud, new Vector2(0.5f, 1f), new Vector2(0, -40), new Vector2(420, 60));
@@ -39,44 +38,33 @@ namespace Brasatro.Host
             Set(clock, "label", UiFactory.Text(panel.transform, "Timp", "", 40, UiFactory.Green, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(420, 60)));
             Set(clock, "panel", panel);
 
-            var counter = NetScenes.Prefab("Tejghea");
-            counter.AddComponent<NetworkObject>();
-            counter.AddComponent<BoxCollider>().center = Vector3.up * 0.5f;
-            counter.GetComponent<BoxCollider>().size = new Vector3(1.6f, 1f, 0.6f);
-            counter.AddComponent<Counter>();
-            Spawn(sceneSpawner, counter, CounterPosition);
+            Spawn(Solid<Counter>("Tejghea", new Vector3(1.6f, 1f, 0.6f)).gameObject, CounterPosition);
 
-            var shelf = NetScenes.Prefab("Raft magazin");
-            shelf.AddComponent<NetworkObject>();
-            shelf.AddComponent<BoxCollider>().center = Vector3.up * 0.5f;
-            shelf.GetComponent<BoxCollider>().size = new Vector3(1.2f, 1f, 0.4f);
+            var shelf = Solid("Raft magazin", new Vector3(1.2f, 1f, 0.4f));
             Set(shelf.AddComponent<ProductSlots>(), "kind", ContainerKind.Shop);
             Set(shelf.GetComponent<ProductSlots>(), "filter", ProductFilter.GoodGoods);
             shelf.AddComponent<ShopShelf>();
-            Spawn(sceneSpawner, shelf, ShelfPosition);
+            Spawn(shelf, ShelfPosition);
 
             var spawner = new GameObject("Clienti").AddComponent<CustomerSpawner>();
             Set(spawner, "customerPrefab", Customer());
             var path = new Transform[Path.Length];
-            for (int i = 0; i < Path.Length; i++) path[i] = Point(spawner.transform, "Drum " + (i + 1), Path[i]);
+            for (int i = 0; i < Path.Length; i++) path[i] = Child(spawner.transform, "Drum " + (i + 1), Path[i]);
             Set(spawner, "path", path);
-            Set(spawner, "exit", Point(spawner.transform, "Iesire", Exit));
+            Set(spawner, "exit", Child(spawner.transform, "Iesire", Exit));
         }
 
         /// <summary>A customer: the body's box on the root, the ragdoll's hips under its model, and
         /// the bread it carries out.</summary>
         static NetworkObject Customer()
         {
-            var root = NetScenes.Prefab("Client");
-            var net = root.AddComponent<NetworkObject>();
-            var body = root.AddComponent<BoxCollider>();
-            body.center = Vector3.up * 0.9f;
-            body.size = new Vector3(0.5f, 1.8f, 0.5f);
+            var root = Solid("Client", new Vector3(0.5f, 1.8f, 0.5f));
+            var net = root.GetComponent<NetworkObject>();
             var customer = root.AddComponent<Customer>();
 
-            var rig = Point(root.transform, "Corp", Vector3.zero).gameObject;
-            var model = Point(rig.transform, "Model", Vector3.zero);
-            var hips = Point(model, "Sold", Vector3.up * 0.9f).gameObject;
+            var rig = Child(root.transform, "Corp", Vector3.zero).gameObject;
+            var model = Child(rig.transform, "Model", Vector3.zero);
+            var hips = Child(model, "Sold", Vector3.up * 0.9f).gameObject;
             var hipsBody = hips.AddComponent<Rigidbody>();
             var hipsBox = hips.AddComponent<BoxCollider>();
             hipsBox.size = new Vector3(0.4f, 0.3f, 0.3f);
@@ -87,21 +75,8 @@ namespace Brasatro.Host
             Set(ragdoll, "colliders", new Collider[] { hipsBox });
 
             Set(customer, "ragdoll", ragdoll);
-            Set(customer, "bread", Point(root.transform, "Paine", new Vector3(0.3f, 1f, 0.3f)).gameObject);
+            Set(customer, "bread", Child(root.transform, "Paine", new Vector3(0.3f, 1f, 0.3f)).gameObject);
             return net;
         }
-
-        static void Spawn(NetworkSceneSpawner spawner, GameObject prefab, Vector3 at) =>
-            spawner.Entries.Add(new NetworkSceneSpawner.Entry { prefab = prefab.GetComponent<NetworkObject>(), position = at });
-
-        static Transform Point(Transform parent, string name, Vector3 localPosition)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = localPosition;
-            return go.transform;
-        }
-
-        static void Set(object target, string field, object value) => NetScenes.Set(target, field, value);
     }
 }

@@ -2,11 +2,10 @@
 // proofer, the reject bin, the water hose's reel (its nozzle comes with the upgrade) and a silo. No
 // art: each is a box to look at and use, with its look script on it.
 using System;
-using Brasatro.Game.Net;
 using Brasatro.Game.Items;
 using Brasatro.Game.Stations;
-using Unity.Netcode;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -35,22 +34,16 @@ namespace Brasatro.Host
             lid.center = new Vector3(0f, 1.1f, 0f);
             lid.size = new Vector3(0.8f, 0.2f, 0.8f);
             var hose = Station<WaterHose>("Furtun de apa", HosePosition, unit);
-            NetScenes.Set(hose, "nozzlePrefab", PlayerScene.Item("Furtun", NetworkItem.Kind.Other, new Vector3(0.1f, 0.1f, 0.3f)));
+            Set(hose, "nozzlePrefab", PlayerScene.Item("Furtun", NetworkItem.Kind.Other, new Vector3(0.1f, 0.1f, 0.3f)));
             Station<Silo>("Siloz", SiloPosition, new Vector3(1.8f, 3f, 1.8f));
         }
 
         /// <summary>A station prefab (a box standing on the pivot) spawned at the position.</summary>
         static T Station<T>(string name, Vector3 position, Vector3 size, params Type[] looks) where T : Station
         {
-            var go = NetScenes.Prefab(name);
-            var net = go.AddComponent<NetworkObject>();
-            var box = go.AddComponent<BoxCollider>();
-            box.center = Vector3.up * (size.y / 2f);
-            box.size = size;
-            var station = go.AddComponent<T>();
-            foreach (var look in looks) go.AddComponent(look);
-            UnityEngine.Object.FindFirstObjectByType<NetworkSceneSpawner>().Entries.Add(
-                new NetworkSceneSpawner.Entry { prefab = net, position = position });
+            var station = Solid<T>(name, size);
+            foreach (var look in looks) station.gameObject.AddComponent(look);
+            Spawn(station.gameObject, position);
             return station;
         }
     }

@@ -3,6 +3,7 @@
 // boxes, and the named children the scripts turn).
 using Brasatro.Game.World;
 using UnityEngine;
+using static Brasatro.Host.NetScenes;
 
 namespace Brasatro.Host
 {
@@ -23,7 +24,7 @@ namespace Brasatro.Host
             var leaf = Child(door.transform, "anim_door", new Vector3(-0.5f, 0f, 0f));
             var panel = Child(leaf, "Canat", new Vector3(0.5f, 1f, 0f)).gameObject.AddComponent<BoxCollider>();
             panel.size = new Vector3(1f, 2f, 0.05f);
-            NetScenes.Set(door, "blockers", new Collider[] { panel });
+            Set(door, "blockers", new Collider[] { panel });
 
             Box("Perete", new Vector3(-16.5f, 2f, 17.75f), new Vector3(3f, 4f, 0.5f));
 
@@ -42,22 +43,6 @@ namespace Brasatro.Host
             var pool = Box("Bazin", PoolPosition, new Vector3(3f, 2f, 3f));
             pool.GetComponent<BoxCollider>().isTrigger = true;
             pool.AddComponent<WaterVolume>();
-        }
-
-        static GameObject Box(string name, Vector3 center, Vector3 size)
-        {
-            var go = new GameObject(name);
-            go.transform.position = center;
-            go.AddComponent<BoxCollider>().size = size;
-            return go;
-        }
-
-        static Transform Child(Transform parent, string name, Vector3 localPosition)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = localPosition;
-            return go.transform;
         }
     }
 }
