@@ -31,6 +31,13 @@ namespace Brasatro.Host
             Engine.Frame(Program.Step);
         }
 
+        /// <summary>The mouse wheel moved by that many notches over one frame (positive up).</summary>
+        public static void Scroll(float notches)
+        {
+            Mouse.current.scroll.Set(new Vector2(0f, notches));
+            Engine.Frame(Program.Step);
+        }
+
         /// <summary>Clicks the active button of that name on a canvas that takes clicks (one with a raycaster),
         /// then runs a frame.</summary>
         public static void Click(string name)

@@ -89,6 +89,7 @@ namespace Brasatro.Host
                 case "press" when parts.Length > 1: HostInput.Hold(parts[1], 0f); break;
                 case "hold" when parts.Length > 2: HostInput.Hold(parts[1], Number(parts[2])); break;
                 case "look" when parts.Length > 2: HostInput.Look(Number(parts[1]), Number(parts[2])); break;
+                case "scroll" when parts.Length > 1: HostInput.Scroll(Number(parts[1])); break;
                 case "click" when parts.Length > 1: HostInput.Click(parts[1]); break;
                 case "type" when parts.Length > 2: HostInput.Type(parts[1], parts[2]); break;
                 case "screen": HostInput.PrintScreen(); break;

@@ -109,9 +109,9 @@ namespace Brasatro.Game.Player
 
             int slot = input.SlotPressed;
             if (slot >= 0) ActiveSlot.Value = slot;
-            else if (input.Scroll != 0f)
+            else if (input.Scroll != 0f && (_carrier == null || !_carrier.IsCarrying))
             {
-                // Wheel down is the next slot, wrapping round.
+                // Wheel down is the next slot, wrapping round; a carried machine takes the wheel to turn.
                 _inventory.Select(ActiveSlot.Value);
                 _inventory.Scroll(input.Scroll < 0f ? 1 : -1);
                 ActiveSlot.Value = _inventory.Active;

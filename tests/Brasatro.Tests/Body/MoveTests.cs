@@ -6,7 +6,6 @@ using Brasatro.Host;
 using Brasatro.Tests.Player;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Brasatro.Tests.Body
@@ -39,9 +38,8 @@ namespace Brasatro.Tests.Body
             Program.Execute("hold g 0.6");
             Assert.Equal(NetworkManager.Singleton.LocalClientId, oven.Carrier.Value);
             Assert.Equal(MoveRules.PlaceHint, Hands.Hint);
-            Mouse.current.scroll.Set(new Vector2(0f, 1f));
-            Program.Wait(0.05f);
-            Assert.Equal(15f, oven.CarryYaw, 3);
+            Program.Execute("scroll 1");
+            Assert.Equal((15f, 0), (oven.CarryYaw, Hands.ActiveSlot.Value));
 
             // Up against the table it doesn't fit, and G leaves it carried.
             _me.GetComponent<PlayerMotor>().TeleportTo(PlayerScene.TablePosition - new Vector3(0f, 0f, 1.4f), Quaternion.identity);

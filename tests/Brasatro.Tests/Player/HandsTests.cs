@@ -7,7 +7,6 @@ using Brasatro.Game.Stations;
 using Brasatro.Host;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Brasatro.Tests.Player
@@ -42,8 +41,7 @@ namespace Brasatro.Tests.Player
 
             Program.Execute("press 2");
             Assert.Null(Hands.ActiveItem);
-            Mouse.current.scroll.Set(new Vector2(0f, 1f));
-            Program.Wait(0.05f);
+            Program.Execute("scroll 1");
             Assert.Equal(jug, Hands.ActiveItem);
 
             // The ghost shows it fits on the table; Q puts it there.
