@@ -3,6 +3,7 @@
 using Brasatro.Game.Items;
 using Brasatro.Game.Player;
 using Brasatro.Game.Stations;
+using Brasatro.Game.UI;
 using Unity.Netcode;
 using UnityEngine;
 using static Brasatro.Host.NetScenes;
@@ -18,7 +19,7 @@ namespace Brasatro.Host
         public static readonly Vector3 SinkPosition = new Vector3(-4f, 0f, 3f);
 
         /// <summary>Adds the item prefabs (a jug and a tray spawned on the table), a sink, the floor,
-        /// the table and the spawn pads.</summary>
+        /// the table, the spawn pads, and the HUD's crosshair with the key hint below it.</summary>
         public static void Build()
         {
             var registry = new GameObject("Obiecte").AddComponent<ItemRegistry>();
@@ -36,6 +37,12 @@ namespace Brasatro.Host
             var pads = new GameObject("SpawnPoints").AddComponent<SpawnPoints>();
             for (int i = 0; i < 4; i++)
                 Child(pads.transform, "Start " + (i + 1), new Vector3(i * 1.5f - 2.25f, 0f, 0f));
+
+            var hud = GameObject.Find("HUD");
+            var centre = new Vector2(0.5f, 0.5f);
+            var hint = hud.AddComponent<CrosshairHint>();
+            Set(hint, "crosshair", UiFactory.Box(hud.transform, "Tinta", Color.white, centre, Vector2.zero, new Vector2(8, 8)));
+            Set(hint, "label", UiFactory.Text(hud.transform, "Indiciu", "", 30, Color.white, centre, new Vector2(0, -80), new Vector2(900, 50)));
         }
 
         /// <summary>The player: controller, movement, hands, input and name on the root, the camera
