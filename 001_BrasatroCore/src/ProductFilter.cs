@@ -35,9 +35,15 @@ public static class ProductStack
 
     public static bool IsReject(byte b) => (b & RejectBit) != 0;
 
-    /// <summary>Whether <paramref name="f"/> takes this product. Any takes everything; every other filter takes only good products that aren't rejects.</summary>
-    public static bool Accepts(ProductFilter f, DoughState s, bool reject) =>
-        f == ProductFilter.Any || Rejects.Deliverable(s, reject);
+    /// <summary>Whether <paramref name="f"/> takes this product. Any takes everything; every other filter takes only its own kind, and no rejects.</summary>
+    public static bool Accepts(ProductFilter f, DoughState s, bool reject) => f switch
+    {
+        ProductFilter.Any => true,
+        ProductFilter.CroissantsOnly => s == DoughState.Croissant && !reject,
+        ProductFilter.FlourOnly => (s == DoughState.Flour || s == DoughState.SiftedFlour) && !reject,
+        ProductFilter.DoughOnly => (s == DoughState.Dough || s == DoughState.Kneaded || s == DoughState.Proofed) && !reject,
+        _ => Rejects.Deliverable(s, reject),
+    };
 
     /// <summary>Whether this container takes this product right now: it takes the kind, and a slot is free.</summary>
     public static bool CanPut(ProductFilter f, DoughState s, bool reject, int count, int capacity)
