@@ -101,8 +101,12 @@ namespace Brasatro.Game.Customers
                 // A client that joins during a fall starts it lying down.
                 ragdoll.SetFollow(transform);
                 // Zero velocity: a late joiner only needs the pose, and the server's transform
-                // drives it from here.
-                if (_phase.Value == (byte)RagdollPhase.Down) ragdoll.Begin(Vector3.zero);
+                // drives it from here. The capsule is off, as in FallRpc.
+                if (_phase.Value == (byte)RagdollPhase.Down)
+                {
+                    if (_body != null) _body.enabled = false;
+                    ragdoll.Begin(Vector3.zero);
+                }
             }
         }
 

@@ -51,6 +51,14 @@ namespace Brasatro.Game.Items
             return false;
         }
 
+        /// <summary>True when some piece here matches (state, reject).</summary>
+        public bool Has(Func<DoughState, bool, bool> match)
+        {
+            for (int i = 0; i < _pieces.Count; i++)
+                if (match(ProductStack.State(_pieces[i]), ProductStack.IsReject(_pieces[i]))) return true;
+            return false;
+        }
+
         /// <summary>True when some piece here would go into <paramref name="target"/>.</summary>
         public bool HasAnyFor(IProductContainer target)
         {

@@ -105,14 +105,17 @@ namespace Brasatro.Game.Line
                 _status = MachineBoard.Register(boardName, 0);
 
             // Runs on every peer, so each one plays the switch sound locally.
-            Power.OnValueChanged += (_, on) =>
-            {
-                Sfx.Play(SfxId.Click, transform.position + Vector3.up, 0.8f);
-            };
+            Power.OnValueChanged += OnPowerChanged;
+        }
+
+        private void OnPowerChanged(bool _, bool on)
+        {
+            Sfx.Play(SfxId.Click, transform.position + Vector3.up, 0.8f);
         }
 
         public override void OnNetworkDespawn()
         {
+            Power.OnValueChanged -= OnPowerChanged;
             // Repeated in OnDestroy, because an object destroyed without a despawn would stay in
             // All and on the board; List.Remove of an absent entry is harmless.
             All.Remove(this);
@@ -379,6 +382,9 @@ namespace Brasatro.Game.Line
                 // A whole tray on the belt: every piece in it takes the same dose.
                 var def = BakeProfiles.Baguette;
                 Doses.TryGetValue(id, out float had);
+                // A tray refilled with dough after it baked takes its dose from nothing again.
+                if (had >= def.BakedAt && item.Contents != null && item.Contents.Has((s, reject) => BeltBake.Bakeable(s) && !reject))
+                    had = 0f;
                 float now = had + dose;
                 Doses[id] = now;
 

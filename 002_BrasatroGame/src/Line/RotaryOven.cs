@@ -57,16 +57,25 @@ namespace Brasatro.Game.Line
             // Registering in OnNetworkSpawn means the status exists on server and clients alike;
             // unregistering runs at both despawn and destroy, and covers either order.
             _status = MachineBoard.Register("Rotary oven", 0);
-            Worst.OnValueChanged += (_, now) =>
-            {
-                if (BeltBake.IsDone(now)) Sfx.Play(SfxId.Ding, transform.position + Vector3.up, 1f, 0f);
-                else if (BeltBake.IsBurnt(now)) Sfx.Play(SfxId.Burnt, transform.position + Vector3.up, 1f, 0f);
-            };
+            Worst.OnValueChanged += OnWorstChanged;
             // Every insert or removal opens the door for one second on all clients.
-            Count.OnValueChanged += (_, _) => _openLeft = 1f;
+            Count.OnValueChanged += OnCountChanged;
         }
 
-        public override void OnNetworkDespawn() => MachineBoard.Unregister(_status);
+        private void OnWorstChanged(DoughState _, DoughState now)
+        {
+            if (BeltBake.IsDone(now)) Sfx.Play(SfxId.Ding, transform.position + Vector3.up, 1f, 0f);
+            else if (BeltBake.IsBurnt(now)) Sfx.Play(SfxId.Burnt, transform.position + Vector3.up, 1f, 0f);
+        }
+
+        private void OnCountChanged(int _, int now) => _openLeft = 1f;
+
+        public override void OnNetworkDespawn()
+        {
+            Worst.OnValueChanged -= OnWorstChanged;
+            Count.OnValueChanged -= OnCountChanged;
+            MachineBoard.Unregister(_status);
+        }
 
         public override void OnDestroy()
         {

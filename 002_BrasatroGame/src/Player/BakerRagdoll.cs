@@ -32,6 +32,7 @@ namespace Brasatro.Game.Player
         public Transform Hips => bodies[0].transform;
         public Rigidbody[] Bodies => bodies;
 
+        private CharacterController _cc;
         private Transform _parent;
         private Transform _follow;
         private Vector3 _localPos;
@@ -52,11 +53,11 @@ namespace Brasatro.Game.Player
             // fall begins.
             SetSimulated(false);
 
-            var cc = GetComponentInParent<CharacterController>();
+            _cc = GetComponentInParent<CharacterController>();
             // Without this the rig's colliders would push against the baker's own capsule when
-            // enabled.
-            if (cc != null)
-                foreach (var c in colliders) Physics.IgnoreCollision(c, cc);
+            // enabled. A disabled collider loses it, so Begin sets it again.
+            if (_cc != null)
+                foreach (var c in colliders) Physics.IgnoreCollision(c, _cc);
         }
 
         private void SetSimulated(bool on)
@@ -100,6 +101,8 @@ namespace Brasatro.Game.Player
             Physics.SyncTransforms();
 
             foreach (var c in colliders) c.enabled = true;
+            if (_cc != null)
+                foreach (var c in colliders) Physics.IgnoreCollision(c, _cc);
             foreach (var body in bodies)
             {
                 body.isKinematic = false;

@@ -32,10 +32,10 @@ namespace Brasatro.Game.Stations
             return FlourStock.Hint(!Limited, Portions.Value, hands.HasFreeSlot, sack);
         }
 
-        /// <summary>O portie luata: clientul animeaza lopata.</summary>
+        /// <summary>O portie luata: fiecare jucator animeaza lopata, si gazda.</summary>
         public event System.Action Scooped;
 
-        [Rpc(SendTo.NotServer)]
+        [Rpc(SendTo.Everyone)]
         void ScoopRpc() { Scooped?.Invoke(); }
 
         public override void OnNetworkSpawn() { FlourSources.Add(this); }

@@ -195,13 +195,12 @@ namespace Brasatro.Game.Stations
         }
 
         /// <summary>
-        /// Sent to clients only; a host never receives these, so it never shows the fill or gate
-        /// effects.
+        /// Sent to every peer, the host too, so each shows the fill and gate effects.
         /// </summary>
-        [Rpc(SendTo.NotServer)]
+        [Rpc(SendTo.Everyone)]
         void FillingRpc() { _filling = 0.5f; }
 
-        [Rpc(SendTo.NotServer)]
+        [Rpc(SendTo.Everyone)]
         void GateRpc()
         {
             _gateT = 0.6f;

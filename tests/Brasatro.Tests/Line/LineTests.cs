@@ -228,6 +228,19 @@ namespace Brasatro.Tests.Line
         }
 
         [Fact]
+        public void ATrayOfDoughBakesInTheConveyorOvenAndAgainOnceEmptiedAndRefilled()
+        {
+            var tray = Object.FindObjectsByType<NetworkItem>(FindObjectsSortMode.None).First(i => i.IsTray);
+            for (int pass = 0; pass < 2; pass++)
+            {
+                tray.Contents.ServerPut(DoughState.Kneaded, false);
+                BeltOven.ServerHeat(tray, BakeProfiles.Baguette.BakedAt);
+                Assert.True(tray.Contents.ServerTake(out var baked, out _));
+                Assert.Equal(DoughState.Baked, baked);
+            }
+        }
+
+        [Fact]
         public void AMachineThatBreaksOrJamsStopsAndIsRepairedByHoldingE()
         {
             StartLine();
