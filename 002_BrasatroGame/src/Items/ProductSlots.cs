@@ -60,11 +60,6 @@ namespace Brasatro.Game.Items
         }
 
         /// <summary>True when some piece here would go into <paramref name="target"/>.</summary>
-        public bool HasAnyFor(IProductContainer target)
-        {
-            for (int i = 0; i < _pieces.Count; i++)
-                if (target.CanPut(ProductStack.State(_pieces[i]), ProductStack.IsReject(_pieces[i]))) return true;
-            return false;
-        }
+        public bool HasAnyFor(IProductContainer target) => Has(target.CanPut);
     }
 }

@@ -54,10 +54,6 @@ namespace Brasatro.Game.Player
             SetSimulated(false);
 
             _cc = GetComponentInParent<CharacterController>();
-            // Without this the rig's colliders would push against the baker's own capsule when
-            // enabled. A disabled collider loses it, so Begin sets it again.
-            if (_cc != null)
-                foreach (var c in colliders) Physics.IgnoreCollision(c, _cc);
         }
 
         private void SetSimulated(bool on)
@@ -101,6 +97,8 @@ namespace Brasatro.Game.Player
             Physics.SyncTransforms();
 
             foreach (var c in colliders) c.enabled = true;
+            // Without this the rig's colliders would push against the baker's own capsule. A
+            // disabled collider loses the ignore, so it is set each time they are enabled.
             if (_cc != null)
                 foreach (var c in colliders) Physics.IgnoreCollision(c, _cc);
             foreach (var body in bodies)
