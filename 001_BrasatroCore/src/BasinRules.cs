@@ -329,13 +329,13 @@ public sealed class MixerWaterFill
         // at or past it.
         if (bowlTakesWater && before < Full && Level >= Full) filled = true;
 
-        float access = Full + SpillGrace;
-        if (Level <= access) return 0;
+        float spillAt = Full + SpillGrace;
+        if (Level <= spillAt) return 0;
 
         // Level is capped at 1.25 and the excess is kept across pours. Pouring 0.6 onto 1.25 gives
         // 1 puddle and carries 0.2 to the next pour.
-        _overflow += Level - access;
-        Level = access;
+        _overflow += Level - spillAt;
+        Level = spillAt;
         int puddles = 0;
         while (_overflow >= PuddleEvery) { _overflow -= PuddleEvery; puddles++; }
         return puddles;
@@ -393,7 +393,7 @@ public sealed class AutoSifterRules
     public static string? Hint(int hopper, int tray, bool running, DoughState? held, bool sack, bool handFree)
     {
         if (sack)
-            return hopper + 8 <= HopperCapacity ? LoadSackHint : HopperFull;
+            return hopper + FlourOrders.SackPortions <= HopperCapacity ? LoadSackHint : HopperFull;
         if (held == DoughState.Flour)
             return hopper < HopperCapacity ? LoadHint : HopperFull;
         // With a busy hand, the only hint is to free it when flour is waiting. Otherwise nothing

@@ -25,7 +25,7 @@ public sealed class FlourStock
     /// <summary>
     /// Refilling adds a whole sack of 8 portions, so it is refused unless all 8 fit.
     /// </summary>
-    public bool CanRefill => !Unlimited && Portions + StartPortions <= Capacity;
+    public bool CanRefill => !Unlimited && Portions + FlourOrders.SackPortions <= Capacity;
 
     public bool TryTake(int n = 1)
     {
@@ -39,14 +39,14 @@ public sealed class FlourStock
     public bool TryAddSack()
     {
         if (!CanRefill) return false;
-        Portions += StartPortions;
+        Portions += FlourOrders.SackPortions;
         return true;
     }
 
     public static string? Hint(bool unlimited, int portions, bool hasFreeSlot, bool holdingSack)
     {
         // A carried sack takes priority; it shows "full" when its 8 portions would not fit.
-        if (holdingSack) return unlimited ? null : portions + StartPortions > Capacity ? FullText : Refill;
+        if (holdingSack) return unlimited ? null : portions + FlourOrders.SackPortions > Capacity ? FullText : Refill;
         if (!unlimited && portions <= 0) return Empty;
         if (!hasFreeSlot) return null;
         // Unlimited stock shows no count.

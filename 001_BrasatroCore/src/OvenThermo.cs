@@ -16,11 +16,11 @@ public sealed class OvenThermo
     /// <summary>
     /// Jumps straight to the target without the gradual ramp.
     /// </summary>
-    public void Settle() => Actual = On ? Set : HeatPerSecond;
+    public void Settle() => Actual = On ? Set : BeltBake.RoomTemp;
 
     public void Tick(float dt)
     {
-        float target = On ? Set : HeatPerSecond;
+        float target = On ? Set : BeltBake.RoomTemp;
         // Heating is fast and cooling is slow, and the Min/Max stops the value from overshooting
         // the target.
         bool heating = Actual < target;
