@@ -67,7 +67,7 @@ namespace Brasatro.Core
         public float Lateral(Vector3 p)
         {
             if (Shape == ConveyorShape.Straight) return p.x;
-            Polar(p, out float theta, out float r);
+            Polar(p, out _, out float r);
             return r - Radius;
         }
 

@@ -16,8 +16,6 @@ public static class Products
     public static bool IsRuined(DoughState s) =>
         s == DoughState.Burnt || s == DoughState.CroissantBurnt || s == DoughState.Hard || s == DoughState.OverProofed;
 
-    public static bool IsBakedGood(DoughState s) => IsGood(s);
-
     /// <summary>The display name of a product, translated.</summary>
     public static string Name(DoughState s, bool reject) => Loc.T(s switch
     {

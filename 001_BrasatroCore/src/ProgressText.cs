@@ -34,13 +34,13 @@ public static class ProgressText
         // gives 0 there.
         if (level >= 4)
             return Loc.F("> EQUIPMENT · LEVEL {0}\n{1}\n{2}\nBank: {3} $\n[E] buy equipment",
-                         new object[] { level, Building(level).ToUpperInvariant(), FinalStop, money });
+                         level, Building(level).ToUpperInvariant(), FinalStop, money);
         var target = LevelTarget.For(level);
         return Loc.F("> EQUIPMENT · LEVEL {0}\nBank: {1} $\nGoal: {2} $ + {3} shifts\n",
-                     new object[] { level, money, target.Money, target.Shifts }) +
+                     level, money, target.Money, target.Shifts) +
                $"$ {Bar(money, target.Money, 10)} {System.Math.Min(money, target.Money)}/{target.Money}\n" +
                Loc.F("Shifts {0} {1}/{2}\n",
-                     new object[] { Bar(shiftsWon, target.Shifts, target.Shifts), System.Math.Min(shiftsWon, target.Shifts), target.Shifts }) +
+                     Bar(shiftsWon, target.Shifts, target.Shifts), System.Math.Min(shiftsWon, target.Shifts), target.Shifts) +
                (CanMoveOn(level, money, shiftsWon) ? MoveOn + " [E]" : Loc.T("[E] buy equipment"));
     }
 
@@ -48,22 +48,22 @@ public static class ProgressText
     public static string Status(int level, int money, int shiftsWon)
     {
         if (level >= 4)
-            return Loc.F("Bank: {0} $   ·   Level {1}: {2}\n", new object[] { money, level, Building(level) }) + FinalStop;
+            return Loc.F("Bank: {0} $   ·   Level {1}: {2}\n", money, level, Building(level)) + FinalStop;
         var target = LevelTarget.For(level);
-        return Loc.F("Bank: {0} $   ·   Level {1}: {2}\n", new object[] { money, level, Building(level) }) +
+        return Loc.F("Bank: {0} $   ·   Level {1}: {2}\n", money, level, Building(level)) +
                Loc.F("To move to {0}: {1} $ in the bank and {2} won shifts (now {3} $, {4} shifts)",
-                     new object[] { Building(level + 1), target.Money, target.Shifts, money, shiftsWon });
+                     Building(level + 1), target.Money, target.Shifts, money, shiftsWon);
     }
 
     /// <summary>The board's headline when it's showing a move.</summary>
-    public static string MovingTitle(int level) => Loc.F("Level {0}: {1}", new object[] { level, Building(level) });
+    public static string MovingTitle(int level) => Loc.F("Level {0}: {1}", level, Building(level));
 
     /// <summary>The buy button's label.</summary>
     public static string BuyLabel(BuyResult canBuy, int price) => canBuy switch
     {
-        BuyResult.Ok             => Loc.F("Buy {0} $", new object[] { price }),
+        BuyResult.Ok             => Loc.F("Buy {0} $", price),
         BuyResult.AlreadyOwned   => Loc.T("Owned"),
-        BuyResult.NotEnoughMoney => Loc.F("Need money ({0} $)", new object[] { price }),
+        BuyResult.NotEnoughMoney => Loc.F("Need money ({0} $)", price),
         _                        => Loc.T("Not yet"),
     };
 }
