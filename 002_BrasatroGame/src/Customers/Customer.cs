@@ -240,7 +240,7 @@ namespace Brasatro.Game.Customers
             dir.y = 0f;
             if (dir.sqrMagnitude < 1e-4f) return;
             // At most 360 degrees per second; GetUp passes dt of 1 to turn fully at once.
-            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir), 360f * dt);
+            transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir), CustomerRules.TurnDegPerSec * dt);
         }
 
         /// <summary>A player close in front of it: it waits.</summary>
@@ -292,10 +292,10 @@ namespace Brasatro.Game.Customers
             FallRpc(horizontal);
         }
 
-        private const float WalkSpeed = 1.8f;
+        private const float WalkSpeed = CustomerRules.WalkSpeed;
         private const float ArriveDist = 0.02f;
         /// <summary>How long a buyer stands in front of the shelf.</summary>
-        private const float StandFor = 1.2f;
+        private const float StandFor = CustomerRules.BuySeconds;
         private const float StopDist = 0.6f;
         private const float PlayersScanEvery = 0.5f;
         private const float DownFor = 2.5f;

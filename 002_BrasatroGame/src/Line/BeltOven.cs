@@ -41,11 +41,11 @@ namespace Brasatro.Game.Line
         /// Only read on spawn by the server, and passed through the clamp before it becomes the
         /// setting.
         /// </summary>
-        [SerializeField] private int startTemp = 200;
+        [SerializeField] private int startTemp = BeltBake.DefaultTemp;
 
         /// <summary>The setting; everyone sees it.</summary>
         public readonly NetworkVariable<int> SetTemp =
-            new NetworkVariable<int>(200, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
+            new NetworkVariable<int>(BeltBake.DefaultTemp, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
 
         /// <summary>Heat on.</summary>
         public readonly NetworkVariable<bool> Power =
@@ -162,11 +162,11 @@ namespace Brasatro.Game.Line
                 case OvenControlKind.TempUp:
                     // Steps of 10 degrees; the clamp decides the limits, so a press at a limit
                     // leaves the value where it is.
-                    ServerSetTemp(SetTemp.Value + 10);
+                    ServerSetTemp(SetTemp.Value + BeltBake.Step);
                     break;
 
                 case OvenControlKind.TempDown:
-                    ServerSetTemp(SetTemp.Value - 10);
+                    ServerSetTemp(SetTemp.Value - BeltBake.Step);
                     break;
 
                 case OvenControlKind.Speed:
@@ -304,7 +304,7 @@ namespace Brasatro.Game.Line
                 // maps 20 to 260 °C onto 0 to 1, so 140 °C shows as 0.5.
                 _status.State = !Power.Value ? MachineState.Idle : Verdict;
                 _status.Detail = SetTemp.Value + " °C · " + BeltBake.SpeedName(Speed.Value);
-                _status.Progress = Mathf.InverseLerp(20f, 260f, Actual.Value);
+                _status.Progress = Mathf.InverseLerp(BeltBake.RoomTemp, BeltBake.MaxTemp, Actual.Value);
             }
         }
 
@@ -380,24 +380,24 @@ namespace Brasatro.Game.Line
             if (item.IsTray)
             {
                 // A whole tray on the belt: every piece in it takes the same dose.
-                var def = BakeProfiles.Baguette;
+                var trayProfile = BakeProfiles.Baguette;
                 Doses.TryGetValue(id, out float had);
                 // A tray refilled with dough after it baked takes its dose from nothing again.
-                if (had >= def.BakedAt && item.Contents != null && item.Contents.Has((s, reject) => BeltBake.Bakeable(s) && !reject))
+                if (had >= trayProfile.BakedAt && item.Contents != null && item.Contents.Has((s, reject) => BeltBake.Bakeable(s) && !reject))
                     had = 0f;
                 float now = had + dose;
                 Doses[id] = now;
 
                 // Each threshold fires only on the tick that crosses it, so a tray converts at
                 // most once at each mark no matter how long it stays inside.
-                if (had < def.BakedAt && now >= def.BakedAt)
+                if (had < trayProfile.BakedAt && now >= trayProfile.BakedAt)
                 {
                     // The level is captured here so the baked result depends on the shift level at
                     // the moment of crossing.
                     Convert(item.Contents, BeltBake.Bakeable, s => BeltBake.BakedOf(s, level));
                 }
 
-                if (had < def.BurntAt && now >= def.BurntAt)
+                if (had < trayProfile.BurntAt && now >= trayProfile.BurntAt)
                 {
                     // Only pieces already done are burnt, so at this step raw dough in the tray
                     // stays raw.
@@ -419,12 +419,12 @@ namespace Brasatro.Game.Line
                 return; // a burnt piece on the belt stays burnt
             }
 
-            BakeProfile def2 = BeltBake.ProfileFor(state);
+            BakeProfile profile = BeltBake.ProfileFor(state);
             if (!Doses.TryGetValue(id, out float acc))
             {
                 // A piece already done when it arrives is not baked from nothing:
                 // it starts at the dose that marks that colour.
-                acc = BeltBake.StartDose(state, def2);
+                acc = BeltBake.StartDose(state, profile);
             }
 
             acc += dose;
@@ -432,14 +432,14 @@ namespace Brasatro.Game.Line
 
             // The profile is chosen from the state on entry to this call, and the whole
             // accumulated dose is judged against it.
-            DoughState next = BeltBake.Result(state, acc, def2, level);
+            DoughState next = BeltBake.Result(state, acc, profile, level);
             if (next != state)
             {
                 item.Dough.Value = next;
                 if (BeltBake.IsDone(next))
                 {
                     // Keep the dose at least at the baked mark.
-                    Doses[id] = Mathf.Max(acc, def2.BakedAt);
+                    Doses[id] = Mathf.Max(acc, profile.BakedAt);
                 }
             }
         }

@@ -17,7 +17,7 @@ namespace Brasatro.Game.Line
         /// Shared by the path and the slat animation, so the curved slats turn at the same angular
         /// rate as the items.
         /// </summary>
-        private const float BendRadius = 1.0667f;
+        private const float BendRadius = ConveyorPath.CurveRadius;
 
         /// <summary>Every belt on the level, so that the system need not go hunting.</summary>
         public static readonly List<Conveyor> All = new List<Conveyor>();

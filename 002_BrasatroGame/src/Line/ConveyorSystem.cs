@@ -103,7 +103,7 @@ namespace Brasatro.Game.Line
 
             float side = path.Shape == ConveyorShape.CurveLeft ? -1f : 1f;
             // Centred over the curved quarter, shifted left or right by half the radius.
-            return new Vector3(side * (path.Radius / 2f), 1.1f, (path.Radius + 0.4f) / 2f);
+            return new Vector3(side * (path.Radius / 2f), 1.1f, (path.Radius + ConveyorPath.HalfWidth) / 2f);
         }
 
         private static Vector3 BoxHalf(ConveyorPath path)
@@ -116,9 +116,9 @@ namespace Brasatro.Game.Line
             }
 
             return new Vector3(
-                path.Radius / 2f + 0.4f + 0.1f,
+                path.Radius / 2f + ConveyorPath.HalfWidth + 0.1f,
                 0.5f,
-                (path.Radius + 0.4f) / 2f + 0.1f);
+                (path.Radius + ConveyorPath.HalfWidth) / 2f + 0.1f);
         }
 
         private static void Move(NetworkItem item, Conveyor c, float dt)

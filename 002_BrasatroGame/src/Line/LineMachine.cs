@@ -66,7 +66,7 @@ namespace Brasatro.Game.Line
             All.Add(this);
             // The seed is built from the network id and name; 7919 spreads the ids apart. The hash
             // of a string can differ between runtimes.
-            _clock = new FaultClock((int)NetworkObjectId * 7919 + boardName.GetHashCode(), 90f);
+            _clock = new FaultClock((int)NetworkObjectId * 7919 + boardName.GetHashCode(), FaultClock.MeanSeconds);
             _status = MachineBoard.Register(boardName, 0);
             // Every peer reacts to the replicated fault, so smoke and sound appear on clients as
             // well.

@@ -55,18 +55,17 @@ namespace Brasatro.Game.Line
 
         protected override string MachineHint(PlayerHands hands, DoughState? held)
         {
-            // Six units is the capacity the hint and the progress bar assume.
             if (held == DoughState.Flour || held == DoughState.SiftedFlour)
-                return Flour.Value < 6 ? LineTexts.AddFlour : LineTexts.MixerFull;
+                return Flour.Value < LineMixerRules.MaxFlour ? LineTexts.AddFlour : LineTexts.MixerFull;
             return null;
         }
 
         protected override void MachineUse(PlayerHands hands)
         {
-            var h = hands.ServerActiveItem;
-            if (h == null || !h.IsDough) return;
+            var item = hands.ServerActiveItem;
+            if (item == null || !item.IsDough) return;
 
-            var state = h.Dough.Value;
+            var state = item.Dough.Value;
             if (state == DoughState.Flour || state == DoughState.SiftedFlour)
                 if (_rules.AddFlour(1) == 1) hands.ServerDestroyActive();
             Sync();
@@ -114,7 +113,7 @@ namespace Brasatro.Game.Line
         /// <summary>
         /// Example: 3 units of flour shows a half-full bar on the board.
         /// </summary>
-        protected override float BoardProgress() => Flour.Value / 6f;
+        protected override float BoardProgress() => Flour.Value / (float)LineMixerRules.MaxFlour;
 
         // ---- ce se vede ----
 

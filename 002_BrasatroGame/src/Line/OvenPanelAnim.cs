@@ -1,3 +1,4 @@
+using Brasatro.Core;
 using Brasatro.Game.Audio;
 using TMPro;
 using UnityEngine;
@@ -69,17 +70,17 @@ namespace Brasatro.Game.Line
         }
 
         /// <summary>160°C e la inceputul scalei, 260°C la capatul ei</summary>
-        public static float TempAngle(float temp) => Mathf.Clamp01((temp - 160f) / 100f) * TempSweep;
+        public static float TempAngle(float temp) => Mathf.Clamp01((temp - BeltBake.MinTemp) / (BeltBake.MaxTemp - BeltBake.MinTemp)) * TempSweep;
 
         void Update()
         {
             if (_oven == null) return;
-            float k = Time.deltaTime;
+            float dt = Time.deltaTime;
             // Each part eases toward its target at its own rate; the needle, at 300 degrees per
             // second, lags the knobs a little.
-            _powerDeg = Mathf.MoveTowards(_powerDeg, _oven.PowerOn ? PowerOnDegrees : 0f, 400f * k);
-            _tempDeg = Mathf.MoveTowards(_tempDeg, TempAngle(_oven.SetTemperature), 500f * k);
-            _needleDeg = Mathf.MoveTowards(_needleDeg, TempAngle(_oven.ActualTemperature), 300f * k);
+            _powerDeg = Mathf.MoveTowards(_powerDeg, _oven.PowerOn ? PowerOnDegrees : 0f, 400f * dt);
+            _tempDeg = Mathf.MoveTowards(_tempDeg, TempAngle(_oven.SetTemperature), 500f * dt);
+            _needleDeg = Mathf.MoveTowards(_needleDeg, TempAngle(_oven.ActualTemperature), 300f * dt);
             Pose(_powerDeg, _tempDeg, _needleDeg);
 
             // lumina: de la 100°C in sus, tot mai puternica pana la 260°C, cu o usoara pulsatie

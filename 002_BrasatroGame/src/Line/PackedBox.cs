@@ -1,4 +1,5 @@
 using System;
+using Brasatro.Core;
 using Brasatro.Game.Items;
 using Brasatro.Game.Player;
 using Unity.Netcode;
@@ -11,7 +12,7 @@ namespace Brasatro.Game.Line
         /// <summary>
         /// The default of 4 is replaced by the packer with the current box size before spawning.
         /// </summary>
-        public readonly NetworkVariable<int> Loaves = new(4);
+        public readonly NetworkVariable<int> Loaves = new(PackerRules.BoxSize);
 
         /// <summary>n paini, la predare</summary>
         public static event Action<int> Delivered;

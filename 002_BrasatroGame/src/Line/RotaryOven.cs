@@ -15,7 +15,7 @@ namespace Brasatro.Game.Line
     public sealed class RotaryOven : Station, IOvenPanel, IOvenState
     {
         /// <summary>Temperatura setata (°C)</summary>
-        public readonly NetworkVariable<int> SetTemp = new(200);
+        public readonly NetworkVariable<int> SetTemp = new(BeltBake.DefaultTemp);
         /// <summary>Temperatura reala, rotunjita; e ce arata panoul</summary>
         public readonly NetworkVariable<int> Actual = new(20);
         /// <summary>Cate tavi sunt in rack</summary>
@@ -39,10 +39,7 @@ namespace Brasatro.Game.Line
         public bool PowerOn => Count.Value > 0;      // pornit cat are tavi in el
         public int SetTemperature => SetTemp.Value;
         public int ActualTemperature => Actual.Value;
-        /// <summary>
-        /// The 8 here must match the rack capacity used in Hint and Update.
-        /// </summary>
-        public string DisplayText => $"{Actual.Value}°C →{SetTemp.Value}\n{Count.Value}/{8}";
+        public string DisplayText => $"{Actual.Value}°C →{SetTemp.Value}\n{Count.Value}/{RackBake.Capacity}";
         public RackBake Rack => _rack;
 
         void Awake()
@@ -86,7 +83,7 @@ namespace Brasatro.Game.Line
         public override string Hint(PlayerHands hands, DoughState? held)
         {
             if (held.HasValue && BeltBake.Bakeable(held.Value))
-                return Count.Value < 8 ? LineTexts.RackIn : LineTexts.RackFull;
+                return Count.Value < RackBake.Capacity ? LineTexts.RackIn : LineTexts.RackFull;
             if (held == null && hands.ActiveItem == null && Count.Value > 0) return LineTexts.RackOut;
             return null;
         }
@@ -97,10 +94,9 @@ namespace Brasatro.Game.Line
             NetworkItem item = hands.ServerActiveItem;
             if (item == null)
             {
-                DoughState o = default;
                 // If the hands refuse the taken tray, a Kneaded tray is put back instead of the
                 // original state.
-                if (_rack.TryTake(out o) && !hands.ServerGive(o))
+                if (_rack.TryTake(out var taken) && !hands.ServerGive(taken))
                     _rack.Insert(DoughState.Kneaded);
             }
             else if (item.IsDough && _rack.Insert(item.Dough.Value))
@@ -117,8 +113,8 @@ namespace Brasatro.Game.Line
             if (kind != OvenControlKind.TempUp) return;
             // At 260 or above the next press wraps to 160; otherwise it adds 10 and is then
             // clamped by ServerSetTemp.
-            ServerSetTemp(SetTemp.Value >= 260
-                ? 160 : SetTemp.Value + 10);
+            ServerSetTemp(SetTemp.Value >= BeltBake.MaxTemp
+                ? BeltBake.MinTemp : SetTemp.Value + BeltBake.Step);
         }
 
         /// <summary>Seteaza temperatura tinta, limitata la scala</summary>
@@ -176,8 +172,8 @@ namespace Brasatro.Game.Line
                     : BeltBake.IsBurnt(Worst.Value) ? MachineState.Broken
                     : BeltBake.IsDone(Worst.Value) ? MachineState.Done
                     : MachineState.Working;
-                _status.Detail = $"{Actual.Value} °C · {Count.Value}/{8}";
-                _status.Progress = Count.Value / 8f;
+                _status.Detail = $"{Actual.Value} °C · {Count.Value}/{RackBake.Capacity}";
+                _status.Progress = Count.Value / (float)RackBake.Capacity;
             }
             float dt = Time.deltaTime;
             // The rack turns 30 degrees per second while it holds trays, wrapped into 0 to 360.
