@@ -8,7 +8,7 @@ namespace Brasatro.Game.Stations
 {
     public sealed class FlourSack : Station, IFlourSource
     {
-        public readonly NetworkVariable<int> Portions = new NetworkVariable<int>(8);
+        public readonly NetworkVariable<int> Portions = new NetworkVariable<int>(FlourStock.StartPortions);
 
         /// <summary>
         /// The sack counts portions only from shift level 2 up, and only while a ShiftManager

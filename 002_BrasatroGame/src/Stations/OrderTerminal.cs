@@ -134,7 +134,7 @@ namespace Brasatro.Game.Stations
             {
                 _done.Clear();
                 foreach (var kv in _pressAt)
-                    if (Time.time - _lastHeard[kv.Key] > 0.25f) _done.Add(kv.Key);
+                    if (Time.time - _lastHeard[kv.Key] > KneadProgress.HoldTimeout) _done.Add(kv.Key);
                 foreach (ulong id in _done)
                 {
                     _pressAt.Remove(id);

@@ -15,7 +15,7 @@ namespace Brasatro.Game.Stations
         private static readonly int Base = Shader.PropertyToID("_BaseColor");
         private static readonly string[] Terms = { "baguette", "bread", "pretzel", "oven" };
         private static readonly Color ScreenGlow = new Color(0.25f, 1f, 0.3f) * 1.1f;
-        private const float CharTime = 0.14f, HoldTime = 1.6f, EraseTime = 0.06f;
+        private const float CharTime = 0.14f, HoldTime = 1.6f, EraseTime = 0.06f, BlinkPeriod = 1.6f;
 
         private TMP_Text _label;
         private Renderer _screen, _redButton;
@@ -111,8 +111,8 @@ namespace Brasatro.Game.Stations
         private void Blink()
         {
             if (_redButton == null) return;
-            // With HoldTime at 1.6 the button is lit for 0.8 s and dark for 0.8 s.
-            bool litPhase = Time.time % HoldTime < 0.8f;
+            // With BlinkPeriod at 1.6 the button is lit for 0.8 s and dark for 0.8 s.
+            bool litPhase = Time.time % BlinkPeriod < 0.8f;
             _redButton.GetPropertyBlock(_buttonBlock);
             _buttonBlock.SetColor(Base, litPhase ? new Color(1f, 0.35f, 0.25f) : new Color(0.55f, 0.18f, 0.12f));
             _buttonBlock.SetColor(Emission, litPhase ? new Color(1f, 0.15f, 0.05f) * 1.2f : Color.black);

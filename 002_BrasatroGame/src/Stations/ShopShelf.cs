@@ -114,9 +114,9 @@ namespace Brasatro.Game.Stations
         private void SoldRpc(int money)
         {
             // 1.7 m above the shelf, shared by the sound and the floating amount.
-            Vector3 score = transform.position + Vector3.up * 1.7f;
-            Sfx.Play(SfxId.Ding, score);
-            Game.UI.FloatingText.Show(score, ShopShelfRules.SaleLabel(money));
+            Vector3 top = transform.position + Vector3.up * 1.7f;
+            Sfx.Play(SfxId.Ding, top);
+            Game.UI.FloatingText.Show(top, ShopShelfRules.SaleLabel(money));
         }
     }
 }

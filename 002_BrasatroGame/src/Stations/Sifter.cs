@@ -49,7 +49,7 @@ namespace Brasatro.Game.Stations
         {
             _stale.Clear();
             foreach (var kv in _crankers)
-                if (Time.time - kv.Value > 0.25f) _stale.Add(kv.Key);
+                if (Time.time - kv.Value > KneadProgress.HoldTimeout) _stale.Add(kv.Key);
             foreach (ulong id in _stale) _crankers.Remove(id);
             if (_crankers.Count == 0) return;
             // The rate scales with the number of active crankers, through the same curve as

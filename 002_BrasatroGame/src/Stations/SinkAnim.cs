@@ -73,13 +73,13 @@ namespace Brasatro.Game.Stations
                 // Each 2.6 s cycle has two halves. In the first half the drop grows from 0.3 to
                 // full size. In the second half it falls a distance of fall² × 0.35.
                 float ph = (Time.time % DripPeriod) / DripPeriod;
-                bool form = ph > 0.5f;
+                bool falling = ph > 0.5f;
                 float grow = Mathf.Clamp01(ph * 2f);
-                float fall = form ? (ph - 0.5f) * 2f : 0f;
+                float fall = falling ? (ph - 0.5f) * 2f : 0f;
                 // The drip is hidden while the tap runs, and also just before the end of its fall
                 // so it vanishes instead of sitting at the bottom.
                 _drip.gameObject.SetActive(_run <= 0f && fall < 0.95f);
-                _drip.localScale = Vector3.one * (form ? 1f : Mathf.Lerp(0.3f, 1f, grow));
+                _drip.localScale = Vector3.one * (falling ? 1f : Mathf.Lerp(0.3f, 1f, grow));
                 _drip.localPosition = _dripBase + Vector3.down * (fall * fall * 0.35f);
             }
         }

@@ -21,7 +21,7 @@ namespace Brasatro.Game.Stations
 
         private readonly NetworkVariable<bool> _running = new();
         private readonly NetworkVariable<ulong> _hoseId = new(NetworkItem.Nobody);
-        private readonly NetworkVariable<bool> _tanker = new();
+        private readonly NetworkVariable<bool> _tankerReady = new();
         private readonly NetworkVariable<PumpRules.Flow> _flow = new();
 
         private MachineStatus _status;
@@ -56,7 +56,7 @@ namespace Brasatro.Game.Stations
         {
             if (!_running.Value && HoseHome && hands.ActiveItem == null) return PumpRules.TakeHose;
             if (_running.Value) return PumpRules.Stop;
-            return _tanker.Value ? PumpRules.Start : PumpRules.NoTanker;
+            return _tankerReady.Value ? PumpRules.Start : PumpRules.NoTanker;
         }
 
         public override void ServerUse(PlayerHands hands, bool held, float dt)
@@ -73,11 +73,11 @@ namespace Brasatro.Game.Stations
             if (_status == null) return;
             var flow = _flow.Value;
             _status.State = !_running.Value ? MachineState.Idle
-                : !_tanker.Value ? MachineState.NoFlour
+                : !_tankerReady.Value ? MachineState.NoFlour
                 : flow == PumpRules.Flow.Spill ? MachineState.Broken
                 : flow == PumpRules.Flow.ToSilo ? MachineState.Working : MachineState.Done;
             _status.Detail = !_running.Value ? Loc.T("pump|off")
-                : !_tanker.Value ? Loc.T("on, no tanker")
+                : !_tankerReady.Value ? Loc.T("on, no tanker")
                 : flow == PumpRules.Flow.Spill ? Loc.T("hose not connected!")
                 : flow == PumpRules.Flow.ToSilo ? Loc.T("pumping") : FlourPitRules.SiloFull;
         }
@@ -95,8 +95,8 @@ namespace Brasatro.Game.Stations
             // The hose is at a silo when it sits on one of the inlets of the silo it reached.
             var silo = Silo.Nearest(hose.transform.position, PumpRules.ConnectRange);
             bool connected = silo != null && silo.ConnectedInlet(hose) >= 0;
-            _tanker.Value = van != null && van.TankerReady;
-            var flow = PumpRules.FlowFor(_running.Value, _tanker.Value, connected, silo != null && silo.IsFull);
+            _tankerReady.Value = van != null && van.TankerReady;
+            var flow = PumpRules.FlowFor(_running.Value, _tankerReady.Value, connected, silo != null && silo.IsFull);
             _flow.Value = flow;
             if (flow == PumpRules.Flow.ToSilo)
                 silo.ServerFill(van.ServerDrawTank(Mathf.Min(PumpRules.RateFor(Mask) * dt, silo.Capacity - silo.Level.Value)));

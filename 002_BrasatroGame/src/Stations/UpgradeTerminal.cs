@@ -147,9 +147,8 @@ namespace Brasatro.Game.Stations
             var manager = ShiftManager.Instance;
             if (manager == null || screen == null) return;
             var shown = (manager.Level.Value, manager.Money.Value, manager.ShiftsWon.Value);
-            var now = shown;
             // The text is rebuilt only when level, money, shifts won or the language changes.
-            if (now.Item1 == _shown.Item1 && now.Item2 == _shown.Item2 && now.Item3 == _shown.Item3 &&
+            if (shown.Item1 == _shown.Item1 && shown.Item2 == _shown.Item2 && shown.Item3 == _shown.Item3 &&
                 _shownLanguage == Loc.Current) return;
             _shownLanguage = Loc.Current;
             _shown = shown;

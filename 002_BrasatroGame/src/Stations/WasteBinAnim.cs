@@ -49,15 +49,16 @@ namespace Brasatro.Game.Stations
 
         // quick open, hold, then a linear close
         private const float RiseFraction = 0.2f;
+        private const float HoldFraction = 0.55f;
 
         private static float Envelope(float u)
         {
             // The first 20% of u (about 0.11 s) opens linearly to full.
             if (u < RiseFraction) return u / RiseFraction;
             // Full open is held until u reaches 0.55.
-            if (u < GulpSeconds) return 1f; // hold for most of the bite
+            if (u < HoldFraction) return 1f; // hold for most of the bite
             // From u = 0.55 to 1 the lid closes linearly to 0.
-            return Mathf.Clamp01((1f - u) / (1f - GulpSeconds)); // slow full close back down
+            return Mathf.Clamp01((1f - u) / (1f - HoldFraction)); // slow full close back down
         }
     }
 }
