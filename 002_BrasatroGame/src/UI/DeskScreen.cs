@@ -65,7 +65,7 @@ namespace Brasatro.Game.UI
             _theme = DoorsTheme.For(DoorsOs.For(level));
             bool crt = DoorsOs.CrtMonitor(level);
             // Canvasul e 4:3 sau 16:9 dupa tipul real de monitor.
-            Vector2 canvas = crt ? new Vector2(1280, 960) : new Vector2(1680, 945);
+            Vector2 canvasSize = crt ? new Vector2(1280, 960) : new Vector2(1680, 945);
             Vector2 size = crt ? crtSize : lcdSize;
 
             Vector3 center = crt ? crtCenter : lcdCenter;
@@ -73,14 +73,14 @@ namespace Brasatro.Game.UI
             var root = (RectTransform)_canvas.transform;
             root.SetParent(transform, false);
             _canvas.GetComponent<Canvas>().renderMode = RenderMode.WorldSpace;
-            root.sizeDelta = canvas;
+            root.sizeDelta = canvasSize;
             // The small negative z keeps the canvas in front of the frame so it does not z-fight
             // with the screen mesh.
             root.localPosition = center + new Vector3(0, 0, -0.009f);   // pe fata ramei, spre player
             root.localRotation = Quaternion.identity;
             // Scara potriveste canvasul pe marimea ecranului fizic.
-            float sc = size.x > 0 ? size.x / canvas.x : 0.0003f;
-            root.localScale = new Vector3(sc, size.y > 0 ? size.y / canvas.y : sc, 1f);
+            float sc = size.x > 0 ? size.x / canvasSize.x : 0.0003f;
+            root.localScale = new Vector3(sc, size.y > 0 ? size.y / canvasSize.y : sc, 1f);
 
             RectTransform host = DoorsUi.Fill(root, "Ecran", 0f);
             // Ecranul cu desktop-ul e TOT canvasul.

@@ -111,9 +111,9 @@ namespace Brasatro.Game.UI
             if (crt) Scanlines(_display);
             _pointerImg = DoorsUi.Raw(_display, "Cursor", DoorsArt.Arrow(), DoorsUi.TopLeft, Vector2.zero, new Vector2(24f, 38f));
             _pointer = _pointerImg.rectTransform;
-            var busy = DoorsArt.Spinner(_theme.Style);
+            var spinner = DoorsArt.Spinner(_theme.Style);
             _busyRing = DoorsUi.Img(_pointer, "Incarcare", Color.white, DoorsUi.TopLeft, new Vector2(20f, -24f),
-                new Vector2(40f, 40f), Sprite.Create(busy, new Rect(0, 0, busy.width, busy.height), new Vector2(0.5f, 0.5f)));
+                new Vector2(40f, 40f), Sprite.Create(spinner, new Rect(0, 0, spinner.width, spinner.height), new Vector2(0.5f, 0.5f)));
             _busyRing.rectTransform.pivot = DoorsUi.Center;
             _busyRing.gameObject.SetActive(false);
             _booted = false;
@@ -244,9 +244,9 @@ namespace Brasatro.Game.UI
             // Styles ordered at or below DoorsXP swap the arrow for an hourglass. Newer styles
             // keep the arrow and show a spinning ring instead. This relies on the OsStyle enum
             // being ordered.
-            bool flat = _theme.Style <= OsStyle.DoorsXP;
-            _pointerImg.texture = busy && flat ? DoorsArt.Hourglass() : DoorsArt.Arrow();
-            _busyRing.gameObject.SetActive(busy && !flat);
+            bool hourglass = _theme.Style <= OsStyle.DoorsXP;
+            _pointerImg.texture = busy && hourglass ? DoorsArt.Hourglass() : DoorsArt.Arrow();
+            _busyRing.gameObject.SetActive(busy && !hourglass);
             // One full turn per second, clockwise.
             if (busy) _busyRing.rectTransform.localRotation = Quaternion.Euler(0f, 0f, -Time.unscaledTime * 360f);
             // The status reset runs only once, when the busy time runs out. After that _busyUntil
@@ -349,9 +349,9 @@ namespace Brasatro.Game.UI
             if (error) { _error.SetActive(true); _error.transform.SetAsLastSibling(); _pointer.SetAsLastSibling(); _app.SetStatus(DoorsOs.NoMoney); }
             if (busy)
             {
-                bool flat = _theme.Style <= OsStyle.DoorsXP;
-                _pointerImg.texture = flat ? DoorsArt.Hourglass() : DoorsArt.Arrow();
-                _busyRing.gameObject.SetActive(!flat);
+                bool hourglass = _theme.Style <= OsStyle.DoorsXP;
+                _pointerImg.texture = hourglass ? DoorsArt.Hourglass() : DoorsArt.Arrow();
+                _busyRing.gameObject.SetActive(!hourglass);
                 _app.SetStatus(Loc.T("Installing equipment..."));
             }
         }

@@ -86,9 +86,9 @@ namespace Brasatro.Game.UI
         /// <summary>Makes an existing text element localized (e.g., one built with font size auto).</summary>
         public static void Localize(TMP_Text text, string key)
         {
-            var le = text.GetComponent<LocalizedText>();
-            if (le == null) le = text.gameObject.AddComponent<LocalizedText>();
-            le.Key = key;
+            var localized = text.GetComponent<LocalizedText>();
+            if (localized == null) localized = text.gameObject.AddComponent<LocalizedText>();
+            localized.Key = key;
         }
 
         public static Image Box(Transform parent, string name, Color color,
