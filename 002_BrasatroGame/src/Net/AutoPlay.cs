@@ -185,7 +185,7 @@ namespace Brasatro.Game.Net
             if (_failed) yield break;
 
             // The host's own client id is 0 in Netcode, so the other id is the client.
-            ulong client = nm.ConnectedClientsIds.First(id => id != 0);
+            ulong client = nm.ConnectedClientsIds.First(id => id != NetworkManager.ServerClientId);
             // Runs alongside the main script because the client's cart walk happens while the host
             // waits for the delivery and sale below.
             StartCoroutine(HostWatchesCart(client));
@@ -263,7 +263,7 @@ namespace Brasatro.Game.Net
             if (_failed) yield break;
 
             // Netcode gives the host id 0, so any other id is the client.
-            ulong client = nm.ConnectedClientsIds.First(id => id != 0);
+            ulong client = nm.ConnectedClientsIds.First(id => id != NetworkManager.ServerClientId);
             yield return Wait(() => nm.ConnectedClients[client].PlayerObject != null, 30f,
                 "client baker spawned in the small bakery");
             if (_failed) yield break;
@@ -320,7 +320,7 @@ namespace Brasatro.Game.Net
         private IEnumerator MoveClient()
         {
             // Loopback only: this role pairs with movehost on the same machine.
-            GameSession.JoinLocal("127.0.0.1", Port);
+            GameSession.JoinLocal(LocalAddress.ThisPc, Port);
             NetworkManager nm = NetworkManager.Singleton;
 
             // Waiting for the flour sack too means the bakery scene's stations are loaded, not
@@ -403,7 +403,7 @@ namespace Brasatro.Game.Net
         {
             // Spaces and markup are left in on purpose so the host must receive the cleaned form.
             PlayerName.Override = ClientRawName;
-            GameSession.JoinLocal("127.0.0.1", Port);
+            GameSession.JoinLocal(LocalAddress.ThisPc, Port);
             NetworkManager nm = NetworkManager.Singleton;
 
             yield return Wait(() => nm.LocalClient?.PlayerObject != null, 30f, "client ready");
@@ -516,7 +516,7 @@ namespace Brasatro.Game.Net
             }
             else
             {
-                GameSession.JoinLocal("127.0.0.1", Port);
+                GameSession.JoinLocal(LocalAddress.ThisPc, Port);
             }
             yield return Wait(() => nm.LocalClient?.PlayerObject != null, 40f, "voice client spawned");
             if (_failed) yield break;
@@ -542,7 +542,7 @@ namespace Brasatro.Game.Net
             string channel = vivox.ActiveChannels.Keys.FirstOrDefault();
             var local = nm.LocalClient.PlayerObject.GetComponent<PlayerVoice>();
             Log($"voice channel {channel} relay={GameSession.Current != null} "
-                + $"room={local.VoiceRoom.Value} hostRoom={FindObjectsByType<PlayerVoice>(FindObjectsSortMode.None).First(v => v.OwnerClientId == 0).VoiceRoom.Value}");
+                + $"room={local.VoiceRoom.Value} hostRoom={FindObjectsByType<PlayerVoice>(FindObjectsSortMode.None).First(v => v.OwnerClientId == NetworkManager.ServerClientId).VoiceRoom.Value}");
 
             // Both ends are told apart by their UGS player id.
             Log($"voice me ugs={Unity.Services.Authentication.AuthenticationService.Instance.PlayerId} profile={Unity.Services.Authentication.AuthenticationService.Instance.Profile}");
@@ -637,7 +637,7 @@ namespace Brasatro.Game.Net
 
         private IEnumerator Client()
         {
-            GameSession.JoinLocal("127.0.0.1", Port);
+            GameSession.JoinLocal(LocalAddress.ThisPc, Port);
             NetworkManager nm = NetworkManager.Singleton;
 
             yield return Wait(() => nm.LocalClient?.PlayerObject != null
@@ -1011,8 +1011,8 @@ namespace Brasatro.Game.Net
             for (float done = 0f; done < 2f; )
             {
                 var step = Mathf.Min(2.625f * Time.deltaTime, 2f - done);
-                var at2 = motor.transform.position + d * step;
-                motor.TeleportTo(new Vector3(at2.x, 0.05f, at2.z), Quaternion.LookRotation(face));
+                var next = motor.transform.position + d * step;
+                motor.TeleportTo(new Vector3(next.x, 0.05f, next.z), Quaternion.LookRotation(face));
                 done += step;
                 yield return null;
                 // HoldPose with 0.31 gives where the grip wants the cart for the baker's new
@@ -1157,7 +1157,7 @@ namespace Brasatro.Game.Net
                 "host sees client");
             if (_failed) yield break;
 
-            var client = nm.ConnectedClientsIds.First(id => id != 0);
+            var client = nm.ConnectedClientsIds.First(id => id != NetworkManager.ServerClientId);
 
             // The hose fills the bowl from beside it, so this run does not stop
             // by the sink.
@@ -1194,7 +1194,7 @@ namespace Brasatro.Game.Net
 
         private IEnumerator HoseClient()
         {
-            GameSession.JoinLocal("127.0.0.1", Port);
+            GameSession.JoinLocal(LocalAddress.ThisPc, Port);
             NetworkManager nm = NetworkManager.Singleton;
 
             WaterHose hose = null;
@@ -1216,7 +1216,7 @@ namespace Brasatro.Game.Net
             if (_failed) yield break;
 
             yield return GoTo(motor, mixer);
-            var empty = false;
+            var sawJet = false;
             var seen = 0f;
             // Sprays for at most six seconds of counted steps, stopping once the bowl holds water.
             while (seen < 6f && mixer.Bowl != BowlState.Water)
@@ -1226,7 +1226,7 @@ namespace Brasatro.Game.Net
                 hands.RequestSpray(eye,
                     (mixer.transform.position + Vector3.up * 0.95f - eye).normalized);
                 // The jet is checked while it sprays, not after the bowl fills.
-                empty |= hose.Spraying.Value && !hose.Dry.Value;
+                sawJet |= hose.Spraying.Value && !hose.Dry.Value;
                 // Counts in 0.1 s steps, matching the real-time wait below, not the actual time
                 // spent.
                 seen += 0.1f;
@@ -1236,7 +1236,7 @@ namespace Brasatro.Game.Net
             yield return Wait(() => mixer.Bowl == BowlState.Water, 5f,
                 "client sees the mixer full of water");
             if (_failed) yield break;
-            if (!empty)
+            if (!sawJet)
             {
                 _failed = true;
                 Log("client never saw the water jet");

@@ -70,7 +70,7 @@ namespace Brasatro.Game.Net
         }
 
         /// <summary>Joc in LAN, fara niciun cont, pe UDP (implicit portul 7777).</summary>
-        public static void HostLocal(ushort port = 7777)
+        public static void HostLocal(ushort port = LocalAddress.DefaultPort)
         {
             var nm = NetworkManager.Singleton;
             // Bind la toate interfetele; clientii intra prin adresa din retea.
@@ -120,7 +120,7 @@ namespace Brasatro.Game.Net
             nm.SceneManager.LoadScene(SceneFor(level), LoadSceneMode.Single);
         }
 
-        public static void JoinLocal(string ip, ushort port = 7777)
+        public static void JoinLocal(string ip, ushort port = LocalAddress.DefaultPort)
         {
             var nm = NetworkManager.Singleton;
             var transport = nm.GetComponent<UnityTransport>();

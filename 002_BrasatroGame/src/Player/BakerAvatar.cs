@@ -86,10 +86,8 @@ namespace Brasatro.Game.Player
         /// <summary>
         /// The swing lasts 0.32 seconds; a Swing call during a swing starts it over.
         /// </summary>
-        public bool Swinging => Time.time - _swingAt < Swing01;
+        public bool Swinging => Time.time - _swingAt < BrawlRules.SwingSeconds;
 
-
-        private const float Swing01 = 0.32f;
         /// <summary>
         /// Starts far in the past so no swing is running at spawn.
         /// </summary>
@@ -105,7 +103,7 @@ namespace Brasatro.Game.Player
         private void LateUpdate()
         {
             // The swing eases in and out instead of standing still for its whole length.
-            var s = (Time.time - _swingAt) / Swing01;
+            var s = (Time.time - _swingAt) / BrawlRules.SwingSeconds;
             var weight = Brasatro.Core.SwingCurve.Weight(s);
             // Nothing is written while the swing weight is zero, so the animator's pose stands
             // untouched outside a swing.

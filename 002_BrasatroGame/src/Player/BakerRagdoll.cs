@@ -175,7 +175,7 @@ namespace Brasatro.Game.Player
             // Runs in LateUpdate so each frame starts from the pose the animator just wrote, then
             // eases it from the fall pose.
             _blend += Time.deltaTime;
-            float k = Mathf.Clamp01(_blend / 0.4f);
+            float k = Mathf.Clamp01(_blend / Brasatro.Core.RagdollFlow.GetUpSeconds);
             // ease so both the sink into the pose and the handover to animation start slowly —
             // a constant-speed rotation lerp reads as a snap.
             float smooth = k * k * (3f - 2f * k);

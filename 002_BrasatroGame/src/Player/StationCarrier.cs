@@ -104,7 +104,7 @@ namespace Brasatro.Game.Player
             // Speed is 45% while carrying a station, 75% with the cart and full otherwise.
             // Sprinting is allowed only in the cart case.
             motor.SpeedScale = carried != null ? 0.45f
-                             : cart != null ? 0.75f
+                             : cart != null ? CartRules.HoldSpeedScale
                              : 1f;
             motor.SprintWhenSlowed = carried == null && cart != null;
 
@@ -177,10 +177,10 @@ namespace Brasatro.Game.Player
             if (_waitRelease) return;
 
             MovableStation target = null;
-            var looked = motor.PlayerCamera.transform;
+            var eye = motor.PlayerCamera.transform;
             // cu produs in maini nu se ia utilaj
             if (!(_hands != null && _hands.ActiveItem != null)
-                && Physics.Raycast(looked.position, looked.forward, out var hit, 2.5f, ~0, QueryTriggerInteraction.Ignore))
+                && Physics.Raycast(eye.position, eye.forward, out var hit, 2.5f, ~0, QueryTriggerInteraction.Ignore))
             {
                 if (hit.collider.GetComponentInParent<Cart>() is { } cart)
                 {

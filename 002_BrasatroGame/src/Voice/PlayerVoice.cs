@@ -82,8 +82,7 @@ namespace Brasatro.Game.Voice
         {
             // Only the spawned owner starts voice, and only once per instance.
             if (!IsSpawned || !IsOwner || _voiceStarted) return;
-            var session = Brasatro.Game.Net.GameSession.Current;
-            var room = session?.Id;
+            var room = Brasatro.Game.Net.GameSession.Current?.Id;
             // Solo never falls back to the host room, so without a session id a solo player starts
             // no voice.
             if (string.IsNullOrEmpty(room) && !Brasatro.Game.Net.GameSession.IsSolo)

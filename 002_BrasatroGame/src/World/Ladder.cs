@@ -21,7 +21,7 @@ namespace Brasatro.Game.World
         {
             // Tests the collider's axis-aligned bounds, not its exact shape. A rotated ladder
             // therefore also covers some space beside it.
-            foreach (var w in All) if (w._col.bounds.Contains(point)) return true;
+            foreach (var ladder in All) if (ladder._col.bounds.Contains(point)) return true;
             return false;
         }
     }
