@@ -211,7 +211,7 @@ namespace Brasatro.Game.Customers
                 if (_leg == Leg.In)
                 {
                     _leg = Leg.Buying;
-                    _buyLeft = StandFor;
+                    _buyLeft = CustomerRules.BuySeconds;
                     return;
                 }
                 // The end of the way out; only the server gets here.
@@ -227,7 +227,7 @@ namespace Brasatro.Game.Customers
             // one.
             Vector3 next = new Vector3(target.x, at.y, target.z);
             Face(next - at, dt);
-            Vector3 to = Vector3.MoveTowards(at, next, WalkSpeed * dt);
+            Vector3 to = Vector3.MoveTowards(at, next, CustomerRules.WalkSpeed * dt);
             to.y = target.y;
             transform.position = to;
             // At 1.8 per second and 60 frames one step is 0.03, more than ArriveDist, so
@@ -292,10 +292,7 @@ namespace Brasatro.Game.Customers
             FallRpc(horizontal);
         }
 
-        private const float WalkSpeed = CustomerRules.WalkSpeed;
         private const float ArriveDist = 0.02f;
-        /// <summary>How long a buyer stands in front of the shelf.</summary>
-        private const float StandFor = CustomerRules.BuySeconds;
         private const float StopDist = 0.6f;
         private const float PlayersScanEvery = 0.5f;
         private const float DownFor = 2.5f;
